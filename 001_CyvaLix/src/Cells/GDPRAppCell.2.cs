@@ -1,0 +1,533 @@
+using FFImageLoading.Forms;
+using CyvaLix.Converters;
+using CyvaLix.DataObjects;
+using CyvaLix.Helpers;
+using CyvaLix.Resources;
+using CyvaLix.ViewModels;
+using CyvaLix.Views;
+using Xamarin.Forms;
+using Xamarin;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using System;
+using System.Collections.Generic;
+
+namespace CyvaLix.Cells
+{
+    public class GDPRAppVMCell : ViewCell
+    {
+        public GDPRAppVMCell()
+        {
+            try
+            {
+
+                Grid gridMain = new Grid
+                {
+                    Margin = new Thickness(0),
+                    Padding = new Thickness(0),
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    RowSpacing = 0,
+                    RowDefinitions =
+                    {
+                        new RowDefinition
+                        {
+                            // With an Auto height, the single row takes the height of its tallest
+                            // child, here the inner grid, whose minimum request is 110.
+                            Height = new GridLength(1, GridUnitType.Auto)
+                        }
+                    }
+                };
+
+                BoxView rightBox = new BoxView
+                {
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                };
+
+                // The row colour comes from a string property through StringToRowBackgroundColor.
+                // The binding is OneWay, so the view never writes back.
+                rightBox.SetBinding(VisualElement.BackgroundColorProperty, new Binding("RowBackgroundColor", mode: BindingMode.OneWay, converter: new StringToRowBackgroundColor()));
+
+                // The background box and the inner grid share cell (0,0). The box is added first
+                // so it lies behind the content and tints the whole row.
+                gridMain.Children.Add(rightBox,
+                                        0,
+                                        0);
+
+                Grid gridInner = new Grid
+                {
+                    Padding = new Thickness(20, 15, 20, 15),
+                    ColumnSpacing = 0,
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition
+                        {
+                            // Column widths are 80 + 10 + star + 10 + 30, with 20 of padding on
+                            // each side. The title column therefore gets the row width minus 170,
+                            // e.g. 230 on a 400-wide row.
+                            Width = new GridLength(80)
+                        },
+                        new ColumnDefinition
+                        {
+                            Width = new GridLength(10)
+                        },
+                        new ColumnDefinition
+                        {
+                            Width = new GridLength(1, GridUnitType.Star)
+                        },
+                        new ColumnDefinition
+                        {
+                            Width = new GridLength(10)
+                        },
+                        new ColumnDefinition
+                        {
+                            Width = new GridLength(30)
+                        }
+                    },
+                    MinimumHeightRequest = 110,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand
+                };
+
+                CachedImage appIcon = new CachedImage
+                {
+                    HeightRequest = 80,
+                    WidthRequest = 80,
+                    VerticalOptions = LayoutOptions.Center,
+                    Aspect = Aspect.AspectFit,
+                    DownsampleUseDipUnits = true,
+                    DownsampleToViewSize = true
+                };
+                // With DownsampleToViewSize and dip units, the icon is decoded at about its 80×80
+                // view size rather than at the full source resolution.
+                appIcon.SetBinding(CachedImage.SourceProperty, "IconUrl");
+
+                gridInner.Children.Add(appIcon, 0, 0);
+
+                var appName = new ThreeLinesLabel
+                {
+                    FontSize = 16,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    TextColor = Color.FromHex("#737373")
+                };
+                appName.SetBinding(Label.TextProperty,
+                                    "Title");
+
+                gridInner.Children.Add(appName, 2, 0);
+
+                var IsFavTap = new TapGestureRecognizer();
+                IsFavTap.Tapped += IsFavoriteTapGestureRecognizer_Tapped;
+
+                // The transparent box fills the whole 30-wide column and carries the same
+                // recognizer as the label. A tap anywhere in the column then counts, not just on
+                // the glyph.
+                BoxView boxIsFar = new BoxView
+                {
+                    BackgroundColor = Color.Transparent,
+                    Color = Color.Transparent,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    GestureRecognizers =
+                    {
+                        IsFavTap
+                    }
+                };
+
+                gridInner.Children.Add(boxIsFar, 4, 0);
+
+                Label faGamepad = new Label
+                {
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    VerticalOptions = LayoutOptions.CenterAndExpand,
+                    FontSize = 30,
+                    Style = (Style)Application.Current.Resources["FontIcon"],
+                    GestureRecognizers =
+                    {
+                        IsFavTap
+                    }
+                };
+
+                faGamepad.SetBinding(Label.TextProperty,
+                                    new Binding("IsFavorite",
+                                                 mode: BindingMode.OneWay,
+                                                 converter: new IsFavoriteToFontAwesomeConverter()));
+
+                // The label is added after the box in the same cell, so it is drawn on top. Both
+                // children handle the tap, so the order only affects drawing.
+                gridInner.Children.Add(faGamepad, 4, 0);
+
+                gridMain.Children.Add(gridInner, 0, 0);
+
+                // View is assigned only if every step above succeeded. If any step throws, the
+                // cell is left without a View and the exception is only reported as a warning.
+                View = gridMain;
+
+            }
+            catch (Exception ex)
+            {
+       
+                // The same Class/Method tagging is used in every catch, so reports can be grouped
+                // by where they came from.
+                Dictionary<string, string> data = new Dictionary<string, string>();
+                data.Add("Class", "GDPRAppVMCell");
+                data.Add("Method", "GDPRAppVMCell");
+
+                Insights.Report(ex, data, Insights.Severity.Warning);
+            }
+        }
+
+        private async void IsFavoriteTapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+
+                // The same recognizer is attached to both the transparent box and the icon label,
+                // so the sender can be either one. Both inherit the cell's BindingContext. The
+                // "as" cast yields null when that context is not an ItemViewModel.
+                var viewCell = ((VisualElement)sender).BindingContext as ItemViewModel;
+                
+                // The null-conditional covers two cases at once: a context of another type and an
+                // item without an AppLink. Either way the tap is ignored silently.
+                if (viewCell?.AppLink != null)
+                {
+
+                    // Guests get an alert and nothing is sent, so the server call below only ever
+                    // runs for registered users.
+                    if (!App.DataService.SignedInAsRegisteredUser)
+                    {
+                        await UserDialogs.Instance.AlertAsync(AppResources.ChangeFavoriteAppStatusGuestUserErrorMessage, null, AppResources.OkMessage);
+                        return;
+                    }
+
+                    UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, MaskType.Black);
+
+                    // The row cell always passes false here, while the header cell passes true for
+                    // the same call.
+                    var result = await App.DataService.SetFavoriteAppStatusForUser(viewCell.AppLink, false);
+
+                    // The loading mask is hidden before the result is checked, so it closes on
+                    // both success and failure. If the call throws instead, this line is skipped
+                    // and the catch below only reports the exception.
+                    UserDialogs.Instance.HideLoading();
+
+                    if (!result)
+                    {
+                        // The 200 ms pause separates hiding the loading mask from showing the
+                        // error image, so the two dialogs are not shown back to back.
+                        await Task.Delay(200);
+                        UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.ThereWasAnErrorMessage, 2000);
+                        return;
+                    }
+
+                    //promena boje
+                    viewCell.IsFavorite = !viewCell.IsFavorite;
+                    
+                }
+
+            }
+            catch (Exception ex)
+            {
+                
+                Dictionary<string, string> data = new Dictionary<string, string>();
+                data.Add("Class", "GDPRAppVMCell");
+                data.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");
+
+                Insights.Report(ex, data, Insights.Severity.Warning);
+            }
+
+        }
+
+        /// <summary>
+        /// The override adds nothing but an exception report around the base call.
+        /// </summary>
+        protected override void OnBindingContextChanged()
+        {
+            try
+            {
+                base.OnBindingContextChanged();
+
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> data = new Dictionary<string, string>();
+                data.Add("Class", "GDPRAppVMCell");
+                data.Add("Method", "OnBindingContextChanged");
+                Insights.Report(ex, data, Insights.Severity.Warning);
+            }
+        }
+
+    }
+
+
+    /// <summary>
+    /// Header row: logo, app name and an export icon, with no favourite control placed in the
+    /// layout.
+    /// </summary>
+    public class GDPRAppHeaderCell : ViewCell
+    {
+
+        public GDPRAppHeaderCell()
+        {
+            try
+            {
+
+                Grid gridMain = new Grid
+                {
+                    Margin = new Thickness(0),
+                    Padding = new Thickness(0),
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    RowSpacing = 0,
+                    RowDefinitions =
+                    {
+                        new RowDefinition
+                        {
+                            Height = new GridLength(1, GridUnitType.Auto)
+                        }
+                    }
+                };
+
+                BoxView rightBox = new BoxView
+                {
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                };
+
+                rightBox.SetBinding(VisualElement.BackgroundColorProperty, new Binding("RowBackgroundColor", mode: BindingMode.OneWay, converter: new StringToRowBackgroundColor()));
+
+                gridMain.Children.Add(rightBox,
+                                        0,
+                                        0);
+
+                Grid gridInner = new Grid
+                {
+                    Padding = new Thickness(20, 15, 20, 15),
+                    ColumnSpacing = 0,
+                    ColumnDefinitions =
+                    {
+                        new ColumnDefinition
+                        {
+                            Width = new GridLength(80)
+                        },
+                        new ColumnDefinition
+                        {
+                            Width = new GridLength(10)
+                        },
+                        new ColumnDefinition
+                        {
+                            Width = new GridLength(1, GridUnitType.Star)
+                        }
+                    },
+                    MinimumHeightRequest = 110,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand
+                };
+
+                Grid sliceInner = new Grid
+                {
+                    Padding = new Thickness(0, 0, 0, 0),
+                    ColumnSpacing = 0,
+                    RowDefinitions =
+                    {
+                        new RowDefinition
+                        {
+                            // The star heights split the name/icon stack 45% to 55%. At a height
+                            // of 110, that gives about 49.5 for the name and 60.5 for the icon.
+                            Height = new GridLength(0.45, GridUnitType.Star)
+                        },
+                        new RowDefinition
+                        {
+                             Height = new GridLength(0.55, GridUnitType.Star)
+                        }
+                    },
+                    MinimumHeightRequest = 110,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.FillAndExpand
+                };
+
+                CachedImage appIcon = new CachedImage
+                {
+                    HeightRequest = 80,  
+                    WidthRequest = 80,
+                    VerticalOptions = LayoutOptions.Start,
+                    Aspect = Aspect.AspectFit,
+                    DownsampleUseDipUnits = true,
+                    DownsampleToViewSize = true
+                };
+                // The header binds to LOGO_URL and APP_NAME, not IconUrl and Title, so its
+                // BindingContext has a different shape from that of the row cell.
+                appIcon.SetBinding(CachedImage.SourceProperty, "LOGO_URL");
+
+                gridInner.Children.Add(appIcon, 0, 0);
+
+                var appName = new ThreeLinesLabel
+                {
+                    FontSize = 22,
+                    VerticalTextAlignment = TextAlignment.Start,
+                    HorizontalTextAlignment = TextAlignment.End,
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    LineBreakMode = LineBreakMode.TailTruncation,
+                    TextColor = Color.FromHex("#737373")
+                };
+                appName.SetBinding(Label.TextProperty,
+                                    "APP_NAME");
+
+                sliceInner.Children.Add(appName, 0, 0);
+
+                var excelIconImage = new CachedImage
+                {
+                    HeightRequest = 30,
+                    WidthRequest = 30,
+                    VerticalOptions = LayoutOptions.End,
+                    HorizontalOptions = LayoutOptions.End,
+                    Aspect = Aspect.AspectFit,
+                    DownsampleUseDipUnits = true,
+                    DownsampleToViewSize = true,
+                    Source = "https://assets.example/panel/images/icon_excel_import.png"
+                };
+
+                sliceInner.Children.Add(excelIconImage, 0, 1);
+                // IsVisible follows IsPromoted for as long as the binding lives.
+                excelIconImage.SetBinding(VisualElement.IsVisibleProperty, "IsPromoted");
+
+                var IsExcelTap = new TapGestureRecognizer();
+                IsExcelTap.Tapped += IsExcelTapGestureRecognizer_Tapped;
+
+                // This branch reads IsVisible once, while the constructor runs. Later changes to
+                // IsPromoted show or hide the image but never rebuild this layout.
+                if (excelIconImage.IsVisible)
+                {
+                    BoxView boxIsExcelImage = new BoxView
+                    {
+                        BackgroundColor = Color.Transparent,
+                        Color = Color.Transparent,
+                        VerticalOptions = LayoutOptions.FillAndExpand,
+                        HorizontalOptions = LayoutOptions.FillAndExpand,
+                    };
+
+                    // Add the TapGestureRecognizer to the BoxView
+                    boxIsExcelImage.GestureRecognizers.Add(IsExcelTap);
+
+                    // The transparent box shares the icon's cell, so taps on the icon's area reach
+                    // IsExcelTap.
+                    sliceInner.Children.Add(boxIsExcelImage, 0, 1);
+
+
+                    gridInner.Children.Add(sliceInner, 2, 0);
+                }
+                else
+                {
+                    // In this branch appName goes straight into the title column, and sliceInner,
+                    // which still holds the icon, is never placed in the view.
+                    gridInner.Children.Add(appName, 2, 0);
+                }
+
+                var IsFavTap = new TapGestureRecognizer();
+                IsFavTap.Tapped += IsFavoriteTapGestureRecognizer_Tapped;
+
+                gridMain.Children.Add(gridInner, 0, 0);
+
+                View = gridMain;
+
+            }
+            catch (Exception ex)
+            {
+
+                Dictionary<string, string> data = new Dictionary<string, string>();
+                data.Add("Class", "GDPRAppHeaderCell");
+                data.Add("Method", "GDPRAppHeaderCell");
+
+                Insights.Report(ex, data, Insights.Severity.Warning);
+            }
+
+        }
+
+        private async void IsExcelTapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+
+                // This handler only shows an alert. Nothing is exported.
+                await UserDialogs.Instance.AlertAsync("Nije još ugrađeno!", null, AppResources.OkMessage);
+
+            }
+            catch (Exception ex)
+            {
+
+                Dictionary<string, string> data = new Dictionary<string, string>();
+                data.Add("Class", "GDPRPesrsonalDataCell");
+                data.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");
+
+                Insights.Report(ex, data, Insights.Severity.Warning);
+            }
+
+        }
+
+        private async void IsFavoriteTapGestureRecognizer_Tapped(object sender, EventArgs e)
+        {
+            try
+            {
+
+                // Here the BindingContext is cast directly to AppLink, unlike the row cell, which
+                // reads AppLink from an ItemViewModel.
+                var gdprAapp = ((VisualElement)sender).BindingContext as AppLink;
+                if (gdprAapp != null)
+                {
+
+                    if (!App.DataService.SignedInAsRegisteredUser)
+                    {
+                        await UserDialogs.Instance.AlertAsync(AppResources.ChangeFavoriteAppStatusGuestUserErrorMessage, null, AppResources.OkMessage);
+                        return;
+                    }
+
+                    UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, MaskType.Black);
+
+                    // The header passes true where the row cell passes false.
+                    var result = await App.DataService.SetFavoriteAppStatusForUser(gdprAapp, true);
+
+                    UserDialogs.Instance.HideLoading();
+
+                    // Unlike the row cell, no local favourite state is changed on success. Only a
+                    // failure gives visible feedback.
+                    if (!result)
+                    {
+                        await Task.Delay(200);
+                        UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.ThereWasAnErrorMessage, 2000);
+                    }
+
+                }
+
+            }
+            catch (Exception ex)
+            {
+                
+                Dictionary<string, string> data = new Dictionary<string, string>();
+                data.Add("Class", "GDPRAppCell");
+                data.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");
+
+                Insights.Report(ex, data, Insights.Severity.Warning);
+            }
+
+        }
+
+        protected override void OnBindingContextChanged()
+        {
+            try
+            {
+                base.OnBindingContextChanged();
+
+            }
+            catch (Exception ex)
+            {
+                Dictionary<string, string> data = new Dictionary<string, string>();
+                data.Add("Class", "GDPRAppCell");
+                data.Add("Method", "OnBindingContextChanged");
+                Insights.Report(ex, data, Insights.Severity.Warning);
+            }
+        }
+
+    }
+}

@@ -1,0 +1,18 @@
+using Xamarin.Forms;
+
+namespace CyvaLix.Views
+{
+    /// <summary>
+    /// Marker subclass with no behaviour of its own, so a native renderer can target this type.
+    /// </summary>
+    public class TableViewWithoutSeparatorLines : TableView
+    {
+        public TableViewWithoutSeparatorLines()
+        {
+        }
+
+        public TableViewWithoutSeparatorLines(TableRoot root) : base(root)
+        {
+        }
+    }
+}

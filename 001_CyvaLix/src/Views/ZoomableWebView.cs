@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+
+namespace CyvaLix.Views
+{
+    /// <summary>
+    /// Marker subclass with no behaviour of its own, so a native renderer can target this type.
+    /// </summary>
+    public class ZoomableWebView : WebView
+    {
+        public ZoomableWebView()
+        {
+        }
+    }
+}
