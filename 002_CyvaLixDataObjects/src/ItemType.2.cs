@@ -21,7 +21,8 @@ namespace CyvaLix.DataObjects
     {
         MyCard,
         SentCard,
-        ReceivedCard
+        ReceivedCard,
+        Individual
     }
 
 

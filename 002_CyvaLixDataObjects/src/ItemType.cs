@@ -59,6 +59,15 @@ namespace CyvaLix.DataObjects
         GDPRComplaintSelected = 47,
         GDPRComplaintEditSelected = 48,
         ePero = 49,
-        FINAPotpis = 50
+        FINAPotpis = 50,
+        AppQrCode = 51,
+        ListOfApps = 52,
+        GDPRUserApp = 53,
+        Job = 54,
+        Event = 55,
+        Voucher = 56,
+        MerchantArticle = 57,
+        MobilePartner = 58,
+        Partnerladen = 59
     }
 }

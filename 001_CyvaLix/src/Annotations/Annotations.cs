@@ -46,4 +46,13 @@ namespace CyvaLix.Annotations
         /// </summary>
         WithMembers = Itself | Members
     }
+
+    /// <summary>
+    /// Marks the method that raises PropertyChanged for a property name (OnPropertyChanged).
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+        public NotifyPropertyChangedInvocatorAttribute() { }
+    }
 }

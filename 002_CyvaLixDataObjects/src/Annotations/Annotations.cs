@@ -67,4 +67,13 @@ namespace CyvaLix.DataObjects.Annotations
     IS_NULL = 2,
     IS_NOT_NULL = 3,
   }
+
+  /// <summary>
+  /// Marks the method that raises PropertyChanged for a property name (OnPropertyChanged).
+  /// </summary>
+  [AttributeUsage(AttributeTargets.Method)]
+  public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+  {
+    public NotifyPropertyChangedInvocatorAttribute() { }
+  }
 }
