@@ -8,6 +8,7 @@ using CyvaLix.DataObjects;
 using System.Globalization;
 using CyvaLix.Resources;
 using CyvaLix.Interfaces;
+using CyvaLix.Services;
 using Splat;
 
 namespace CyvaLix
@@ -23,6 +24,12 @@ namespace CyvaLix
 		/// </summary>
 		public static Dictionary<string, Gender> Genders;
 		public static string BaseUrl;
+		public static DataService DataService { get; private set; }
+
+		/// <summary>
+		/// One for the process: each instance subscribes to the navigation messages again.
+		/// </summary>
+		static NavigationService _navigationService;
 
 		public App()
 		{
@@ -61,6 +68,13 @@ namespace CyvaLix
 				{
 					SuccessImage = await BitmapLoader.Current.LoadFromResource("success.png", null, null);
 				});
+
+			DataService = new DataService();
+			if (_navigationService == null)
+			{
+				_navigationService = new NavigationService();
+				MessagingCenter.Subscribe<Application>(_navigationService, "PnsHandleChanged", async sender => await DataService.RegisterDeviceForPushNotifications());
+			}
 
 			MainPage = new Pages.SplashPage();
 		}

@@ -12,6 +12,8 @@ namespace CyvaLix
     {
         public ListView ListView { get; set; }
 
+        public ItemsListView() : this(null, null) { }
+
         /// <summary>
         /// The item parameter is not used; only items is shown.
         /// </summary>

@@ -53,12 +53,12 @@ namespace CyvaLix.Droid
                     int val = Interlocked.Exchange(ref InstallReferrerValue.referrer_global_semaphore, 100);
                     if (val == -100)
                     {   
-                        // The ReferrerLoaded message goes out only on the first write, while the
+                        // The referrer message goes out only on the first write, while the
                         // value still holds the "notyet" marker.
                         if (InstallReferrerValue.referrer_global == "notyet")
                         {
                             InstallReferrerValue.referrer_global = referrer;
-                            MessagingCenter.Send(new Item { ItemType = ItemType.ReferrerLoaded }, "ItemSelected");
+                            MessagingCenter.Send(new Item { ItemType = ItemType.GoToInstallReferrerLocation }, "ItemSelected");
                         }
                         else
                         {

@@ -191,9 +191,9 @@ namespace CyvaLix.Cells
                     appLink.COMPLAINT = appLink.COMPLAINT;
 
                     // Subscribers listen on the "ItemSelected" key and open the editor when
-                    // ItemType is EditComplaints. The key string must match the subscriber's
+                    // ItemType is GDPRComplaintEditSelected. The key string must match the subscriber's
                     // exactly.
-                    MessagingCenter.Send(new Item { ItemType = ItemType.EditComplaints, gdprUserItem = appLink }, "ItemSelected");
+                    MessagingCenter.Send(new Item { ItemType = ItemType.GDPRComplaintEditSelected, gdprUserItem = appLink }, "ItemSelected");
 
                     ((ListView)sender).SelectedItem = null;
 

@@ -181,9 +181,9 @@ namespace CyvaLix.Cells
                 if (data != null)
                 {
                     // The edit request goes out on the "ItemSelected" message with
-                    // ItemType.Edit_GDPR_User; subscribers must listen for that exact message name
-                    // and Item type.
-                    MessagingCenter.Send<Item>(new Item { ItemType = ItemType.Edit_GDPR_User, gdprUserItem = data }, "ItemSelected");
+                    // ItemType.GDPRUserDataEditSelected; subscribers must listen for that exact
+                    // message name and Item type.
+                    MessagingCenter.Send<Item>(new Item { ItemType = ItemType.GDPRUserDataEditSelected, gdprUserItem = data }, "ItemSelected");
                     // Clearing SelectedItem keeps the row from staying highlighted and lets the
                     // same row be selected again later; it is skipped when the cell is not
                     // directly parented by a ListView.

@@ -2,8 +2,6 @@ using System;
 
 using Xamarin.Forms;
 using CyvaLix.DataObjects;
-using CyvaLix.Api.Services;
-using CyvaLix.Utils;
 using CyvaLix.Views.Common;
 using FFImageLoading.Forms;
 using CyvaLix.Converters;
@@ -30,7 +28,7 @@ namespace CyvaLix.Cells
 				return;
 			
 			// Sections get a grey header with black text unless the item supplies its own colours.
-			if (item.ItemType.Equals(ItemType.Section))
+			if (item.ItemType.Equals(ItemType.MenuSection))
 			{
 				var menuSectionGrid = new Grid()
 				{

@@ -1,6 +1,7 @@
 using CyvaLix.DataObjects;
 using CyvaLix.Views;
 using Xamarin.Forms;
+using Menu = CyvaLix.DataObjects.Menu;
 
 namespace CyvaLix.Pages
 {

@@ -6,6 +6,7 @@ using Acr.UserDialogs;
 using CyvaLix.DataObjects;
 using CyvaLix.Pages.ItemsPages;
 using Xamarin.Forms;
+using Menu = CyvaLix.DataObjects.Menu;
 
 namespace CyvaLix.Pages
 {
@@ -123,7 +124,7 @@ namespace CyvaLix.Pages
                     if (showLoading)
                         UserDialogs.Instance.HideLoading();
                 }
-                else if (App.DataService.CurrentApp.HomepageItem.ItemType == ItemType.DashboardFlexible)
+                else if (App.DataService.CurrentApp.HomepageItem.ItemType == ItemType.Dashboard)
                 {
                     // The DashboardPage constructor already calls SetDashboardItems, so this
                     // second call runs the same setup again.
@@ -138,7 +139,7 @@ namespace CyvaLix.Pages
                 }
 
                
-                // This also runs when the homepage is neither Menu nor DashboardFlexible, so the
+                // This also runs when the homepage is neither Menu nor Dashboard, so the
                 // sidebar is filled even when the detail page stays blank.
                 _sideBarPage.SetSidebarContent();
                 Master.Icon = "hamburguer_icon.png";

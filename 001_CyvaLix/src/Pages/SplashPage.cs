@@ -56,7 +56,7 @@ namespace CyvaLix.Pages
                         Models.InstallReferrerValue.referrer_global != null && 
                         Models.InstallReferrerValue.referrer_global.Length > 100)
                     {
-                        MessagingCenter.Send(new Item { ItemType = ItemType.RedeemPointsGoogleReferrer }, "ItemSelected");
+                        MessagingCenter.Send(new Item { ItemType = ItemType.GoToInstallReferrerLocation }, "ItemSelected");
                     }
                 }
                 else

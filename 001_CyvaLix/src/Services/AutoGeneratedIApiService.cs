@@ -39,7 +39,7 @@ namespace CyvaLix.Services
             // every call below is only a dictionary lookup plus an invoke. ToDictionary throws on
             // a duplicate key, so two interface methods sharing a name (an overload) would fail
             // here at construction rather than on the first call.
-            methodImpls = requestBuilder.InterfaceHttpMethods.ToDictionary(k => k, v => (global::System.Func<global::System.Net.Http.HttpClient, object[], object>)requestBuilder.BuildRestResultFuncForMethod(v));
+            methodImpls = typeof(global::CyvaLix.Services.IApiService).GetMethods().Select(m => m.Name).ToDictionary(k => k, v => (global::System.Func<global::System.Net.Http.HttpClient, object[], object>)requestBuilder.BuildRestResultFuncForMethod(v));
             // Client is set after the table is built, so a throw while building leaves no
             // half-made instance. A subclass may replace Client later, and later calls pick up the
             // new one because each wrapper reads the property at call time.
@@ -86,6 +86,8 @@ namespace CyvaLix.Services
         public virtual global::System.Threading.Tasks.Task<global::CyvaLix.DataObjects.ServiceResponse<global::System.Collections.Generic.List<global::CyvaLix.DataObjects.GDPRUser>>> GetGDPRUsersApps(int userId, int appId, int shellAppId, string acceptLanguage) { var arguments = new object[] { userId, appId, shellAppId, acceptLanguage };  return (global::System.Threading.Tasks.Task<global::CyvaLix.DataObjects.ServiceResponse<global::System.Collections.Generic.List<global::CyvaLix.DataObjects.GDPRUser>>>)methodImpls["GetGDPRUsersApps"](Client, arguments);}
 
         public virtual global::System.Threading.Tasks.Task<global::CyvaLix.DataObjects.ServiceResponse<global::System.Collections.Generic.List<global::CyvaLix.DataObjects.GDPRUser>>> GetGDPRUsersPurposes(int userId, int GDPRAppId, int appId, int shellAppId, string acceptLanguage) { var arguments = new object[] { userId, GDPRAppId, appId, shellAppId, acceptLanguage };  return (global::System.Threading.Tasks.Task<global::CyvaLix.DataObjects.ServiceResponse<global::System.Collections.Generic.List<global::CyvaLix.DataObjects.GDPRUser>>>)methodImpls["GetGDPRUsersPurposes"](Client, arguments);}
+
+        public virtual global::System.Threading.Tasks.Task<global::CyvaLix.DataObjects.ServiceResponse<global::System.Collections.Generic.List<global::CyvaLix.DataObjects.ePero>>> GetAllePeroAppsForSign(int userId, int appId, int shellAppId, string acceptLanguage) { var arguments = new object[] { userId, appId, shellAppId, acceptLanguage };  return (global::System.Threading.Tasks.Task<global::CyvaLix.DataObjects.ServiceResponse<global::System.Collections.Generic.List<global::CyvaLix.DataObjects.ePero>>>)methodImpls["GetAllePeroAppsForSign"](Client, arguments);}
 
         /// <summary>
         /// The order here is shellAppId, appId, userId, while the privacy calls above put userId

@@ -68,6 +68,9 @@ namespace CyvaLix.Services
         [Get("/GDPR/purposes")]
         Task<ServiceResponse<List<GDPRUser>>> GetGDPRUsersPurposes(int userId, int GDPRAppId, int appId, int shellAppId, [Header("Accept-Language")]string acceptLanguage);
 
+        [Get("/GDPR/getallepero")]
+        Task<ServiceResponse<List<ePero>>> GetAllePeroAppsForSign(int userId, int appId, int shellAppId, [Header("Accept-Language")]string acceptLanguage);
+
         /// <summary>
         /// The parameter order differs from the GDPR calls above (shellAppId first). Refit binds
         /// query values by name, so positional mistakes at call sites compile silently but send the

@@ -157,10 +157,13 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						// App items and app QR codes are handled the same way: the app is fetched,
-						// then it becomes the homepage.
+						// App links, app QR codes, the side menu's logos and connection rows are
+						// handled the same way: the app with the item's Id is fetched, then it
+						// becomes the homepage.
 						case ItemType.AppQrCode:
-						case ItemType.App:
+						case ItemType.ListOfApps:
+						case ItemType.AppConnection:
+						case ItemType.AppLink:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -196,7 +199,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.Target:
+						case ItemType.UrlLinkInApp:
 						{
 							var target = item as Target;
 
@@ -212,7 +215,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.TargetExternal:
+						case ItemType.UrlLinkInBrowser:
 						{
 							var target = item as Target;
 
@@ -225,7 +228,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.UserLogin:
+						case ItemType.Login:
 						{
 							var pageToPush = new LoginPage(item);
 							Device.BeginInvokeOnMainThread(async () =>
@@ -235,7 +238,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPRAppInfoPage:
+						case ItemType.GDPRInfoSelected:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -267,7 +270,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPRComplaintsAddNewPage:
+						case ItemType.GDPRComplaintEditSelected:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -281,7 +284,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPREditPersonalDataPage:
+						case ItemType.GDPRUserDataEditSelected:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -296,7 +299,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPRAppsUserStatisticPage:
+						case ItemType.GDPRStatisticSelected:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -326,7 +329,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPRPersonalDataPage:
+						case ItemType.GDPRPurposeSelected:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -356,7 +359,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPRComplaintsPage:
+						case ItemType.GDPRComplaintSelected:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -401,7 +404,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPRPurposeOfUserAppPage:
+						case ItemType.GDPRAppSelected:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -432,7 +435,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.GDPRAppsOfUserPage:
+						case ItemType.MyGDPRData:
 						{
 							if (!App.DataService.SignedInAsRegisteredUser)
 							{
@@ -472,7 +475,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.ePeroAllDocumentsForSign:
+						case ItemType.ePero:
 						{
 							UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 
@@ -505,7 +508,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.UserLogout:
+						case ItemType.Logout:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -575,7 +578,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.Home:
+						case ItemType.BackToHomepage:
 						{
 							Device.BeginInvokeOnMainThread(async () =>
 							{
@@ -584,14 +587,14 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.Article:
+						case ItemType.ArticlePartial:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
 								UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage);
 							});
 
-							// Article items that are not ArticlePartial get no page. The loading
+							// Items of this kind that are not ArticlePartial objects get no page. The loading
 							// dialog is then only hidden by the final call after the switch.
 							var articlePreview = item as ArticlePartial;
 
@@ -670,7 +673,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.M1CardsForUser:
+						case ItemType.M1CardsPage:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -735,7 +738,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.RunQrCodeAction:
+						case ItemType.GoToInstallReferrerLocation:
 						{
 							Device.BeginInvokeOnMainThread(async () =>
 							{
@@ -783,7 +786,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.M1CardForUser:
+						case ItemType.M1Card:
 						{
 							var m1CardDynamic = item as M1Card;
 							if (m1CardDynamic == null)
@@ -798,7 +801,7 @@ namespace CyvaLix.Services
 						}
 							break;
 							
-						case ItemType.UserRegistration:
+						case ItemType.RegisterNewUser:
 						{
 							var pageToPush = new RegisterPage();
 
@@ -855,7 +858,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.UserProfileEdit:
+						case ItemType.UserProfileEditWithoutDataFetch:
 						{
 							var pageToPush = new UserProfileEditPage(item);
 
@@ -877,7 +880,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.Quiz:
+						case ItemType.Question:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -912,7 +915,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.VodenjeDrunqoId:
+						case ItemType.Search:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -934,7 +937,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.ChatConversations:
+						case ItemType.ConversationsOverview:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -972,13 +975,13 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.ChatConversation:
+						case ItemType.ConversationDetails:
 						{
 							await GetConversationDetailsAndPushPage(item, navigationPage, rootPage);
 							break;
 						}
 
-						case ItemType.ChatNewConversation:
+						case ItemType.ConversationDetailsByRecipient:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -988,7 +991,7 @@ namespace CyvaLix.Services
 							var result = await App.DataService.StartNewConversation(item.Title);
 
 							// A positive payload is the new conversation id. The conversation is
-							// then opened as a ChatConversation item, which fetches its details.
+							// then opened as a ConversationDetails item, which fetches its details.
 							if (result?.Payload != null && result.Payload > 0)
 							{
 								//conversationId je response tj result.Payload
@@ -996,7 +999,7 @@ namespace CyvaLix.Services
 								{
 									Id = (int)result.Payload,
 									Title = item.Title,
-									ItemType = ItemType.ChatConversation
+									ItemType = ItemType.ConversationDetails
 								};
 
 								await GetConversationDetailsAndPushPage(itemWithRealConversationId, navigationPage, rootPage);
@@ -1016,7 +1019,7 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.ChatNewConversationByArticle:
+						case ItemType.ConversationDetailsByArticleId:
 						{
 							Device.BeginInvokeOnMainThread(() =>
 							{
@@ -1034,7 +1037,7 @@ namespace CyvaLix.Services
 								{
 									Id = (int)result.Payload,
 									Title = item.Title,
-									ItemType = ItemType.ChatConversation
+									ItemType = ItemType.ConversationDetails
 								};
 
 								await GetConversationDetailsAndPushPage(itemWithRealConversationId, navigationPage, rootPage);
@@ -1054,10 +1057,8 @@ namespace CyvaLix.Services
 						}
 							break;
 
-						case ItemType.NavPageBack:
+						case ItemType.CreateM1App:
 						{
-							// Despite the type name, this case pushes the page for creating an
-							// app.
 							var pageToPush = new CreateM1AppPage(item);
 
 							Device.BeginInvokeOnMainThread(async () =>
@@ -1196,7 +1197,7 @@ namespace CyvaLix.Services
 										// data, so they are shown without another fetch. Every
 										// other item type is sent back through ItemSelected to
 										// load its own data.
-										case ItemType.AppFull:
+										case ItemType.Application:
 
 											var m1App = itemToPush as M1App;
 

@@ -5,6 +5,7 @@ using Acr.UserDialogs;
 using CyvaLix.DataObjects;
 using Newtonsoft.Json;
 using Xamarin.Forms;
+using CyvaLix.Resources;
 
 namespace CyvaLix.Views
 {
@@ -53,7 +54,7 @@ namespace CyvaLix.Views
 
             Label desiredAmountLabel = new Label()
             {
-                Text = $"{Resources.AppResources.DonationAmount} ({_articleFull.Currency}):",
+                Text = $"{AppResources.DonationAmount} ({_articleFull.Currency}):",
                 TextColor = Color.FromHex("#32ab3a"),
                 FontSize = 16,
                 VerticalOptions = LayoutOptions.FillAndExpand,
@@ -81,7 +82,7 @@ namespace CyvaLix.Views
             _executeButton = new Button()
             {
                 HeightRequest = Device.OnPlatform(40, 60, 60),
-                Text = Resources.AppResources.DonateButtonTitle,
+                Text = AppResources.DonateButtonTitle,
                 BackgroundColor = Color.FromHex("#32ab3a"),
                 TextColor = Color.White,
                 FontSize = 14,
@@ -105,7 +106,7 @@ namespace CyvaLix.Views
         {
             if (string.IsNullOrWhiteSpace(_desiredAmountEntry.Text))
             {
-                await UserDialogs.Instance.AlertAsync(Resources.AppResources.DonationAmountIsRequiredAlert, null, Resources.AppResources.OkMessage);
+                await UserDialogs.Instance.AlertAsync(AppResources.DonationAmountIsRequiredAlert, null, AppResources.OkMessage);
                 return;
             }
 
@@ -115,7 +116,7 @@ namespace CyvaLix.Views
             // accepts signs, so zero and negative amounts pass this check.
             if (!double.TryParse(_desiredAmountEntry.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out desiredAmount))
             {
-                await UserDialogs.Instance.AlertAsync(Resources.AppResources.DonationAmountShouldBeInNumericFormat, null, Resources.AppResources.OkMessage);
+                await UserDialogs.Instance.AlertAsync(AppResources.DonationAmountShouldBeInNumericFormat, null, AppResources.OkMessage);
                 return;
             }
 

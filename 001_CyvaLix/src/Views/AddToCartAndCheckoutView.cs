@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
+using CyvaLix.Resources;
 
 namespace CyvaLix.Views
 {
@@ -52,7 +53,7 @@ namespace CyvaLix.Views
             FormattedString formattedText = new FormattedString();
             formattedText.Spans.Add(new Span()
             {
-                Text = $"{Resources.AppResources.Price} ",
+                Text = $"{AppResources.Price} ",
                 ForegroundColor = Color.FromHex("#3c3c3c"),
                 FontSize = 12
             });
@@ -76,7 +77,7 @@ namespace CyvaLix.Views
             {
                 Label stockLabel = new Label()
                 {
-                    Text = $"{Resources.AppResources.Stock} {articleFull.QuantityAvailableForPurchase} kom",
+                    Text = $"{AppResources.Stock} {articleFull.QuantityAvailableForPurchase} kom",
                     TextColor = Color.FromHex("#3c3c3c"),
                     FontSize = 12
                 };
@@ -91,7 +92,7 @@ namespace CyvaLix.Views
 
             Label quantityLabel = new Label()
             {
-                Text = Resources.AppResources.Quantity,
+                Text = AppResources.Quantity,
                 TextColor = Color.FromHex("#3c3c3c"),
                 FontSize = 12,
                 HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -121,7 +122,7 @@ namespace CyvaLix.Views
             _executeButton = new Button()
             {
                 HeightRequest = Device.OnPlatform(40, 60, 60),
-                Text = Resources.AppResources.BuyButtonTitle,
+                Text = AppResources.BuyButtonTitle,
                 BackgroundColor = Color.FromHex("#32ab3a"),
                 TextColor = Color.White,
                 FontSize = 14,
@@ -143,7 +144,7 @@ namespace CyvaLix.Views
             // alerts and sends nothing.
             if (string.IsNullOrWhiteSpace(_desiredQuantityEntry.Text))
             {
-                await UserDialogs.Instance.AlertAsync(Resources.AppResources.QuantityIsRequired, null, Resources.AppResources.OkMessage);
+                await UserDialogs.Instance.AlertAsync(AppResources.QuantityIsRequired, null, AppResources.OkMessage);
                 return;
             }
 
@@ -153,7 +154,7 @@ namespace CyvaLix.Views
             // above-stock quantities are not rejected here.
             if (!double.TryParse(_desiredQuantityEntry.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out desiredQuantity))
             {
-                await UserDialogs.Instance.AlertAsync(Resources.AppResources.QuantityShouldBeInNumericFormat, null, Resources.AppResources.OkMessage);
+                await UserDialogs.Instance.AlertAsync(AppResources.QuantityShouldBeInNumericFormat, null, AppResources.OkMessage);
                 return;
             }
 
@@ -165,7 +166,7 @@ namespace CyvaLix.Views
                 int toInt = (int)desiredQuantity;
                 if (!desiredQuantity.Equals((double)toInt))
                 {
-                    await UserDialogs.Instance.AlertAsync(Resources.AppResources.QuantityShouldBeInteger, null, Resources.AppResources.OkMessage);
+                    await UserDialogs.Instance.AlertAsync(AppResources.QuantityShouldBeInteger, null, AppResources.OkMessage);
                     return;
                 }
             }

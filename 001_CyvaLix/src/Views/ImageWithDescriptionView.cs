@@ -1,8 +1,5 @@
 using Xamarin.Forms;
 using CyvaLix.DataObjects;
-using CyvaLix.Mappers;
-using CyvaLix.Views.NewMenu;
-using CyvaLix.PageModels;
 using FFImageLoading.Forms;
 using FFImageLoading.Transformations;
 

@@ -1,6 +1,5 @@
 using System;
 using Xamarin.Forms;
-using CyvaLix.Views.NewMenu;
 using CyvaLix.DataObjects;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +23,7 @@ namespace CyvaLix.Views
 		public DataObjects.Menu Menu { get; set; }
 		public List<DashboardItemTemplate> DashboardItemTemplates { get; set; } = new List<DashboardItemTemplate>();
 		ScrollView _scrollView;
+		public ItemsGridView() : this(null, null) { }
 		public ItemsGridView(Item menu, List<Item> items)
 		{
 			Menu = menu as DataObjects.Menu;

@@ -109,5 +109,13 @@ namespace CyvaLix.Views
 			InputTransparent = _inputTransparent;
 			Content = grid;
 		}
+
+		/// <summary>
+		/// For callers that say the view is not an editor; it never is, so only input
+		/// transparency is passed on.
+		/// </summary>
+		public LabelWithTitleLabelAndBottomLine(bool isEditor, bool inputTransparent = false) : this(inputTransparent)
+		{
+		}
 	}
 }

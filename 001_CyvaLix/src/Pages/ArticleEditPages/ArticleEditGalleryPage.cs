@@ -9,7 +9,7 @@ using CyvaLix.Resources;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Xamarin.Forms;
-using Xamarin.Insights;
+using Xamarin;
 
 namespace CyvaLix.Pages.ArticleEditPages
 {

@@ -47,11 +47,11 @@ namespace CyvaLix.Pages.ArticleEditPages
         {
             UserDialogs.Instance.ShowLoading(AppResources.SavingMessage, MaskType.Black);
 
-            // Target children are removed and re-added from the gallery list, so the gallery tab
-            // decides the final set; non-Target children are kept.
-            _article.Children.RemoveAll(x => x.ItemType.Equals(ItemType.Target));
+            // Image children are removed and re-added from the gallery list, so the gallery tab
+            // decides the final set; non-Image children are kept.
+            _article.Children.RemoveAll(x => x.ItemType.Equals(ItemType.Image));
 
-            _article.Children.AddRange(_galleryPage.MediaItems.Where(x => x.ItemType.Equals(ItemType.Target)));
+            _article.Children.AddRange(_galleryPage.MediaItems.Where(x => x.ItemType.Equals(ItemType.Image)));
 
             bool updateResult = false;
             

@@ -251,7 +251,7 @@ namespace CyvaLix.Pages.ArticlePages
 					// Keyed by the button text so the chosen label maps back to an action; equal
 					// resource strings would make Add throw.
 					Dictionary<string, ActionSheetActions> actions = new Dictionary<string, ActionSheetActions>();
-					if (item.ItemType.Equals(ItemType.Article) || item.ItemType.Equals(ItemType.Job))
+					if (item.ItemType.Equals(ItemType.ArticlePartial) || item.ItemType.Equals(ItemType.Job))
 					{
 						actions.Add(AppResources.ActionSheetOpenArticle, ActionSheetActions.OpenArticle);
 					}

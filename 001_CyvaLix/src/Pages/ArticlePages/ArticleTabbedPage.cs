@@ -59,7 +59,7 @@ namespace CyvaLix.Pages.ArticlePages
         {
             var item = new Item
             {
-                ItemType = ItemType.Conversation,
+                ItemType = ItemType.ConversationDetailsByArticleId,
                 Id = _article.Id,
                 Title = _article.Title
             };
@@ -106,7 +106,7 @@ namespace CyvaLix.Pages.ArticlePages
             {   
                 // The article itself joins the map items when it has a location; the tab also
                 // appears when the article has only map elements.
-                var mapItems = article.Children.Where(x => x.ItemType.Equals(ItemType.Article) && x.HasLocation).ToList();
+                var mapItems = article.Children.Where(x => x.ItemType.Equals(ItemType.ArticlePartial) && x.HasLocation).ToList();
                 if (article.HasLocation)
                 {
                     mapItems.Add(article);
@@ -126,7 +126,7 @@ namespace CyvaLix.Pages.ArticlePages
             {
                 // This cast runs only after the type check because the && short-circuits; it
                 // assumes children of type Article are ArticlePartial.
-                var calendarItems = article.Children.Where(x => x.ItemType.Equals(ItemType.Article) && ((ArticlePartial)x).HasCalendar).Cast<ArticlePartial>().ToList();
+                var calendarItems = article.Children.Where(x => x.ItemType.Equals(ItemType.ArticlePartial) && ((ArticlePartial)x).HasCalendar).Cast<ArticlePartial>().ToList();
                 if (article.HasCalendar)
                 {
                     calendarItems.Add(article);
@@ -182,7 +182,7 @@ namespace CyvaLix.Pages.ArticlePages
         {
             var item = new Item
             {
-                ItemType = ItemType.App,
+                ItemType = ItemType.AppLink,
                 Id = _article.AppId,
             };
             MessagingCenter.Send(item, "ItemSelected");

@@ -7,6 +7,7 @@ using Acr.UserDialogs;
 using Xamarin;
 using CyvaLix.Views;
 using FFImageLoading.Forms;
+using CyvaLix.Resources;
 
 namespace CyvaLix.Pages.ArticlePages
 {
@@ -95,11 +96,11 @@ namespace CyvaLix.Pages.ArticlePages
             {
                 if (!App.DataService.SignedInAsRegisteredUser)
                 {
-                    await UserDialogs.Instance.AlertAsync(Resources.AppResources.YouNeedToBeLoggedInToFavorAnArticleMessage, null, Resources.AppResources.OkMessage);
+                    await UserDialogs.Instance.AlertAsync(AppResources.YouNeedToBeLoggedInToFavorAnArticleMessage, null, AppResources.OkMessage);
                 }
                 else
                 {
-                    UserDialogs.Instance.ShowLoading(Resources.AppResources.SendingMessage, MaskType.Black);
+                    UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, MaskType.Black);
 
                     // This sends the toggled state. The local flag is flipped only after the
                     // service reports success.
@@ -119,7 +120,7 @@ namespace CyvaLix.Pages.ArticlePages
                     }
                     else
                     {
-                        UserDialogs.Instance.ShowImage(App.ErrorImage, Resources.AppResources.ErrorSendingMessage, 2000);
+                        UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.ErrorSendingMessage, 2000);
                     }
                 }
             }
@@ -149,12 +150,12 @@ namespace CyvaLix.Pages.ArticlePages
          
             if (!App.DataService.SignedInAsRegisteredUser)
             {
-                await UserDialogs.Instance.AlertAsync(Resources.AppResources.YouNeedToBeLoggedInToRateAnArticleMessage, null, Resources.AppResources.OkMessage);
+                await UserDialogs.Instance.AlertAsync(AppResources.YouNeedToBeLoggedInToRateAnArticleMessage, null, AppResources.OkMessage);
                 rating.Value = _item.Rating;
             }
             else
             {
-                UserDialogs.Instance.ShowLoading(Resources.AppResources.SendingMessage, MaskType.Black);
+                UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, MaskType.Black);
 
                 var didRate = await App.DataService.RateArticle(_item.Id, e.Value);
 
@@ -167,7 +168,7 @@ namespace CyvaLix.Pages.ArticlePages
                 else
                 {
                     rating.Value = _item.Rating;
-                    UserDialogs.Instance.ShowImage(App.ErrorImage, Resources.AppResources.ErrorSendingMessage, 2000);
+                    UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.ErrorSendingMessage, 2000);
                 }
             }
         }

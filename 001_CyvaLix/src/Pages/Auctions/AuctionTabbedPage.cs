@@ -1,14 +1,10 @@
 using CyvaLix.DataObjects;
 using CyvaLix.Models;
 using CyvaLix.Pages.ArticlePages;
-using CyvaLix.Pages.Behaviors;
-using CyvaLix.Pages.PartialPages;
 using CyvaLix.Resources;
 using CyvaLix.Pages.ItemsPages;
-using CyvaLix.Renderers.Map;
 using CyvaLix.Services;
 using CyvaLix.Views;
-using CyvaLix.Views.BindableViews;
 using Xamarin.Forms;
 using Xamarin.Forms.GoogleMaps;
 

@@ -50,7 +50,7 @@ namespace CyvaLix.Pages.ChatPages
 			}
 
 			//send through messagecenter to MainPage.
-			MessagingCenter.Send(new Item {Title =promptResult.Value, ItemType = ItemType.StartNewConversation}, "ItemSelected");
+			MessagingCenter.Send(new Item {Title =promptResult.Value, ItemType = ItemType.ConversationDetailsByRecipient}, "ItemSelected");
 		}
 
 		/// <summary>
@@ -66,7 +66,7 @@ namespace CyvaLix.Pages.ChatPages
 			}
 
 			//relayed through MainPage for checking premium.
-			MessagingCenter.Send(new Item {Title =conversation.Title , Id = (int)conversation.Id, ItemType = ItemType.LoadSingleConversation}, "ItemSelected");
+			MessagingCenter.Send(new Item {Title =conversation.Title , Id = (int)conversation.Id, ItemType = ItemType.ConversationDetails}, "ItemSelected");
 
 			//Clear selection
 			((ListView)sender).SelectedItem = null;

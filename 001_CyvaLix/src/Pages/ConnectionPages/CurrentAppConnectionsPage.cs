@@ -103,7 +103,7 @@ namespace CyvaLix.Pages.ConnectionPages
                 {
                     // Clearing the selection lets the same row be tapped again. That reset fires
                     // this handler again with a null item, which is ignored.
-                    MessagingCenter.Send(new Item { ItemType = ItemType.Connection, Id = appConnection.Id }, "ItemSelected");
+                    MessagingCenter.Send(new Item { ItemType = ItemType.AppConnection, Id = appConnection.Id }, "ItemSelected");
                     ((ListView)sender).SelectedItem = null;
                 }
             }

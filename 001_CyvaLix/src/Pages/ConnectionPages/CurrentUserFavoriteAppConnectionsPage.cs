@@ -102,7 +102,7 @@ namespace CyvaLix.Pages.ConnectionPages
                 {
                     // The selection is cleared after sending, so the same row can be selected
                     // again. The resulting null selection is ignored.
-                    MessagingCenter.Send(new Item { ItemType = ItemType.Connection, Id = appConnection.Id }, "ItemSelected");
+                    MessagingCenter.Send(new Item { ItemType = ItemType.AppConnection, Id = appConnection.Id }, "ItemSelected");
                     ((ListView)sender).SelectedItem = null;
                 }
             }

@@ -157,9 +157,9 @@ namespace CyvaLix.Pages.ConnectionPages
 					return;
 				}
 
-				// MainPage listens for "ItemSelected" and opens the conversation; only the
+				// MainPage listens for "ItemSelected" and opens the connected app; only the
 				// connection Id is passed on.
-				MessagingCenter.Send(new Item {ItemType = ItemType.Conversation, Id=connection.Id}, "ItemSelected");
+				MessagingCenter.Send(new Item {ItemType = ItemType.AppConnection, Id=connection.Id}, "ItemSelected");
 
 				//Clear selection
 				((ListView)sender).SelectedItem = null;

@@ -244,7 +244,7 @@ namespace CyvaLix.Pages.GDPRPages
 			try
 			{
                 // This message carries no gdprUserItem, only the ItemType.
-                MessagingCenter.Send(new Item { ItemType = ItemType.GDPRSettingsSubAppStatistic}, "ItemSelected");
+                MessagingCenter.Send(new Item { ItemType = ItemType.GDPRStatisticSelected}, "ItemSelected");
 			}
 			catch (Exception ex)
 			{
@@ -267,7 +267,7 @@ namespace CyvaLix.Pages.GDPRPages
                 if (item != null)
                 {
                     // Clearing the selection after sending lets the same row be tapped again.
-                    MessagingCenter.Send(new Item { ItemType = ItemType.GDPRSettingsSubApp, gdprUserItem = item }, "ItemSelected");
+                    MessagingCenter.Send(new Item { ItemType = ItemType.GDPRAppSelected, gdprUserItem = item }, "ItemSelected");
                     ((ListView)sender).SelectedItem = null;
                 }
             }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using CyvaLix.Cells;
 using CyvaLix.DataObjects;
-using CyvaLix.Common;
 using CyvaLix.Views;
 using Acr.UserDialogs;
 using FFImageLoading.Forms;
@@ -305,11 +304,12 @@ namespace CyvaLix.Pages.GDPRPages
                     await UserDialogs.Instance.AlertAsync(AppResources.GDPRSavedSuccessfully, null, AppResources.OkMessage);
 
                     // The saved text is written back into the shared GDPRUser so the page that
-                    // receives the "back" message shows the new complaint without reloading it.
+                    // the GDPRComplaintSelected message opens shows the new complaint without
+                    // reloading it.
                     var ea=(sender as BoxView).BindingContext as GDPRUser;
                     ea.COMPLAINT = newComplaintData;
 
-                    MessagingCenter.Send(new Item { ItemType = ItemType.GDPRCommentAddEditDataPageBack, 
+                    MessagingCenter.Send(new Item { ItemType = ItemType.GDPRComplaintSelected, 
                         gdprUserItem = ea }, "ItemSelected");
                 }
                 else

@@ -210,7 +210,7 @@ namespace CyvaLix.Pages.GDPRPages
                 gu.ID_COMPLAINTS_PER_CONSENT = -1;
                 gu.COMPLAINT = null;
 
-                MessagingCenter.Send(new Item { ItemType = ItemType.GDPRCommentAddEditDataPageGoTo, gdprUserItem = gu }, "ItemSelected");
+                MessagingCenter.Send(new Item { ItemType = ItemType.GDPRComplaintEditSelected, gdprUserItem = gu }, "ItemSelected");
             }
             catch (Exception exc)
             {

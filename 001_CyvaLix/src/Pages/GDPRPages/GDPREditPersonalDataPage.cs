@@ -385,9 +385,9 @@ namespace CyvaLix.Pages.GDPRPages
                      gDPRUser.VALUE_new = editNoviPodatak.Text;
                      gDPRUser.ID_USER_DATA_PER_PURPOSE = _ID_USER_DATA_PER_PURPOSE;
 
-                     // Subscribers of "ItemSelected" tell this result apart from other selections
-                     // by ItemType.GDPRSettingsSubSaveEdit.
-                     MessagingCenter.Send(new Item { ItemType = ItemType.GDPRSettingsSubSaveEdit, gdprUserItem = gDPRUser }, "ItemSelected");
+                     // The saved item goes out on "ItemSelected" as ItemType.GDPRPurposeSelected,
+                     // which reopens the personal data page of its purpose.
+                     MessagingCenter.Send(new Item { ItemType = ItemType.GDPRPurposeSelected, gdprUserItem = gDPRUser }, "ItemSelected");
                      
 
                      

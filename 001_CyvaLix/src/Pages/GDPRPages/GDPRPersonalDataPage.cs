@@ -653,7 +653,7 @@ namespace CyvaLix.Pages.GDPRPages
                 // A new Item is sent rather than the bound one, so the ItemType set here decides
                 // which screen the "ItemSelected" listener opens. The bound item's own type is
                 // left unchanged.
-                var sendItem = new Item { ItemType = ItemType.gdprStatisticFooter, gdprUserItem = item.gdprUserItem };
+                var sendItem = new Item { ItemType = ItemType.GDPRInfoSelected, gdprUserItem = item.gdprUserItem };
                 MessagingCenter.Send(sendItem, "ItemSelected");
             }
             catch (Exception ex)
@@ -708,10 +708,10 @@ namespace CyvaLix.Pages.GDPRPages
                 // it, but only after CONSENT has already been flipped locally.
                 await App.DataService.SetGDPRConsentData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent);
 
-                // Sending gdprDataFooter with the changed object lets whatever listens on
+                // Sending GDPRPurposeSelected with the changed object lets whatever listens on
                 // "ItemSelected" rebuild the screen. The icons on this page are chosen only in the
                 // constructor, so they never change on their own.
-                var sendItem = new Item { ItemType = ItemType.gdprDataFooter, gdprUserItem = _GDPRUserItem };
+                var sendItem = new Item { ItemType = ItemType.GDPRPurposeSelected, gdprUserItem = _GDPRUserItem };
                 MessagingCenter.Send(sendItem, "ItemSelected");
 
             }
@@ -749,7 +749,7 @@ namespace CyvaLix.Pages.GDPRPages
                 _GDPRUserItem.REQUEST_FOR_ERASE = !_newConsent;
                 await App.DataService.SetGDPREraseData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent);
 
-                var sendItem = new Item { ItemType = ItemType.gdprDataFooter, gdprUserItem = _GDPRUserItem };
+                var sendItem = new Item { ItemType = ItemType.GDPRPurposeSelected, gdprUserItem = _GDPRUserItem };
                 MessagingCenter.Send(sendItem, "ItemSelected");
 
             }
@@ -786,7 +786,7 @@ namespace CyvaLix.Pages.GDPRPages
                 _GDPRUserItem.LIMIT_PROCESING = !_limitationConsent;
                 await App.DataService.SetGDPRLimitationData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_limitationConsent);
 
-                var sendItem = new Item { ItemType = ItemType.gdprDataFooter, gdprUserItem = _GDPRUserItem };
+                var sendItem = new Item { ItemType = ItemType.GDPRPurposeSelected, gdprUserItem = _GDPRUserItem };
                 MessagingCenter.Send(sendItem, "ItemSelected");
 
             }
@@ -808,9 +808,9 @@ namespace CyvaLix.Pages.GDPRPages
                 var recognizer = (TapGestureRecognizer)box;
                 var gdprItem = recognizer.BindingContext as Item;
                 GDPRUser _gdpr = gdprItem.gdprUserItem;
-                // The gdprComplainHeder type routes the listener to the complaints view for this
+                // The GDPRComplaintSelected type routes the listener to the complaints view for this
                 // purpose. Nothing changes on the server here.
-                var sendItem = new Item { ItemType = ItemType.gdprComplainHeder, gdprUserItem = _gdpr };
+                var sendItem = new Item { ItemType = ItemType.GDPRComplaintSelected, gdprUserItem = _gdpr };
                 MessagingCenter.Send(sendItem, "ItemSelected");
             }
             catch (Exception ex)

@@ -192,9 +192,9 @@ namespace CyvaLix.Pages.GDPRPages
                 // This relies on the sender being the BoxView whose first recognizer holds the
                 // Item. Any other layout ends in a cast failure or null, which the catch reports.
                 var _item = ((TapGestureRecognizer)((BoxView)sender).GestureRecognizers[0]).BindingContext as Item;
-                // The message carries only the user item, retyped as GDPRUserIS, so the receiver
+                // The message carries only the user item, retyped as GDPRInfoSelected, so the receiver
                 // opens the info view for the same app.
-                MessagingCenter.Send(new Item { ItemType = ItemType.GDPRUserIS, gdprUserItem = _item.gdprUserItem }, "ItemSelected");
+                MessagingCenter.Send(new Item { ItemType = ItemType.GDPRInfoSelected, gdprUserItem = _item.gdprUserItem }, "ItemSelected");
             }
             catch (Exception ex)
             {
@@ -213,7 +213,7 @@ namespace CyvaLix.Pages.GDPRPages
                     // not push anything itself.
                     MessagingCenter.Send(new Item
                     {
-                        ItemType = ItemType.GDPRUserPurpose,
+                        ItemType = ItemType.GDPRPurposeSelected,
                         gdprUserItem = _item
                     }, "ItemSelected");
 

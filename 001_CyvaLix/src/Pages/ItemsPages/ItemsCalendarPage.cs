@@ -75,7 +75,7 @@ namespace CyvaLix.Pages.ItemsPages
             {
                 DataSource = collection,
                 FirstDayofWeek = 1,
-                SelectionMode = SelectionMode.SingleSelection,
+                SelectionMode = Syncfusion.SfCalendar.XForms.SelectionMode.SingleSelection,
                 ViewMode = ViewMode.MonthView,
                 ShowNavigationButtons = true,
                 ShowInlineEvents = false,
@@ -90,7 +90,7 @@ namespace CyvaLix.Pages.ItemsPages
             Content = _grid;
         }
 
-        void Calendar_SelectionChanged(object sender, SelectionChangedEventArgs args)
+        void Calendar_SelectionChanged(object sender, Syncfusion.SfCalendar.XForms.SelectionChangedEventArgs args)
         {
             var dateSelected = args.DateAdded.FirstOrDefault();
             // Matches events by the date they start on, which is why multi-day articles are split

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin;
 using Xamarin.Forms;
+using Menu = CyvaLix.DataObjects.Menu;
 
 namespace CyvaLix.Pages.ItemsPages
 {
@@ -38,7 +39,7 @@ namespace CyvaLix.Pages.ItemsPages
                 _itemsListView.ListView.Refreshing += ListView_Refreshing;
                 this.Content = _itemsListView;
             }
-            else if (_menu.MenuDisplayType.Equals(MenuDisplayType.Dashboard))
+            else if (_menu.MenuDisplayType.Equals(MenuDisplayType.Grid))
             {
                 // The grid is created empty. Its Menu is assigned before the items are handed
                 // over.

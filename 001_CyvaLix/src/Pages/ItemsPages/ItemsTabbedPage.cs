@@ -7,6 +7,7 @@ using CyvaLix.DataObjects;
 using CyvaLix.Pages.ArticleEditPages;
 using CyvaLix.Resources;
 using Xamarin.Forms;
+using Menu = CyvaLix.DataObjects.Menu;
 
 namespace CyvaLix.Pages.ItemsPages
 {
@@ -50,7 +51,7 @@ namespace CyvaLix.Pages.ItemsPages
         {
             UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage, MaskType.Black);
 
-            List<Item> items = await App.DataService.FetchListOfItems(_menu.Id, ItemsListType.Menu);
+            List<Item> items = await App.DataService.FetchListOfItems(_menu.Id, ItemsListType.MenuItems);
 
             // A null result counts as a failure. The flag then stays set, so the reload is retried
             // on the next appearance.
@@ -114,7 +115,7 @@ namespace CyvaLix.Pages.ItemsPages
 
             try
             {
-                foreach (Item i in items.Where(x => x.ItemType.Equals(ItemType.Article)))
+                foreach (Item i in items.Where(x => x.ItemType.Equals(ItemType.ArticlePartial)))
                 {
                     var a = i as ArticlePartial;
 

@@ -127,7 +127,7 @@ namespace CyvaLix.Pages.M1CardPages
                     UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage, MaskType.Black);
                 }
 
-                var data = await App.DataService.FetchListOfItems(_m1Card.Id, ItemsListType.M1Card);
+                var data = await App.DataService.FetchListOfItems(_m1Card.Id, ItemsListType.M1CardItems);
 
                 if (displayLoading)
                 {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using CyvaLix.Resources;
 
 namespace CyvaLix.Pages.M1CardPages
 {
@@ -12,7 +13,7 @@ namespace CyvaLix.Pages.M1CardPages
 		{
             try
             {
-                Title = Resources.AppResources.M1CardDetailPageTitle;
+                Title = AppResources.M1CardDetailPageTitle;
                 BindingContext = new M1CardViewModel(m1Card);
 
                 Icon = (FileImageSource)Device.OnPlatform("ic_people.png", "", "");

@@ -86,9 +86,9 @@ namespace CyvaLix.Pages.M1CardPages
 
         void LinkM1CardTapped()
         {
-            // An Item of type UnlinkedM1Card with no other data asks the "ItemSelected" subscriber
+            // An Item of type QrCodeReader with no other data asks the "ItemSelected" subscriber
             // to open the link-card flow.
-            MessagingCenter.Send(new Item { ItemType = ItemType.UnlinkedM1Card }, "ItemSelected");
+            MessagingCenter.Send(new Item { ItemType = ItemType.QrCodeReader }, "ItemSelected");
         }
     }
 }

@@ -5,7 +5,7 @@ using CyvaLix.Cells;
 using CyvaLix.DataObjects;
 using CyvaLix.ViewModels;
 using Xamarin.Forms;
-using Xamarin.Insights;
+using Xamarin;
 
 namespace CyvaLix.Pages.QuizPages
 {

@@ -7,7 +7,7 @@ using CyvaLix.Cells;
 using CyvaLix.DataObjects;
 using CyvaLix.Resources;
 using Xamarin.Forms;
-using Xamarin.Insights;
+using Xamarin;
 
 namespace CyvaLix.Pages.QuizPages
 {

@@ -99,7 +99,7 @@ namespace CyvaLix.Pages.SearchPages
                     // throws on a duplicate.
                     var actions = new Dictionary<string, ActionSheetActions>();
 
-                    if (item.ItemType.Equals(ItemType.Article) ||
+                    if (item.ItemType.Equals(ItemType.ArticlePartial) ||
                         item.ItemType.Equals(ItemType.MerchantArticle))
                     {
                         actions.Add(AppResources.ActionSheetOpenArticle, ActionSheetActions.OpenArticle);

@@ -4,7 +4,7 @@ using CyvaLix.DataObjects;
 using CyvaLix.Pages.SearchPages;
 using CyvaLix.Resources;
 using Xamarin.Forms;
-using Xamarin.Insights;
+using Xamarin;
 
 namespace CyvaLix.Pages.SearchPages
 {
@@ -24,7 +24,7 @@ namespace CyvaLix.Pages.SearchPages
 				var newsfeed = items.Where (x => x.ItemType.Equals (ItemType.NewsFeed)).ToList ();
 				Children.Add (new NewsFeedListPage (newsfeed));
 
-				var apps = items.Where (x => x.ItemType.Equals (ItemType.Apps)).ToList ();
+				var apps = items.Where (x => x.ItemType.Equals (ItemType.AppLink)).ToList ();
 				Children.Add (new AppsListPage (apps));
 			}
 			catch (System.Exception ex)

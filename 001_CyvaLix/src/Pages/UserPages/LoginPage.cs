@@ -210,7 +210,7 @@ namespace CyvaLix.Pages.UserPages
         {
             // The message key "ItemSelected" must match the key the subscriber listens on, or
             // navigation does nothing.
-            MessagingCenter.Send(new Item { ItemType = ItemType.Register }, "ItemSelected");
+            MessagingCenter.Send(new Item { ItemType = ItemType.RegisterNewUser }, "ItemSelected");
         }
 
         /// <summary>
@@ -227,9 +227,9 @@ namespace CyvaLix.Pages.UserPages
             UserDialogs.Instance.HideLoading();
             if (success)
             {
-                // CurrentApp is read only after authentication succeeds, and its Id tells the menu
-                // which app to show.
-                MessagingCenter.Send(new Item {ItemType = ItemType.Menu, Id = App.DataService.CurrentApp.Id},
+                // CurrentApp is read only after authentication succeeds. The current app is
+                // reloaded by its Id, as after a logout, so it is rebuilt for the signed-in user.
+                MessagingCenter.Send(new Item {ItemType = ItemType.AppQrCode, Id = App.DataService.CurrentApp.Id},
                     "ItemSelected");
             }
             else

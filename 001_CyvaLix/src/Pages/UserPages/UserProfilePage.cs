@@ -382,7 +382,7 @@ namespace CyvaLix.Pages.UserPages
 			{
 				// Navigation goes through the "ItemSelected" message with an Item payload. Whoever
 				// subscribes decides which page opens.
-				MessagingCenter.Send<Item>(new Item { ItemType = ItemType.PasswordSettings }, "ItemSelected");
+				MessagingCenter.Send<Item>(new Item { ItemType = ItemType.ChangePassword }, "ItemSelected");
 			}
 			catch (Exception ex)
 			{
@@ -394,7 +394,7 @@ namespace CyvaLix.Pages.UserPages
 		{
 			try
 			{
-				MessagingCenter.Send<Item>(new Item { ItemType = ItemType.UserProfileEditPage }, "ItemSelected");
+				MessagingCenter.Send<Item>(new Item { ItemType = ItemType.UserProfileEditWithoutDataFetch }, "ItemSelected");
 			}
 			catch (Exception ex)
 			{

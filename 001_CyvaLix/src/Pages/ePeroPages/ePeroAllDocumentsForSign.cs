@@ -269,7 +269,7 @@ namespace CyvaLix.Pages.ePeroPages
         {
             try
             {
-                MessagingCenter.Send(new Item { ItemType = ItemType.IsStatisticAdminTapped }, "ItemSelected");
+                MessagingCenter.Send(new Item { ItemType = ItemType.GDPRStatisticSelected }, "ItemSelected");
             }
             catch (Exception ex)
             {
@@ -295,7 +295,7 @@ namespace CyvaLix.Pages.ePeroPages
                 GDPRUser item = e.SelectedItem as GDPRUser;
                 if (item != null)
                 {
-                    MessagingCenter.Send(new Item { ItemType = ItemType.ePeroDocForSignSelected, gdprUserItem = item }, "ItemSelected");
+                    MessagingCenter.Send(new Item { ItemType = ItemType.FINAPotpis, gdprUserItem = item }, "ItemSelected");
 
                     ((ListView)sender).SelectedItem = null;
                 }
