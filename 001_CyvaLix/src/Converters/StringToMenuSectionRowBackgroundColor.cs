@@ -1,29 +1,10 @@
-using System;
-using System.Globalization;
-using Xamarin.Forms;
-
 namespace CyvaLix.Converters
 {
 	/// <summary>
 	/// Turns the hex colour text of a side-menu section row into a Color; a blank or missing text
 	/// gives Color.Default.
 	/// </summary>
-	public class StringToMenuSectionRowBackgroundColor : IValueConverter
+	public class StringToMenuSectionRowBackgroundColor : StringToRowBackgroundColor
 	{
-		public object Convert (object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			var hex = value as string;
-			if (String.IsNullOrWhiteSpace(hex)) {
-				return Color.Default;
-			}
-
-			return Color.FromHex(hex.Trim());
-		}
-
-		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
-		{
-			// Bindings using this converter must be one-way; writing back from the view throws.
-			throw new NotSupportedException();
-		}
 	}
 }
