@@ -59,6 +59,8 @@ namespace AndroidHost
         public static Phone Start(IDictionary<string, string> extras = null)
         {
             PlatformStandIn.Reset();
+            // A fresh process: the app's static install referrer starts unset again.
+            CyvaLix.Models.InstallReferrerValue.referrer_global = "notyet";
             var phone = new Phone();
             var intent = new Intent(AndroidSystem.ApplicationContext, typeof(MainActivity));
             if (extras != null)
@@ -386,6 +388,10 @@ namespace AndroidHost
         {
             public readonly List<Item> Items = new List<Item>();
             public string LastLabel;
+            /// <summary>The row (horizontal stack) of the last label: labels side by side name a field together.</summary>
+            public Element LastLabelRow;
+            /// <summary>Texts of the last input-transparent view: they name an empty tap layer laid over it.</summary>
+            public string Beneath;
             public Action RowTap;
             public bool InRow;
             public int Rows;
@@ -464,6 +470,15 @@ namespace AndroidHost
             var view = element as View;
             var taps = view?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() ?? new List<TapGestureRecognizer>();
             Action tap = taps.Count > 0 ? () => { foreach (var t in taps) t.SendTapped(view); } : walk.RowTap;
+            if (element is ContentView passThrough && passThrough.InputTransparent && taps.Count == 0)
+            {
+                // Taps pass through this view, so what it shows cannot be tapped itself.
+                var under = new Walk { InRow = walk.InRow };
+                WalkChildren(passThrough, under);
+                walk.Items.AddRange(under.Items);
+                walk.Beneath = string.Join(" | ", under.Items.Select(i => i.Inline).Where(i => !string.IsNullOrEmpty(i)));
+                return;
+            }
             switch (element)
             {
                 case Label label:
@@ -471,7 +486,9 @@ namespace AndroidHost
                     if (text.Length == 0 || (taps.Count == 0 && Regex.IsMatch(text, "^(<[0-9a-f]{4}> ?)+$")))
                         return;
                     Add(walk, taps.Count > 0 ? "tap" : "label", taps.Count > 0 ? "(tap) " + text : text, text, text, label, tap);
-                    walk.LastLabel = text;
+                    var labelRow = label.Parent is StackLayout stack && stack.Orientation == StackOrientation.Horizontal ? stack : null;
+                    walk.LastLabel = labelRow != null && labelRow == walk.LastLabelRow ? walk.LastLabel + " " + text : text;
+                    walk.LastLabelRow = labelRow;
                     return;
                 case Entry entry:
                     var entryName = FieldName(entry.Placeholder, walk);
@@ -520,7 +537,8 @@ namespace AndroidHost
                     WalkTable(table, walk);
                     return;
                 case WebView web:
-                    var content = web.Source is HtmlWebViewSource html ? Clean(Regex.Replace(Regex.Replace(html.Html ?? "", "<(style|script)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase), "<[^>]*>", " "))
+                    var content = web.Source is HtmlWebViewSource html ? Clean(Regex.Replace(Regex.Replace(html.Html ?? "", "<(style|script)[^>]*>.*?</\\1>", " ", RegexOptions.Singleline | RegexOptions.IgnoreCase),
+                        "<img[^>]*?\\bsrc=\"([^\"]*)\"[^>]*>|<[^>]*>", m => m.Groups[1].Success ? " [image " + m.Groups[1].Value + "] " : " ", RegexOptions.IgnoreCase))
                         : web.Source is UrlWebViewSource url ? url.Url : "";
                     if (content.Length > 300)
                         content = content.Substring(0, 300) + "...";
@@ -534,6 +552,12 @@ namespace AndroidHost
                         var item = Add(walk, "pin", "pin " + number + ": " + pin.Label + " " + Coordinates(pin.Position), pin.Label, pin.Label, map, () => map.SendPinClicked(pin));
                         item.Row = number;
                     }
+                    foreach (var line in map.Polylines)
+                        Add(walk, "shape", "line: " + string.Join(" - ", line.Positions.Select(Coordinates)), null, null, map, null);
+                    foreach (var area in map.Polygons)
+                        Add(walk, "shape", "area: " + string.Join(" - ", area.Positions.Select(Coordinates)), null, null, map, null);
+                    foreach (var circle in map.Circles)
+                        Add(walk, "shape", "circle: " + Coordinates(circle.Center) + " radius " + circle.Radius.Meters.ToString("0.#", CultureInfo.InvariantCulture) + " m", null, null, map, null);
                     return;
                 case SfRating rating:
                     Add(walk, "rating", "rating = " + rating.Value.ToString(CultureInfo.InvariantCulture) + " of " + rating.ItemCount, "[rating " + rating.Value.ToString(CultureInfo.InvariantCulture) + "]", null, rating, null);
@@ -555,7 +579,14 @@ namespace AndroidHost
                 var text = string.Join(" | ", inner.Items.Select(i => i.Inline).Where(i => !string.IsNullOrEmpty(i)));
                 if (text.Length == 0)
                     text = string.Join(" | ", ImageNames(view).Select(n => "[image " + n + "]"));
-                Add(walk, "tap", "(tap) " + text, text, text, view, tap);
+                // An empty tap layer laid over images in its grid cell is named by those images.
+                if (text.Length == 0 && view.Parent is Grid cellGrid)
+                    text = string.Join(" | ", cellGrid.Children.Where(c => c != view && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view))
+                        .SelectMany(ImageNames).Select(n => "[image " + n + "]"));
+                var inline = text;
+                if (text.Length == 0 && !string.IsNullOrEmpty(walk.Beneath))
+                    (text, inline, walk.Beneath) = (walk.Beneath, null, null);
+                Add(walk, "tap", "(tap) " + text, inline, text, view, tap);
                 return;
             }
             WalkChildren(element, walk);
@@ -568,6 +599,8 @@ namespace AndroidHost
                 Add(walk, "tap", "(tap) " + name, name, source, view, tap);
             else if (walk.InRow && walk.RowTap != null)
                 Add(walk, "image", null, null, source, view, tap);
+            else if (!walk.InRow)
+                Add(walk, "image", name, name, source, view, null);
         }
 
         /// <summary>The sources of the visible images in a view.</summary>
