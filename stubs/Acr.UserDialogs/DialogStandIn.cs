@@ -33,6 +33,16 @@ namespace Acr.UserDialogs
 			get { lock (_lock) return _shown.ToArray(); }
 		}
 
+		/// <summary>A new app process starts with no dialog and no loading overlay up.</summary>
+		public static void Clear()
+		{
+			lock (_lock)
+			{
+				_open.Clear();
+				_loadingText = null;
+			}
+		}
+
 		internal static void SetLoading(string text)
 		{
 			lock (_lock) _loadingText = text;

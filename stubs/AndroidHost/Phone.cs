@@ -59,6 +59,7 @@ namespace AndroidHost
         public static Phone Start(IDictionary<string, string> extras = null)
         {
             PlatformStandIn.Reset();
+            DialogStandIn.Clear();
             // A fresh process: the app's static install referrer starts unset again.
             CyvaLix.Models.InstallReferrerValue.referrer_global = "notyet";
             var phone = new Phone();

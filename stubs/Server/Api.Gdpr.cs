@@ -85,7 +85,7 @@ public partial class Api
             if (string.IsNullOrEmpty(text))
                 return Fail("The complaint is empty.");
             var id = S.NextId();
-            g.Complaints.Add(new GDPRUser { Id = id, ID_COMPLAINTS_PER_CONSENT = id, ID_CONSENTS_PER_PURPOSE = p.ID_CONSENTS_PER_PURPOSE, COMPLAINT = text, TIME_COMPLAINT = Now(), color = "#FFF3E0" });
+            g.Complaints.Add(new GDPRUser { Id = id, ID_COMPLAINTS_PER_CONSENT = id, ID_CONSENTS_PER_PURPOSE = p.ID_CONSENTS_PER_PURPOSE, COMPLAINT = text, TIME_COMPLAINT = Now(), ADDS_URL = ComplaintEditIcon, color = "#FFF3E0" });
             return Ok(true);
         });
 
@@ -136,6 +136,9 @@ public partial class Api
 
     static string Now() => DateTimeOffset.Now.ToString("dd.MM.yyyy. HH:mm");
 
+    /// <summary>The edit icon a complaint row shows (its ADDS_URL).</summary>
+    const string ComplaintEditIcon = "https://cdn.example/ControlPanel/images/icon_edit.png";
+
     IResult SetFlag(HttpRequest r, GdprData g, string key, Action<GDPRUser, bool> set)
     {
         var p = FindPurpose(g, Int(r, "GDPRConsentsId"));
@@ -161,7 +164,8 @@ public partial class Api
         return data == null ? null : g.Purposes.FirstOrDefault(x => x.ID_CONSENTS_PER_PURPOSE == data.ID_CONSENTS_PER_PURPOSE);
     }
 
-    /// <summary>A purpose row with its app's name and logo and its complaint count.</summary>
+    /// <summary>A purpose row with its app's name and logo and its complaint count, the counts
+    /// also in its nested gdprUserItem (where the personal data page reads them).</summary>
     static GDPRUser PurposeRow(GdprData g, GDPRUser p)
     {
         var row = Copy<GDPRUser>(p);
@@ -169,6 +173,7 @@ public partial class Api
         row.APP_NAME = app?.APP_NAME;
         row.LOGO_URL = app?.LOGO_URL;
         row.NUMBER_OF_COMPLAINTS_PER_CONSENT = g.Complaints.Count(c => c.ID_CONSENTS_PER_PURPOSE == p.ID_CONSENTS_PER_PURPOSE);
+        row.gdprUserItem = new GDPRUser { NUMBER_OF_COMPLAINTS_PER_CONSENT = row.NUMBER_OF_COMPLAINTS_PER_CONSENT, NUMBER_OF_ANSWERS_PER_CONSENT = row.NUMBER_OF_ANSWERS_PER_CONSENT };
         return row;
     }
 
@@ -194,6 +199,7 @@ public partial class Api
         row.ID_COMPLAINTS_PER_CONSENT = c.ID_COMPLAINTS_PER_CONSENT;
         row.COMPLAINT = c.COMPLAINT;
         row.TIME_COMPLAINT = c.TIME_COMPLAINT;
+        row.ADDS_URL = c.ADDS_URL;
         row.TITLE = c.TITLE ?? p?.PURPOSE;
         row.color = c.color;
         return row;
