@@ -74,6 +74,13 @@ public partial class Api
             rec.PublishedAt = DateTimeOffset.UtcNow;
             rec.Children ??= new List<Item>();
             rec.ArticlePartial = null;
+            // The editor sends no tab titles; the server gives a new article the usual ones.
+            rec.ArticlePageTitle ??= "Article";
+            rec.GalleryPageTitle ??= "Gallery";
+            rec.MapPageTitle ??= "Map";
+            rec.CalendarPageTitle ??= "Calendar";
+            rec.RelatedItemsPageTitle ??= "Related";
+            rec.QuestionsPageTitle ??= "Quiz";
             S.Articles.Add(rec);
             menu.Children.Add(new ArticlePartial { Id = rec.Id, ItemType = ItemType.ArticlePartial });
             return Ok(true);

@@ -116,8 +116,8 @@ namespace CyvaLix.Pages.ArticleEditPages
             });
 
 
-            // The image source follows ImageUrl, so setting ImageUrl back to the placeholder on
-            // removal refreshes the picture.
+            // The image source starts from ImageUrl; the handlers below set it again when they
+            // change the picture, since ImageUrl raises no change notice.
             _mainImage.SetBinding(CachedImage.SourceProperty, new Binding("ImageUrl", BindingMode.TwoWay));
 
             mainGrid.Children.Add(_mainImage, 0, 7);
@@ -254,9 +254,9 @@ namespace CyvaLix.Pages.ArticleEditPages
 
                     actions.Add(AppResources.ActionSheetUseCurrentLocation, ActionSheetActions.UseCurrentLocation);
 
-                    // By this point e.Value is true and differs from HasLocation, so HasLocation
-                    // is false and this branch never adds the previous-location option.
-                    if (_article.HasLocation)
+                    // The previous location is the address and coordinates still stored on the
+                    // article from before the switch was turned off.
+                    if (!string.IsNullOrWhiteSpace(_article.Address))
                     {
                         actions.Add(AppResources.ActionSheetUsePreviousLocation, ActionSheetActions.UsePreviousLocation);
                     }
@@ -393,6 +393,10 @@ namespace CyvaLix.Pages.ArticleEditPages
                                 // placeholder; nothing is uploaded or deleted.
                                 _article.ImageUrl = "Add_image.png";
                                 _article.IconUrl = "Add_image.png";
+
+                                // ImageUrl raises no change notice, so the picture is set as after
+                                // an upload.
+                                _mainImage.Source = _article.ImageUrl;
                             }
                             break;
 
