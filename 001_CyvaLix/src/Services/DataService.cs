@@ -441,8 +441,9 @@ namespace CyvaLix.Services
 		}
 
 		/// <summary>
-		/// Refills MyM1Cards, SentM1Cards and the received cards by their M1CardType; the
-		/// received ones are shown all until FilterReceivedM1Cards narrows them.
+		/// Refills MyM1Cards (the user's own cards: MyCard and Individual), SentM1Cards and the
+		/// received cards by their M1CardType; the received ones are shown all until
+		/// FilterReceivedM1Cards narrows them.
 		/// </summary>
 		public async Task<bool> GetM1CardsForUser()
 		{
@@ -452,7 +453,7 @@ namespace CyvaLix.Services
 				if (!Ok(response) || response.Payload == null)
 					return false;
 				var cards = response.Payload.OfType<M1Card>().ToList();
-				Refill(MyM1Cards, cards.Where(x => x.M1CardType == M1CardType.MyCard));
+				Refill(MyM1Cards, cards.Where(x => x.M1CardType == M1CardType.MyCard || x.M1CardType == M1CardType.Individual));
 				Refill(SentM1Cards, cards.Where(x => x.M1CardType == M1CardType.SentCard));
 				_receivedM1Cards.Clear();
 				_receivedM1Cards.AddRange(cards.Where(x => x.M1CardType == M1CardType.ReceivedCard));

@@ -71,8 +71,11 @@ namespace CyvaLix.Services
                 "PushMessageWithActionReceived",
 			   (item, action) =>
 			   {
-				   // The handled message is sent before the URL is processed, so senders learn of
-				   // it at once. MakeSenseOfUrlAndDoStuff is not awaited.
+				   // The handled message is sent only once the root page is up (before that the
+				   // sender keeps re-sending the action); then before the URL is processed, so
+				   // senders learn of it at once. MakeSenseOfUrlAndDoStuff is not awaited.
+				   if (!(Application.Current?.MainPage is RootPage))
+					   return;
 				   MessagingCenter.Send(this, "PushMessageActionHandled");
 				   MakeSenseOfUrlAndDoStuff(action, item);
 			   }
