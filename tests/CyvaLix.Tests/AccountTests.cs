@@ -1,43 +1,20 @@
-using Android.App;
 using Newtonsoft.Json.Linq;
-using Xamarin.Forms;
 
 namespace CyvaLix.Tests;
 
 /// <summary>The account: sign in, register, sign out, the profile (view, edit, photo) and the password.</summary>
 public class AccountTests
 {
-    const string Home = "{tabs: [CyvaLix]}]";
-
     static bool SignedIn => CyvaLix.App.DataService.SignedInAsRegisteredUser;
-
-    /// <summary>From anywhere: the side menu's "Sign in", then the e-mail and password.</summary>
-    static string SignIn(Session s, string email, string password, string waitFor = Home)
-    {
-        s.Do("Sign out", "menu");
-        s.Do("LoginPage", "tap Sign in");
-        var home = HomePage();
-        var screen = s.Do(waitFor, "type E-mail = " + email, "type Password = " + password, "tap Sign in");
-        if (waitFor == Home)
-            WaitReloaded(s, home);
-        return screen;
-    }
 
     static void SignOut(Session s)
     {
-        var home = HomePage();
+        var home = Session.HomePage();
         s.Do("Sign out", "menu");
         s.Phone.Do("tap Sign out");
-        WaitReloaded(s, home);
-        Assert.Contains(Home, s.Phone.Screen());
+        s.WaitReloaded(home);
+        Assert.Contains(Session.Home, s.Phone.Screen());
     }
-
-    /// <summary>The first page under the side menu: the app's homepage, built anew on each reload.</summary>
-    static Page HomePage() =>
-        AndroidSystem.Run(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).RootPage);
-
-    static void WaitReloaded(Session s, Page before) =>
-        Assert.True(SpinWait.SpinUntil(() => HomePage() != before && !s.Phone.Screen().Contains("loading:"), 15000));
 
     static string OpenProfile(Session s, string waitFor)
     {
@@ -71,7 +48,7 @@ public class AccountTests
     public void SigningInReloadsTheAppForTheSignedInUser()
     {
         using var s = Session.Start(waitFor: "News & events");
-        var home = SignIn(s, "ana@example.com", "secret1");
+        var home = s.SignIn();
         Assert.DoesNotContain("LoginPage", home);
         Assert.True(SignedIn);
 
@@ -83,7 +60,7 @@ public class AccountTests
     public void AWrongPasswordGetsTheCheckYourUsernameAndPasswordAlert()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s, "ana@example.com", "secret2", "Please check your username and password.");
+        s.SignIn("ana@example.com", "secret2", "Please check your username and password.");
         Assert.False(SignedIn);
         Assert.Contains("LoginPage", s.Do("LoginPage", "answer OK"));
     }
@@ -92,7 +69,7 @@ public class AccountTests
     public void SigningOutReloadsTheAppAsBeforeSignIn()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s, "ana@example.com", "secret1");
+        s.SignIn();
         SignOut(s);
 
         var news = s.Do("Support the animal shelter", "tap News & events");
@@ -114,7 +91,7 @@ public class AccountTests
         Assert.DoesNotContain("could not be loaded", profile);
 
         SignOut(s);
-        SignIn(s, "eva@example.com", "pw-eva");
+        s.SignIn("eva@example.com", "pw-eva");
         Assert.True(SignedIn);
     }
 
@@ -139,7 +116,7 @@ public class AccountTests
     public void TheProfileShowsTheUsersDataAsTheServerHoldsIt()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s, "ben@example.com", "secret2");
+        s.SignIn("ben@example.com", "secret2");
         var profile = OpenProfile(s, "ben@example.com");
         foreach (var shown in new[] { "ben", "Ben", "Novak", "Male", "1985" })
             Assert.Contains(shown, profile);
@@ -151,14 +128,14 @@ public class AccountTests
         using var s = Session.Start(waitFor: "News & events");
         var alert = OpenProfile(s, "Your profile could not be loaded");
         Assert.Contains("[Retry] [Go back]", alert);
-        Assert.DoesNotContain("UserProfilePage", s.Do(Home, "answer Go back"));
+        Assert.DoesNotContain("UserProfilePage", s.Do(Session.Home, "answer Go back"));
     }
 
     [Fact]
     public void EditingTheProfileStoresTheFieldsAndTheNewPhoto()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s, "ana@example.com", "secret1");
+        s.SignIn();
         OpenProfile(s, "Horvat");
         s.Do("UserProfileEditPage", "tap Edit");
         s.Do("Remove photo", "tap image_add_button.png");
@@ -185,7 +162,7 @@ public class AccountTests
     public void EditProfileRefusesACancelledPhotoABlankUsernameAndATakenOne()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s, "ana@example.com", "secret1");
+        s.SignIn();
         OpenProfile(s, "Horvat");
         s.Do("UserProfileEditPage", "tap Edit");
         s.Do("Remove photo", "tap image_add_button.png");
@@ -203,7 +180,7 @@ public class AccountTests
     public void ChangingThePasswordLetsOnlyTheNewOneSignIn()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s, "ana@example.com", "secret1");
+        s.SignIn();
         OpenProfile(s, "Horvat");
         s.Do("ChangePasswordPage", "tap Password settings");
         s.Phone.Do("type Current password = secret1");
@@ -214,9 +191,9 @@ public class AccountTests
         s.Phone.WaitFor("UserProfilePage \"My profile\"]");
 
         SignOut(s);
-        SignIn(s, "ana@example.com", "secret1", "Please check your username and password.");
+        s.SignIn("ana@example.com", "secret1", "Please check your username and password.");
         s.Phone.Do("answer OK");
-        s.Do(Home, "type Password = fresh-pw", "tap Sign in");
+        s.Do(Session.Home, "type Password = fresh-pw", "tap Sign in");
         Assert.True(SignedIn);
     }
 
@@ -224,7 +201,7 @@ public class AccountTests
     public void ChangePasswordShowsAMismatchAndRefusesAWrongCurrentPassword()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s, "ana@example.com", "secret1");
+        s.SignIn();
         OpenProfile(s, "Horvat");
         s.Do("ChangePasswordPage", "tap Password settings");
         s.Do("The passwords do not match", "type Current password = wrong", "type New password = pw1", "type Confirm password = pw2");

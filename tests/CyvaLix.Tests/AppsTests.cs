@@ -1,6 +1,4 @@
-using Android.App;
 using Newtonsoft.Json.Linq;
-using Xamarin.Forms;
 
 namespace CyvaLix.Tests;
 
@@ -8,23 +6,6 @@ namespace CyvaLix.Tests;
 public class AppsTests
 {
     internal const string ShellHome = "Navigation[ItemsTabbedPage \"CyvaLix\" {tabs: [CyvaLix]}]";
-
-    /// <summary>The first page under the side menu: the app's homepage, built anew on each app load.</summary>
-    internal static Page HomePage() =>
-        AndroidSystem.Run(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).RootPage);
-
-    /// <summary>Waits until the homepage is rebuilt and the loading mask is gone.</summary>
-    internal static void WaitReloaded(Session s, Page before) =>
-        Assert.True(SpinWait.SpinUntil(() => HomePage() != before && !s.Phone.Screen().Contains("loading:"), 15000));
-
-    /// <summary>Signs Ana in from the side menu and waits for the reloaded shell homepage.</summary>
-    internal static void SignIn(Session s)
-    {
-        s.Do("LoginPage", "menu", "tap Sign in");
-        var home = HomePage();
-        s.Do(ShellHome, "type E-mail = ana@example.com", "type Password = secret1", "tap Sign in");
-        WaitReloaded(s, home);
-    }
 
     static JArray Connections(Session s, int appId, int userId) =>
         (JArray)JObject.Parse(s.Http.GetStringAsync($"/Connections?shellAppId=1&appId={appId}&userId={userId}").Result)["Payload"];
@@ -52,9 +33,9 @@ public class AppsTests
         Assert.Contains("1. Tours", tours);
         menu = s.Do("(tap) Old Town Tours", "menu");
         Assert.DoesNotContain("Harbour Market", menu);
-        var before = HomePage();
+        var before = Session.HomePage();
         s.Phone.Do("tap Old Town Tours");
-        WaitReloaded(s, before);
+        s.WaitReloaded(before);
 
         // The side menu's logo goes back to the shell app.
         s.Do("SidebarHeader.png", "menu");
@@ -85,7 +66,7 @@ public class AppsTests
     public void ConnectionsSetAndClearFavouritesSearchAndOpenAnApp()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s);
+        s.SignIn();
         s.Do("2. Old Town Tours", "tap Connections");
         s.Do("1. Harbour Market | <f005>", "tap Favourites");
 
@@ -131,7 +112,7 @@ public class AppsTests
     public void CreatingAnAppMakesItOnTheServerAndOpensIt()
     {
         using var s = Session.Start(waitFor: "News & events");
-        SignIn(s);
+        s.SignIn();
         s.Do("entry App owner", "tap Create your own app");
         s.Do("Navigation[DashboardPage \"Bakery\"]", "type App name = Bakery", "type App owner = Ana Horvat", "tap Save");
         s.Do("Bakery (Ana Horvat)", "menu");

@@ -3,18 +3,13 @@ namespace CyvaLix.Tests;
 /// <summary>Articles: the view and its tabs, favourites, ratings, gallery, map, related items, questions, writing and editing.</summary>
 public class ArticleTests
 {
-    const string Home = "{tabs: [CyvaLix]}]";
     const string Festival = "ArticleTabbedPage \"Summer festival on the waterfront\"";
 
     static Session Start(string email = null, string password = null)
     {
         var s = Session.Start(waitFor: "News & events");
         if (email != null)
-        {
-            s.Do("Sign in", "menu");
-            s.Do("Password", "tap Sign in");
-            s.Do(Home, "type E-mail = " + email, "type Password = " + password, "tap Sign in");
-        }
+            s.SignIn(email, password);
         s.Do("Support the animal shelter", "tap News & events");
         return s;
     }

@@ -1,31 +1,15 @@
-using Android.App;
-using Xamarin.Forms;
-
 namespace CyvaLix.Tests;
 
 /// <summary>M1 cards: the lists, the map, a card's detail, sending and linking a card, and the QR reader.</summary>
 public class CardTests
 {
-    const string Home = "{tabs: [CyvaLix]}]";
     const string Marko = "3c9d7e21-4a6b-4f0e-8d2c-7b1a9e5f6c07";
-
-    static Page HomePage() =>
-        AndroidSystem.Run(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).RootPage);
-
-    /// <summary>Signs Ana in from the side menu and waits for the reloaded homepage.</summary>
-    static void SignIn(Session s)
-    {
-        s.Do("LoginPage", "menu", "tap Sign in");
-        var home = HomePage();
-        s.Do(Home, "type E-mail = ana@example.com", "type Password = secret1", "tap Sign in");
-        Assert.True(SpinWait.SpinUntil(() => HomePage() != home && !s.Phone.Screen().Contains("loading:"), 15000));
-    }
 
     /// <summary>Starts the app, signs Ana in and opens her cards from the side menu.</summary>
     static Session Cards()
     {
-        var s = Session.Start(waitFor: Home);
-        SignIn(s);
+        var s = Session.Start(waitFor: Session.Home);
+        s.SignIn();
         s.Do("M1CardsTabbedPage", "menu", "tap My cards");
         return s;
     }
@@ -50,8 +34,8 @@ public class CardTests
     [Fact]
     public void WithoutTheServerTheCardsGetTheErrorAlert()
     {
-        using var s = Session.Start(waitFor: Home);
-        SignIn(s);
+        using var s = Session.Start(waitFor: Session.Home);
+        s.SignIn();
         s.Server.StopAsync().GetAwaiter().GetResult();
         s.Do("\"An error occurred\": Please try again.", "menu", "tap My cards");
     }
@@ -132,7 +116,7 @@ public class CardTests
     [Fact]
     public void LinkingACardWithoutSigningInFails()
     {
-        using var s = Session.Start(waitFor: Home);
+        using var s = Session.Start(waitFor: Session.Home);
         s.Do("ZXingScannerPage", "menu", "tap Scan a code");
         s.Do("shown: Linking failed.", "scan " + Marko);
     }
@@ -140,8 +124,8 @@ public class CardTests
     [Fact]
     public void TheQrReaderRunsCodesLinksCardsAndOpensLinks()
     {
-        using var s = Session.Start(waitFor: Home);
-        SignIn(s);
+        using var s = Session.Start(waitFor: Session.Home);
+        s.SignIn();
         s.Do("ZXingScannerPage", "menu", "tap Scan a code");
         s.Do("ArticleTabbedPage \"Summer festival on the waterfront\"", "scan https://portal.example/m1controlpanel/pages/run-qr-code.aspx?action=51343002");
         s.Do("ZXingScannerPage", "back", "menu", "tap Scan a code");
@@ -153,7 +137,7 @@ public class CardTests
     [Fact]
     public void TheQrReaderTellsWhenACodeIsNotItsOwn()
     {
-        using var s = Session.Start(waitFor: Home);
+        using var s = Session.Start(waitFor: Session.Home);
         s.Do("ZXingScannerPage", "menu", "tap Scan a code");
         s.Do("shown: This code does not belong to this app.", "scan hello world");
         s.Do("ZXingScannerPage", "menu", "tap Scan a code");

@@ -3,8 +3,6 @@ namespace CyvaLix.Tests;
 /// <summary>Buying and donating by card (billing stand-in) and the charity auctions.</summary>
 public class CommerceTests
 {
-    const string Home = "{tabs: [CyvaLix]}]";
-
     static void OpenTShirt(Session s)
     {
         s.Do("Festival T-shirt", "tap News & events");
@@ -17,13 +15,6 @@ public class CommerceTests
         s.Do("Card number", "tap Credit card");
         return s.Do(waitFor, "type Name on card = Ana Horvat", "type Card number = 4242424242424242",
             "pick / = 2030", "type CVV = 123", "tap Pay");
-    }
-
-    static void SignIn(Session s)
-    {
-        s.Do("Sign in", "menu");
-        s.Do("Password", "tap Sign in");
-        s.Do(Home, "type E-mail = ana@example.com", "type Password = secret1", "tap Sign in");
     }
 
     static void OpenShirtAuction(Session s)
@@ -110,7 +101,7 @@ public class CommerceTests
     public void AuctionsShowTheirTabsAndStoreBidsAndDonations()
     {
         using var s = Session.Start(waitFor: "Charity auctions");
-        SignIn(s);
+        s.SignIn();
         var list = s.Do("Weekend in Dubrovnik", "tap Charity auctions");
         Assert.Contains("Signed football shirt | 2 days left", list);
 
@@ -128,7 +119,7 @@ public class CommerceTests
 
         // Opened again from the menu item, the auction comes fresh from the server.
         s.Do("Weekend in Dubrovnik", "back");
-        s.Do(Home, "back");
+        s.Do(Session.Home, "back");
         s.Do("Weekend in Dubrovnik", "tap Charity auctions");
         auction = s.Do("[button BID]", "tap Signed football shirt");
         Assert.Contains("Current Bid\n$70.00", auction);
@@ -144,9 +135,9 @@ public class CommerceTests
         OpenShirtAuction(s);
         s.Do("Please sign in to place a bid.", "tap BID");
         s.Do("Weekend in Dubrovnik", "answer OK", "back");
-        s.Do(Home, "back");
+        s.Do(Session.Home, "back");
 
-        SignIn(s);
+        s.SignIn();
         OpenShirtAuction(s);
         s.Do("The minimum bid is 65.00.", "tap BID");
         s.Do("Please enter an amount.", "answer ");

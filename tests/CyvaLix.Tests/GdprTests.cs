@@ -1,6 +1,4 @@
-using Android.App;
 using Newtonsoft.Json.Linq;
-using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
 namespace CyvaLix.Tests;
@@ -8,21 +6,14 @@ namespace CyvaLix.Tests;
 /// <summary>GDPR data (the side menu's "My GDPR data") and ePero documents ("Documents to sign").</summary>
 public class GdprTests
 {
-    const string Home = "{tabs: [CyvaLix]}]";
     const string EditIcon = "tap [image https://cdn.example/ControlPanel/images/icon_edit.png]";
     const string TryAgain = "\"An error occurred\": Please try again.";
-
-    static Page HomePage() =>
-        AndroidSystem.Run(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).RootPage);
 
     /// <summary>Starts the app and signs Ana in (the home page is rebuilt after the sign-in).</summary>
     static Session SignedIn()
     {
         var s = Session.Start(waitFor: "News & events");
-        s.Do("LoginPage", "menu", "tap Sign in");
-        var home = HomePage();
-        s.Do(Home, "type E-mail or username = ana@example.com", "type Password = secret1", "tap Sign in");
-        Assert.True(SpinWait.SpinUntil(() => HomePage() != home && !s.Phone.Screen().Contains("loading:"), 15000));
+        s.SignIn();
         return s;
     }
 

@@ -6,7 +6,6 @@ namespace CyvaLix.Tests;
 /// runs or to start it; and the install referrer, during or after the start.</summary>
 public class PushTests
 {
-    const string Home = "{tabs: [CyvaLix]}]";
     const string Code = "https://portal.example/m1controlpanel/pages/run-qr-code.aspx?action=";
     const string Festival = "ArticleTabbedPage \"Summer festival on the waterfront\"";
     const string Stalls = "ItemsTabbedPage \"Market stalls\"";
@@ -22,7 +21,7 @@ public class PushTests
     public void TheDeviceRegistersAtStartAndAnOpenedNotificationRunsItsAction()
     {
         var before = PushHandlerService.RegistrationID;
-        using var s = Session.Start(waitFor: Home);
+        using var s = Session.Start(waitFor: Session.Home);
         Assert.True(SpinWait.SpinUntil(() => PushHandlerService.RegistrationID != before, 15000));
 
         s.Do("notification 1: Festival - Starts today", "push Festival|Starts today|" + Code + "51343002");
@@ -37,7 +36,7 @@ public class PushTests
     [Fact]
     public void AnOpenedNotificationStartsTheAppAndRunsItsAction()
     {
-        using var s = Session.Start(waitFor: Home);
+        using var s = Session.Start(waitFor: Session.Home);
         s.Do("notification 1: Market - Fresh fish", "push Market|Fresh fish|" + Code + "51343003");
         s.Phone.Quit();
         s.Do("(the app is not running)");
@@ -47,17 +46,17 @@ public class PushTests
     [Fact]
     public void ANotificationWithoutAnActionDoesNothingAndOneOfAnotherAppGetsItsMessage()
     {
-        using var s = Session.Start(waitFor: Home);
+        using var s = Session.Start(waitFor: Session.Home);
         s.Do("notification 2:", "push Hello|No link|", "push Odd|Another app's code|hello world");
         s.Phone.Do("notification 1");
         var screen = s.Do("shown: This code does not belong to this app.", "notification 1");
-        Assert.Contains(Home, screen);
+        Assert.Contains(Session.Home, screen);
     }
 
     [Fact]
     public void AReferrerAfterTheStartOpensTheRedirectPageAndRunsItsAction()
     {
-        using var s = Session.Start(waitFor: Home);
+        using var s = Session.Start(waitFor: Session.Home);
         s.Do(Redirect + Festival, "referrer 51343002");
     }
 
@@ -72,7 +71,7 @@ public class PushTests
     [Fact]
     public void ABlankReferrerIsIgnoredAndTheNextOneRuns()
     {
-        using var s = Session.Start(waitFor: Home);
+        using var s = Session.Start(waitFor: Session.Home);
         s.Phone.Do("referrer ");
         s.Do(Redirect + Stalls, "referrer 51343003");
     }

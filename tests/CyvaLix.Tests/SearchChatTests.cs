@@ -67,7 +67,7 @@ public class SearchChatTests
     public void ConversationsOpenSendStartByEmailAndChatAboutAnArticle()
     {
         using var s = Session.Start(waitFor: "News & events");
-        AppsTests.SignIn(s);
+        s.SignIn();
         var overview = s.Do("1. Ben Novak | Yes, on Saturday!", "tap Conversations");
         Assert.Contains("2. Festival T-shirt | Yes, in M and L.", overview);
 
@@ -99,7 +99,7 @@ public class SearchChatTests
         s.Do("Sign in to see your conversations.", "tap Conversations");
         s.Phone.Do("answer OK");
 
-        AppsTests.SignIn(s);
+        s.SignIn();
         s.Do("1. Ben Novak", "tap Conversations");
         s.Do("dialog (prompt)", "tap ic_add_white_28.png");
         s.Do("No user has this e-mail address.", "answer nobody@example.com");

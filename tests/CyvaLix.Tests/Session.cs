@@ -1,8 +1,10 @@
 using System.Net;
 using System.Net.Sockets;
+using Android.App;
 using AndroidHost;
 using Microsoft.AspNetCore.Builder;
 using Server;
+using Xamarin.Forms;
 
 namespace CyvaLix.Tests;
 
@@ -12,6 +14,9 @@ namespace CyvaLix.Tests;
 /// </summary>
 public sealed class Session : IDisposable
 {
+    /// <summary>The end of the screen when the shell app's homepage is on top.</summary>
+    public const string Home = "{tabs: [CyvaLix]}]";
+
     public WebApplication Server { get; private set; }
     public string BaseUrl { get; private set; }
     public HttpClient Http { get; private set; }
@@ -49,6 +54,27 @@ public sealed class Session : IDisposable
         foreach (var command in commands)
             Phone.Do(command);
         return Phone.WaitFor(waitFor);
+    }
+
+    /// <summary>The first page under the side menu: the app's homepage, built anew on each app load.</summary>
+    public static Page HomePage() =>
+        AndroidSystem.Run(() => ((NavigationPage)((FlyoutPage)Application.Current.MainPage).Detail).RootPage);
+
+    /// <summary>Waits until the homepage is rebuilt and the loading mask is gone.</summary>
+    public void WaitReloaded(Page before) =>
+        Assert.True(SpinWait.SpinUntil(() => HomePage() != before && !Phone.Screen().Contains("loading:"), 15000));
+
+    /// <summary>From anywhere: the side menu's "Sign in", then the e-mail and password. When the
+    /// screen waited for is the homepage, also waits until the sign-in has rebuilt it.</summary>
+    public string SignIn(string email = "ana@example.com", string password = "secret1", string waitFor = Home)
+    {
+        Do("Sign out", "menu");
+        Do("LoginPage", "tap Sign in");
+        var home = HomePage();
+        var screen = Do(waitFor, "type E-mail = " + email, "type Password = " + password, "tap Sign in");
+        if (waitFor == Home)
+            WaitReloaded(home);
+        return screen;
     }
 
     public void Dispose()
