@@ -35,7 +35,7 @@ public partial class Api
                 return Fail("Sign in to send cards.");
             if (card == null)
                 return Fail("Card not found.");
-            if (string.IsNullOrEmpty(email) || !email.Contains('@'))
+            if (!IsEmail(email))
                 return Fail("Enter a valid e-mail address.");
             S.SentEmails.Add(new SentEmailRecord { FromUserId = u.Id, To = email, CardId = card.Id, Culture = Str(r, "m1CardLanguageCultureName") });
             S.Cards.Add(CardCopy(card, u.Id, M1CardType.SentCard));

@@ -17,7 +17,7 @@ public partial class Api
             var a = dto == null ? null : S.Article(dto.ItemId);
             if (a == null || !Visible(a, userId))
                 return Fail("Article not found.");
-            var t = new TransactionRecord { Id = S.NextId(), UserId = userId, ArticleId = a.Id, Type = dto.CartItemType, Status = "pending" };
+            var t = new TransactionRecord { Id = S.NextId(), UserId = userId, ArticleId = a.Id, Type = dto.CartItemType };
             if (dto.CartItemType == CartItemType.Donation)
             {
                 if (!a.AllowDonations)
@@ -48,27 +48,20 @@ public partial class Api
         Map("POST", "/Cart/ChargeCartContents", (r, body) =>
         {
             var sent = Body<TransactionDetails>(body);
-            var t = S.Transactions.LastOrDefault(x => x.UserId == Int(r, "userId") && x.Status == "pending");
+            var t = S.Transactions.LastOrDefault(x => x.UserId == Int(r, "userId") && !x.Paid);
             if (t == null)
                 return Fail("There is nothing to pay.");
             var result = Details(t);
             result.TokenId = sent?.TokenId;
             var a = S.Article(t.ArticleId);
-            string failure = null;
-            if (sent?.TokenId == null || !S.Tokens.TryGetValue(sent.TokenId, out var token) || token.Used)
-                failure = "The card token is not valid.";
-            else
-            {
-                token.Used = true;
-                failure = !S.BillingPays ? "Your card was declined."
-                    : t.Type == CartItemType.Regular ? NotInStock(a, t.Quantity) : null;
-            }
+            var failure = sent?.TokenId == null || !S.Tokens.Remove(sent.TokenId) ? "The card token is not valid."
+                : !S.BillingPays ? "Your card was declined."
+                : t.Type == CartItemType.Regular ? NotInStock(a, t.Quantity) : null;
             result.TransactionCompletedSuccesfully = failure == null;
             result.FailureMessage = failure;
             if (failure == null)
             {
-                t.Status = "paid";
-                t.TokenId = sent.TokenId;
+                t.Paid = true;
                 if (t.Type == CartItemType.Regular && a.QuantityAvailableForPurchase.HasValue)
                     a.QuantityAvailableForPurchase -= (int)Math.Ceiling(t.Quantity);
             }
@@ -81,9 +74,9 @@ public partial class Api
             var f = r.HasFormContentType ? r.Form : null;
             var number = ((string)f?["card[number]"] ?? "").Replace(" ", "");
             if (number.Length == 0 || !number.All(char.IsDigit))
-                return JsonText(new { error = new { type = "card_error", code = "incorrect_number", param = "number", message = "Your card number is incorrect." } }, new JsonSerializerSettings(), 402);
+                return JsonText(new { error = new { type = "card_error", code = "incorrect_number", param = "number", message = "Your card number is incorrect." } }, Plain, 402);
             var id = "tok_" + Guid.NewGuid().ToString("N").Substring(0, 24);
-            S.Tokens[id] = new TokenRecord { Number = number };
+            S.Tokens.Add(id);
             int.TryParse(f["card[exp_month]"], out var expMonth);
             int.TryParse(f["card[exp_year]"], out var expYear);
             return JsonText(new
@@ -107,7 +100,7 @@ public partial class Api
                 livemode = false,
                 type = "card",
                 used = false,
-            }, new JsonSerializerSettings());
+            }, Plain);
         });
 
         // Test-only: switches the billing stand-in to pay (true) or decline (false).
@@ -124,9 +117,9 @@ public partial class Api
         {
             var userId = Int(r, "userId");
             if (!r.Query.ContainsKey("auctionId"))
-                return JsonText(S.Auctions.Select(a => AuctionView(a, userId)).ToList(), new JsonSerializerSettings());
+                return JsonText(S.Auctions.Select(a => AuctionView(a, userId)).ToList(), Plain);
             var auction = S.Auctions.FirstOrDefault(a => a.Id == GuidOf(r, "auctionId"));
-            return auction == null ? Results.NotFound() : JsonText(AuctionView(auction, userId), new JsonSerializerSettings());
+            return auction == null ? Results.NotFound() : JsonText(AuctionView(auction, userId), Plain);
         });
 
         Map("POST", "/Bids", (r, body) => Offer(body, bid: true));
@@ -140,9 +133,7 @@ public partial class Api
                 return Results.Text("Sign in to keep favourites.", statusCode: 401);
             if (auction == null)
                 return Results.NotFound();
-            auction.FavoriteUserIds.Remove(u.Id);
-            if (Bool(r, "favoriteAuction") == true)
-                auction.FavoriteUserIds.Add(u.Id);
+            SetMember(auction.FavoriteUserIds, u.Id, Bool(r, "favoriteAuction") == true);
             return Results.Ok();
         });
     }
@@ -157,8 +148,6 @@ public partial class Api
         Currency = t.Currency,
         TotalPriceInSmallestCurrencyUnit = t.Total,
         PriceDivider = 100,
-        TokenId = t.TokenId,
-        TransactionCompletedSuccesfully = t.Status == "paid" ? true : null,
     };
 
     /// <summary>

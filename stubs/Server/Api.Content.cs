@@ -49,9 +49,7 @@ public partial class Api
                 return Fail("Sign in to keep favourites.");
             if (a == null)
                 return Fail("Article not found.");
-            u.FavoriteArticleIds.Remove(a.Id);
-            if (Bool(r, "favorArticle") == true)
-                u.FavoriteArticleIds.Add(a.Id);
+            SetMember(u.FavoriteArticleIds, a.Id, Bool(r, "favorArticle") == true);
             return Ok(true);
         });
 
@@ -135,9 +133,7 @@ public partial class Api
                 return Fail("Sign in to answer questions.");
             if (answer == null || selected == null)
                 return Fail("Answer not found.");
-            answer.SelectedBy.Remove(u.Id);
-            if (selected.Value)
-                answer.SelectedBy.Add(u.Id);
+            SetMember(answer.SelectedBy, u.Id, selected.Value);
             return Ok(AnswersOf(questionId, u.Id));
         });
 
@@ -178,9 +174,7 @@ public partial class Api
                 return Fail("Sign in to keep favourites.");
             if (app == null)
                 return Fail("App not found.");
-            u.FavoriteAppIds.Remove(app.Id);
-            if (Bool(r, "setFavorite") == true)
-                u.FavoriteAppIds.Add(app.Id);
+            SetMember(u.FavoriteAppIds, app.Id, Bool(r, "setFavorite") == true);
             return Ok(true);
         });
 

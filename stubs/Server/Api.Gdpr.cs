@@ -14,17 +14,8 @@ public partial class Api
             return Ok(g.Apps.Where(a => appId == Int(r, "shellAppId") || a.ID_APPS == appId).Select(Copy<GDPRUser>).ToList());
         });
 
-        GdprGet("/GDPR", (r, g) =>
-        {
-            var app = g.Apps.FirstOrDefault(a => a.ID_APPS == Int(r, "appId"));
-            return app == null ? Fail("Not found.") : Ok(Copy<GDPRUser>(app));
-        });
-
-        GdprGet("/GDPR/getappinfo", (r, g) =>
-        {
-            var app = g.Apps.FirstOrDefault(a => a.ID_APPS == Int(r, "appId"));
-            return app == null ? Fail("Not found.") : Ok(Copy<GDPRUser>(app));
-        });
+        GdprGet("/GDPR", AppInfo);
+        GdprGet("/GDPR/getappinfo", AppInfo);
 
         GdprGet("/GDPR/purposes", (r, g) =>
             Ok(g.Purposes.Where(p => p.ID_APPS == Int(r, "GDPRAppId")).Select(p => PurposeRow(g, p)).ToList()));
@@ -133,6 +124,13 @@ public partial class Api
     /// <summary>A GDPR GET route; every one needs a signed-in user.</summary>
     void GdprGet(string route, Func<HttpRequest, GdprData, IResult> handler) =>
         Get(route, r => S.User(Int(r, "userId")) == null ? Fail("Sign in to see your GDPR data.") : handler(r, S.GdprOf(Int(r, "userId"))));
+
+    /// <summary>The user's GDPR row of one app (GET /GDPR and /GDPR/getappinfo answer alike).</summary>
+    static IResult AppInfo(HttpRequest r, GdprData g)
+    {
+        var app = g.Apps.FirstOrDefault(a => a.ID_APPS == Int(r, "appId"));
+        return app == null ? Fail("Not found.") : Ok(Copy<GDPRUser>(app));
+    }
 
     static string Now() => DateTimeOffset.Now.ToString("dd.MM.yyyy. HH:mm");
 

@@ -14,14 +14,14 @@ public partial class Api
         Map("POST", "/Auth/RegisterAndAuthenticate", (r, body) =>
         {
             var d = Body<RegisterUserDTO>(body);
-            if (string.IsNullOrWhiteSpace(d?.Email) || !d.Email.Contains('@'))
+            if (!IsEmail(d?.Email))
                 return Fail("Enter a valid e-mail address.");
             if (string.IsNullOrWhiteSpace(d.Password))
                 return Fail("Enter a password.");
             var username = string.IsNullOrWhiteSpace(d.Username) ? d.Email.Trim() : d.Username.Trim();
-            if (S.UserByEmail(d.Email) != null)
+            if (Taken(u => u.Email, d.Email, 0))
                 return Fail("This e-mail address is already registered.");
-            if (S.Users.Any(u => Same(u.Username, username)))
+            if (Taken(u => u.Username, username, 0))
                 return Fail("This username is taken.");
             var user = new UserRecord
             {
@@ -41,13 +41,13 @@ public partial class Api
         Get("/Users/CheckUsernameAvailability", r =>
         {
             var name = Str(r, "username");
-            return Ok(!string.IsNullOrWhiteSpace(name) && !S.Users.Any(u => u.Id != Int(r, "userId") && Same(u.Username, name)));
+            return Ok(!string.IsNullOrWhiteSpace(name) && !Taken(u => u.Username, name, Int(r, "userId")));
         });
 
         Get("/Users/CheckEmailAvailability", r =>
         {
             var email = Str(r, "email");
-            return Ok(!string.IsNullOrWhiteSpace(email) && !S.Users.Any(u => u.Id != Int(r, "userId") && Same(u.Email, email)));
+            return Ok(!string.IsNullOrWhiteSpace(email) && !Taken(u => u.Email, email, Int(r, "userId")));
         });
 
         Get("/Users/GetUserProfile", r =>
@@ -75,11 +75,11 @@ public partial class Api
                 return Fail("Sign in to edit your profile.");
             if (string.IsNullOrWhiteSpace(p.Username))
                 return Fail("Enter a username.");
-            if (S.Users.Any(x => x.Id != u.Id && Same(x.Username, p.Username)))
+            if (Taken(x => x.Username, p.Username, u.Id))
                 return Fail("This username is taken.");
-            if (string.IsNullOrWhiteSpace(p.Email) || !p.Email.Contains('@'))
+            if (!IsEmail(p.Email))
                 return Fail("Enter a valid e-mail address.");
-            if (S.Users.Any(x => x.Id != u.Id && Same(x.Email, p.Email)))
+            if (Taken(x => x.Email, p.Email, u.Id))
                 return Fail("This e-mail address is already registered.");
             u.Username = p.Username.Trim();
             u.FirstName = p.FirstName;
@@ -159,13 +159,17 @@ public partial class Api
                 return Fail("Sign in to create an app.");
             if (string.IsNullOrEmpty(name))
                 return Fail("Enter a name for the app.");
-            var app = NewApp(u, name, Str(r, "appOwner"));
+            var app = NewApp(name, Str(r, "appOwner"));
             S.Apps.Add(app);
             S.App(Int(r, "shellAppId"))?.ConnectionIds.Add(app.Id);
             u.FavoriteAppIds.Add(app.Id);
             return Ok<int?>(app.Id);
         });
     }
+
+    /// <summary>Whether a user other than the given one already has this username or e-mail (field).</summary>
+    bool Taken(Func<UserRecord, string> field, string value, int exceptUserId) =>
+        S.Users.Any(u => u.Id != exceptUserId && Same(field(u), value));
 
     IResult SignIn(UserCredentialsDto c)
     {
@@ -174,7 +178,7 @@ public partial class Api
     }
 
     /// <summary>A new app: a grid homepage with an articles menu the owner can add to, and a side bar to sign in and out.</summary>
-    AppRecord NewApp(UserRecord owner, string name, string appOwner)
+    AppRecord NewApp(string name, string appOwner)
     {
         var articles = new Menu { Id = S.NextId(), ItemType = ItemType.Menu, Title = "Articles", MenuDisplayType = MenuDisplayType.List, CanAddArticle = true, Children = new List<Item>() };
         return new AppRecord
@@ -183,7 +187,6 @@ public partial class Api
             ItemType = ItemType.Application,
             Title = name,
             MainColor = "#1E88E5",
-            OwnerUserId = owner.Id,
             HomepageItem = new Menu
             {
                 Id = S.NextId(),

@@ -1,7 +1,7 @@
 // Stand-in for the app's backend API server and its card billing service (Stripe): an ASP.NET
 // Core minimal API on Kestrel that serves every route of IApiService and IAuctionsApiService,
-// plus GET /GDPR/getallepero, POST /v1/tokens (the billing stand-in) and GET /files/{name}
-// (uploaded images). Data lives in memory, loaded from seed.json at each start.
+// plus POST /v1/tokens (the billing stand-in) and GET /files/{name} (uploaded images). Data
+// lives in memory, loaded from seed.json at each start.
 //
 // Start: dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
 // In-process (tests): ServerHost.Create(new[] { "--urls", "http://127.0.0.1:0" }), StartAsync,
@@ -20,14 +20,14 @@ public static class ServerHost
 {
     /// <summary>
     /// The web application with all routes, on a fresh copy of the seed (seed.json beside the
-    /// server's assembly unless a path is given). Bind it with "--urls" in args.
+    /// server's assembly). Bind it with "--urls" in args.
     /// </summary>
-    public static WebApplication Create(string[] args, string seedPath = null)
+    public static WebApplication Create(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         builder.Logging.SetMinimumLevel(LogLevel.Warning);
         var app = builder.Build();
-        var store = Store.Load(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+        var store = Store.Load(Path.Combine(AppContext.BaseDirectory, "seed.json"));
         new Api(store, app).MapAll();
         return app;
     }
@@ -41,6 +41,9 @@ public partial class Api
 {
     /// <summary>The app's JSON contract: subclasses of Item travel with their "$type".</summary>
     public static readonly JsonSerializerSettings Json = new() { TypeNameHandling = TypeNameHandling.Auto };
+
+    /// <summary>Plain JSON (no "$type"): the auction calls and the billing stand-in.</summary>
+    static readonly JsonSerializerSettings Plain = new();
 
     readonly Store S;
     readonly WebApplication _app;
@@ -110,6 +113,16 @@ public partial class Api
     static bool Same(string a, string b) => string.Equals(a?.Trim(), b?.Trim(), StringComparison.OrdinalIgnoreCase);
 
     static bool Has(string text, string part) => text != null && text.Contains(part, StringComparison.OrdinalIgnoreCase);
+
+    static bool IsEmail(string text) => !string.IsNullOrWhiteSpace(text) && text.Contains('@');
+
+    /// <summary>Puts the id in the list (once) or takes it out.</summary>
+    static void SetMember(List<int> ids, int id, bool member)
+    {
+        ids.Remove(id);
+        if (member)
+            ids.Add(id);
+    }
 
     /// <summary>Stores an uploaded file and gives back the URL this server serves it at.</summary>
     string SaveUpload(HttpRequest r)

@@ -28,7 +28,8 @@ public class Store
     // Run-time state (not in the seed).
     public Dictionary<string, FileRecord> Files = new();
     public List<TransactionRecord> Transactions = new();
-    public Dictionary<string, TokenRecord> Tokens = new();
+    /// <summary>Card tokens not yet used for a charge.</summary>
+    public HashSet<string> Tokens = new();
     public List<DeviceRecord> Devices = new();
     public List<SentEmailRecord> SentEmails = new();
 
@@ -151,7 +152,6 @@ public class AppRecord : M1App
     public List<int> ConnectionIds { get; set; } = new();
     public int CategoryId { get; set; }
     public int SubcategoryId { get; set; }
-    public int OwnerUserId { get; set; }
 }
 
 /// <summary>An article as stored; sent as ArticleFull or, in lists, as ArticlePartial.</summary>
@@ -254,7 +254,7 @@ public class FileRecord
     public string ContentType;
 }
 
-/// <summary>A checkout waiting for its charge ("pending"), or charged ("paid").</summary>
+/// <summary>A checkout waiting for its charge, or charged (Paid).</summary>
 public class TransactionRecord
 {
     public int Id;
@@ -264,14 +264,7 @@ public class TransactionRecord
     public double Quantity;
     public long Total;
     public string Currency;
-    public string Status;
-    public string TokenId;
-}
-
-public class TokenRecord
-{
-    public string Number;
-    public bool Used;
+    public bool Paid;
 }
 
 public class DeviceRecord
