@@ -101,7 +101,7 @@ namespace CyvaLix.Pages
                     return;
                 }
 
-                MessagingCenter.Send<Item>(new AppLink { ItemType = ItemType.AppLink, Id = newAppId.Value }, "ItemSelected");
+                MessagingCenter.Send(new Item { ItemType = ItemType.AppLink, Id = newAppId.Value }, "ItemSelected");
             }
             catch (Exception ex)
             {

@@ -76,8 +76,6 @@ namespace CyvaLix.Pages
         public void SetSidebarContent()
         {
             // The brand block is shown only when another app has replaced the main app.
-            // Hidden first, so that showing it again re-reads the current app.
-            _currentAppBrandBlock.IsVisible = false;
             if (App.DataService.CurrentAppEqualsMainApp)
             {
                 _currentAppBrandBlock.IsVisible = false;

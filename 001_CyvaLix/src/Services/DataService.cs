@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -21,7 +22,7 @@ namespace CyvaLix.Services
 	/// fetch (the current app, the user's profile, the lists). Every call reports its failures to
 	/// Insights and answers false or null instead of throwing.
 	/// </summary>
-	public class DataService
+	public class DataService : INotifyPropertyChanged
 	{
 		/// <summary>
 		/// Placeholder publishable key for the billing stand-in; no real key.
@@ -55,7 +56,23 @@ namespace CyvaLix.Services
 
 		public int ShellAppId { get; } = 1;
 
-		public M1App CurrentApp { get; private set; }
+		M1App _currentApp;
+
+		/// <summary>
+		/// Announced when it changes, so views bound to it (the side menu's brand block) follow an
+		/// app switch.
+		/// </summary>
+		public M1App CurrentApp
+		{
+			get { return _currentApp; }
+			private set
+			{
+				_currentApp = value;
+				PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(CurrentApp)));
+			}
+		}
+
+		public event PropertyChangedEventHandler PropertyChanged;
 
 		public bool CurrentAppEqualsMainApp => CurrentApp?.Id == ShellAppId;
 
@@ -104,6 +121,32 @@ namespace CyvaLix.Services
 
 		static bool Ok<T>(ServiceResponse<T> response) => response != null && string.IsNullOrEmpty(response.ErrorMessage);
 
+		/// <summary>
+		/// Runs the call; a throw is reported to Insights and answers the default (false or null).
+		/// </summary>
+		static async Task<T> Call<T>(Func<Task<T>> call)
+		{
+			try
+			{
+				return await call();
+			}
+			catch (Exception ex)
+			{
+				Insights.Report(ex);
+				return default(T);
+			}
+		}
+
+		/// <summary>
+		/// The payload of a call answered without an error message; the default (false or null)
+		/// when it failed.
+		/// </summary>
+		static async Task<T> Payload<T>(Func<Task<ServiceResponse<T>>> call)
+		{
+			var response = await Call(call);
+			return Ok(response) ? response.Payload : default(T);
+		}
+
 		static void Refill(ObservableCollection<Item> collection, IEnumerable<Item> items)
 		{
 			collection.Clear();
@@ -114,21 +157,16 @@ namespace CyvaLix.Services
 		/// <summary>
 		/// Fetches the app and makes it CurrentApp.
 		/// </summary>
-		public async Task<bool> FetchM1App(int appId)
+		public Task<bool> FetchM1App(int appId)
 		{
-			try
+			return Call(async () =>
 			{
 				var response = await _api.GetM1App(ShellAppId, appId, _userId, Lang);
 				if (!Ok(response) || response.Payload == null)
 					return false;
 				CurrentApp = response.Payload;
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
@@ -142,35 +180,17 @@ namespace CyvaLix.Services
 		/// <summary>
 		/// The children of a menu or a card in the current app; null on failure.
 		/// </summary>
-		public async Task<List<Item>> FetchListOfItems(int parentItemId, ItemsListType listType = ItemsListType.MenuItems)
+		public Task<List<Item>> FetchListOfItems(int parentItemId, ItemsListType listType = ItemsListType.MenuItems)
 		{
-			try
-			{
-				var response = await _api.GetListOfItems(ShellAppId, CurrentApp.Id, parentItemId, _userId, listType, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.GetListOfItems(ShellAppId, CurrentApp.Id, parentItemId, _userId, listType, Lang));
 		}
 
 		/// <summary>
 		/// The whole article behind a preview; null on failure.
 		/// </summary>
-		public async Task<ArticleFull> FetchFullArticle(ArticlePartial preview)
+		public Task<ArticleFull> FetchFullArticle(ArticlePartial preview)
 		{
-			try
-			{
-				var response = await _api.GetFullArticle(ShellAppId, CurrentApp.Id, _userId, preview.Id, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.GetFullArticle(ShellAppId, CurrentApp.Id, _userId, preview.Id, Lang));
 		}
 
 		/// <summary>
@@ -178,16 +198,7 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> Authenticate(string emailOrUsername, string password)
 		{
-			try
-			{
-				var credentials = new UserCredentialsDto { EmailOrUsername = emailOrUsername, Password = password };
-				return SignIn(await _api.Authenticate(ShellAppId, credentials, Lang));
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return SignIn(await Call(() => _api.Authenticate(ShellAppId, new UserCredentialsDto { EmailOrUsername = emailOrUsername, Password = password }, Lang)));
 		}
 
 		/// <summary>
@@ -195,16 +206,8 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> RegisterAndAuthenticate(string username, string password, string firstName, string lastName, string email, int gender, int yearOfBirth)
 		{
-			try
-			{
-				var user = new RegisterUserDTO { Username = username, Password = password, FirstName = firstName, LastName = lastName, Email = email, Gender = gender, YearOfBirth = yearOfBirth };
-				return SignIn(await _api.RegisterAndAuthenticate(ShellAppId, CurrentApp.Id, user, Lang));
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			var user = new RegisterUserDTO { Username = username, Password = password, FirstName = firstName, LastName = lastName, Email = email, Gender = gender, YearOfBirth = yearOfBirth };
+			return SignIn(await Call(() => _api.RegisterAndAuthenticate(ShellAppId, CurrentApp.Id, user, Lang)));
 		}
 
 		bool SignIn(ServiceResponse<UserInfoDto> response)
@@ -246,19 +249,11 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<UserProfile> GetUserProfile()
 		{
-			try
-			{
-				var response = await _api.GetUserProfile(ShellAppId, CurrentApp.Id, _userId, Lang);
-				if (!Ok(response) || response.Payload == null)
-					return null;
-				CurrentUserProfile = response.Payload;
-				return CurrentUserProfile;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var profile = await Payload(() => _api.GetUserProfile(ShellAppId, CurrentApp.Id, _userId, Lang));
+			if (profile == null)
 				return null;
-			}
+			CurrentUserProfile = profile;
+			return CurrentUserProfile;
 		}
 
 		/// <summary>
@@ -266,88 +261,42 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> UpdateUserProfile(UserProfile profile)
 		{
-			try
-			{
-				var response = await _api.UpdateUserProfile(ShellAppId, CurrentApp.Id, _userId, profile, Lang);
-				if (!Ok(response) || !response.Payload)
-					return false;
-				CurrentUserProfile = profile;
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			if (!await Payload(() => _api.UpdateUserProfile(ShellAppId, CurrentApp.Id, _userId, profile, Lang)))
 				return false;
-			}
+			CurrentUserProfile = profile;
+			return true;
 		}
 
 		/// <summary>
 		/// Uploads a profile picture; the URL of the stored image, or null.
 		/// </summary>
-		public async Task<string> UploadUserProfileImage(Stream stream)
+		public Task<string> UploadUserProfileImage(Stream stream)
 		{
-			try
-			{
-				var response = await _api.UploadUserProfileImage(ShellAppId, CurrentApp.Id, _userId, stream, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.UploadUserProfileImage(ShellAppId, CurrentApp.Id, _userId, stream, Lang));
 		}
 
 		/// <summary>
 		/// Changes the signed-in user's password.
 		/// </summary>
-		public async Task<bool> ChangePassword(string currentPassword, string newPassword)
+		public Task<bool> ChangePassword(string currentPassword, string newPassword)
 		{
-			try
-			{
-				var dto = new ChangePasswordDto { CurrentPassword = currentPassword, NewPassword = newPassword };
-				var response = await _api.ChangePassword(ShellAppId, CurrentApp.Id, _userId, dto, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.ChangePassword(ShellAppId, CurrentApp.Id, _userId, new ChangePasswordDto { CurrentPassword = currentPassword, NewPassword = newPassword }, Lang));
 		}
 
 		/// <summary>
 		/// True when no user has the e-mail address yet.
 		/// </summary>
-		public async Task<bool> CheckEmailAvailability(string email)
+		public Task<bool> CheckEmailAvailability(string email)
 		{
-			try
-			{
-				var response = await _api.CheckEmailAvailability(ShellAppId, CurrentApp.Id, _userId, email, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.CheckEmailAvailability(ShellAppId, CurrentApp.Id, _userId, email, Lang));
 		}
 
 		/// <summary>
 		/// True when no user has the username yet.
 		/// </summary>
-		public async Task<bool> CheckUsernameAvailability(string username)
+		public Task<bool> CheckUsernameAvailability(string username)
 		{
-			try
-			{
-				var response = await _api.CheckUsernameAvailability(ShellAppId, CurrentApp.Id, _userId, username, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.CheckUsernameAvailability(ShellAppId, CurrentApp.Id, _userId, username, Lang));
 		}
 
 		/// <summary>
@@ -355,9 +304,9 @@ namespace CyvaLix.Services
 		/// updateAppLink also sets app.IsFavorite (cells bound to the AppLink pass true; cells
 		/// bound to an ItemViewModel pass false and switch it themselves).
 		/// </summary>
-		public async Task<bool> SetFavoriteAppStatusForUser(AppLink app, bool updateAppLink)
+		public Task<bool> SetFavoriteAppStatusForUser(AppLink app, bool updateAppLink)
 		{
-			try
+			return Call(async () =>
 			{
 				var favorite = !app.IsFavorite;
 				var response = await _api.SetFavoriteAppStatusForUser(ShellAppId, app.Id, _userId, favorite, Lang);
@@ -370,20 +319,15 @@ namespace CyvaLix.Services
 				if (favorite)
 					MyFavoriteConnections.Add(app);
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
 		/// Refills CurrentAppConnections and, from its favourite rows, MyFavoriteConnections.
 		/// </summary>
-		public async Task<bool> GetConnections()
+		public Task<bool> GetConnections()
 		{
-			try
+			return Call(async () =>
 			{
 				var response = await _api.GetConnections(ShellAppId, CurrentApp.Id, _userId, Lang);
 				if (!Ok(response) || response.Payload == null)
@@ -391,40 +335,30 @@ namespace CyvaLix.Services
 				Refill(CurrentAppConnections, response.Payload);
 				Refill(MyFavoriteConnections, response.Payload.Where(x => (x as AppLink)?.IsFavorite == true));
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
 		/// Refills ConnectionsFilteredBySearchString with the connections matching the text.
 		/// </summary>
-		public async Task<bool> GetConnectionsFilteredBySearchString(string search)
+		public Task<bool> GetConnectionsFilteredBySearchString(string search)
 		{
-			try
+			return Call(async () =>
 			{
 				var response = await _api.GetConnectionsFilteredBySearchString(ShellAppId, search, _userId, Lang);
 				if (!Ok(response) || response.Payload == null)
 					return false;
 				Refill(ConnectionsFilteredBySearchString, response.Payload);
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
 		/// Refills NewsFeedArticles (the article rows) and NewsFeedApps (the rest).
 		/// </summary>
-		public async Task<bool> GetNewsFeedItemsForUser()
+		public Task<bool> GetNewsFeedItemsForUser()
 		{
-			try
+			return Call(async () =>
 			{
 				var response = await _api.GetNewsFeedItemsForUser(ShellAppId, _userId, Lang);
 				if (!Ok(response) || response.Payload == null)
@@ -432,12 +366,7 @@ namespace CyvaLix.Services
 				Refill(NewsFeedArticles, response.Payload.Where(x => x is ArticlePartial));
 				Refill(NewsFeedApps, response.Payload.Where(x => !(x is ArticlePartial)));
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
@@ -445,9 +374,9 @@ namespace CyvaLix.Services
 		/// received cards by their M1CardType; the received ones are shown all until
 		/// FilterReceivedM1Cards narrows them.
 		/// </summary>
-		public async Task<bool> GetM1CardsForUser()
+		public Task<bool> GetM1CardsForUser()
 		{
-			try
+			return Call(async () =>
 			{
 				var response = await _api.GetM1CardsForUser(ShellAppId, _userId, Lang);
 				if (!Ok(response) || response.Payload == null)
@@ -459,12 +388,7 @@ namespace CyvaLix.Services
 				_receivedM1Cards.AddRange(cards.Where(x => x.M1CardType == M1CardType.ReceivedCard));
 				Refill(FilteredReceivedM1Cards, _receivedM1Cards);
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
@@ -482,321 +406,156 @@ namespace CyvaLix.Services
 		/// <summary>
 		/// Links a scanned card to the user and returns it; null on failure.
 		/// </summary>
-		public async Task<M1Card> LinkM1CardAndGetIt(Guid m1CardId)
+		public Task<M1Card> LinkM1CardAndGetIt(Guid m1CardId)
 		{
-			try
-			{
-				var response = await _api.LinkM1CardAndGetIt(ShellAppId, _userId, m1CardId, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.LinkM1CardAndGetIt(ShellAppId, _userId, m1CardId, Lang));
 		}
 
 		/// <summary>
 		/// Sends the card by e-mail in the given language (a culture name such as "hr-HR").
 		/// </summary>
-		public async Task<bool> SendM1CardThroughEmail(int m1CardId, string destinationEmail, string cultureName)
+		public Task<bool> SendM1CardThroughEmail(int m1CardId, string destinationEmail, string cultureName)
 		{
-			try
-			{
-				var response = await _api.SendM1CardThroughEmail(ShellAppId, _userId, m1CardId, destinationEmail, cultureName, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.SendM1CardThroughEmail(ShellAppId, _userId, m1CardId, destinationEmail, cultureName, Lang));
 		}
 
 		/// <summary>
 		/// The items a scanned QR code action stands for; null on failure.
 		/// </summary>
-		public async Task<List<Item>> GetItemsByQrCode(string qrCodeAction)
+		public Task<List<Item>> GetItemsByQrCode(string qrCodeAction)
 		{
-			try
-			{
-				var response = await _api.GetItemsByQrCode(ShellAppId, CurrentApp?.Id, _userId, qrCodeAction, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.GetItemsByQrCode(ShellAppId, CurrentApp?.Id, _userId, qrCodeAction, Lang));
 		}
 
 		/// <summary>
 		/// Marks or unmarks the article as the user's favourite.
 		/// </summary>
-		public async Task<bool> FavorArticle(int articleId, bool favor)
+		public Task<bool> FavorArticle(int articleId, bool favor)
 		{
-			try
-			{
-				var response = await _api.FavorArticle(ShellAppId, CurrentApp.Id, _userId, articleId, favor, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.FavorArticle(ShellAppId, CurrentApp.Id, _userId, articleId, favor, Lang));
 		}
 
 		/// <summary>
 		/// Stores the user's rating of the article.
 		/// </summary>
-		public async Task<bool> RateArticle(int articleId, double rating)
+		public Task<bool> RateArticle(int articleId, double rating)
 		{
-			try
-			{
-				var response = await _api.RateArticle(ShellAppId, articleId, _userId, rating, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.RateArticle(ShellAppId, articleId, _userId, rating, Lang));
 		}
 
 		/// <summary>
 		/// Stores a new article.
 		/// </summary>
-		public async Task<bool> AddArticle(ArticleFull article)
+		public Task<bool> AddArticle(ArticleFull article)
 		{
-			try
-			{
-				var response = await _api.AddArticle(ShellAppId, _userId, article, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.AddArticle(ShellAppId, _userId, article, Lang));
 		}
 
 		/// <summary>
 		/// Saves an edited article.
 		/// </summary>
-		public async Task<bool> UpdateArticle(ArticleFull article)
+		public Task<bool> UpdateArticle(ArticleFull article)
 		{
-			try
-			{
-				var response = await _api.UpdateArticle(ShellAppId, _userId, article, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.UpdateArticle(ShellAppId, _userId, article, Lang));
 		}
 
 		/// <summary>
 		/// Uploads a picture for an article; the stored image as a Target, or null. The file name
 		/// and the gallery flag are the caller's and are not sent.
 		/// </summary>
-		public async Task<Target> UploadImage(string fileName, bool gallery, Stream stream)
+		public Task<Target> UploadImage(string fileName, bool gallery, Stream stream)
 		{
-			try
-			{
-				var response = await _api.UploadImage(ShellAppId, CurrentApp.Id, _userId, stream, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.UploadImage(ShellAppId, CurrentApp.Id, _userId, stream, Lang));
 		}
 
 		/// <summary>
 		/// The answers of a quiz question; null on failure.
 		/// </summary>
-		public async Task<List<Answer>> GetAllAnswersForQuestion(int questionId)
+		public Task<List<Answer>> GetAllAnswersForQuestion(int questionId)
 		{
-			try
-			{
-				var response = await _api.GetAllAnswersForQuestion(ShellAppId, CurrentApp.Id, _userId, questionId, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.GetAllAnswersForQuestion(ShellAppId, CurrentApp.Id, _userId, questionId, Lang));
 		}
 
 		/// <summary>
 		/// Selects or unselects an answer; the server's whole answer, or null when the call failed.
 		/// </summary>
-		public async Task<ServiceResponse<List<Answer>>> SetAnswerStatus(long answerId, bool selected, int questionId)
+		public Task<ServiceResponse<List<Answer>>> SetAnswerStatus(long answerId, bool selected, int questionId)
 		{
-			try
-			{
-				return await _api.SetAnswerStatus(ShellAppId, CurrentApp.Id, _userId, answerId, selected, questionId, Lang);
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Call(() => _api.SetAnswerStatus(ShellAppId, CurrentApp.Id, _userId, answerId, selected, questionId, Lang));
 		}
 
 		/// <summary>
 		/// The users who chose the answer; null on failure.
 		/// </summary>
-		public async Task<List<Item>> GetUsersThatSelectedAnAnswer(int answerId)
+		public Task<List<Item>> GetUsersThatSelectedAnAnswer(int answerId)
 		{
-			try
-			{
-				var response = await _api.GetUsersThatSelectedAnAnswer(ShellAppId, CurrentApp.Id, _userId, answerId, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.GetUsersThatSelectedAnAnswer(ShellAppId, CurrentApp.Id, _userId, answerId, Lang));
 		}
 
 		/// <summary>
 		/// The app categories of the network; null on failure.
 		/// </summary>
-		public async Task<List<Category>> GetAppCategories(int networkToSearchId)
+		public Task<List<Category>> GetAppCategories(int networkToSearchId)
 		{
-			try
-			{
-				var response = await _api.GetAppCategories(ShellAppId, CurrentApp.Id, _userId, networkToSearchId, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.GetAppCategories(ShellAppId, CurrentApp.Id, _userId, networkToSearchId, Lang));
 		}
 
 		/// <summary>
 		/// The search: items of the network matching the text, place and category; null on
 		/// failure, empty when nothing matched.
 		/// </summary>
-		public async Task<List<Item>> GetFilteredContent(int networkToSearchId, string searchString, double? latitude, double? longitude, double? radius, int? categoryId, int? subcategoryId)
+		public Task<List<Item>> GetFilteredContent(int networkToSearchId, string searchString, double? latitude, double? longitude, double? radius, int? categoryId, int? subcategoryId)
 		{
-			try
-			{
-				var response = await _api.GetFilteredContent(ShellAppId, CurrentApp.Id, _userId, networkToSearchId, Lang, searchString, latitude, longitude, radius, categoryId, subcategoryId);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.GetFilteredContent(ShellAppId, CurrentApp.Id, _userId, networkToSearchId, Lang, searchString, latitude, longitude, radius, categoryId, subcategoryId));
 		}
 
 		/// <summary>
 		/// The user's conversations as the server answered; null when the call failed.
 		/// </summary>
-		public async Task<ServiceResponse<List<Conversation>>> GetConversations()
+		public Task<ServiceResponse<List<Conversation>>> GetConversations()
 		{
-			try
-			{
-				return await _api.GetConversationsForUser(ShellAppId, CurrentApp.Id, _userId);
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Call(() => _api.GetConversationsForUser(ShellAppId, CurrentApp.Id, _userId));
 		}
 
 		/// <summary>
 		/// The messages of a conversation as the server answered; null when the call failed.
 		/// </summary>
-		public async Task<ServiceResponse<List<ChatMessage>>> GetConversationDetails(int conversationId)
+		public Task<ServiceResponse<List<ChatMessage>>> GetConversationDetails(int conversationId)
 		{
-			try
-			{
-				return await _api.GetConversationMessages(ShellAppId, CurrentApp.Id, _userId, conversationId);
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Call(() => _api.GetConversationMessages(ShellAppId, CurrentApp.Id, _userId, conversationId));
 		}
 
 		/// <summary>
 		/// Starts a conversation with the user of the typed e-mail address (sent as the Title of
 		/// a Target); the payload is the new conversation's id.
 		/// </summary>
-		public async Task<ServiceResponse<long>> StartNewConversation(string recipient)
+		public Task<ServiceResponse<long>> StartNewConversation(string recipient)
 		{
-			try
-			{
-				return await _api.StartNewConversation(ShellAppId, CurrentApp.Id, _userId, new Target { Title = recipient });
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Call(() => _api.StartNewConversation(ShellAppId, CurrentApp.Id, _userId, new Target { Title = recipient }));
 		}
 
 		/// <summary>
 		/// The id of the conversation about the article in the payload.
 		/// </summary>
-		public async Task<ServiceResponse<long>> GetConversationDetailsByArticleId(int articleId)
+		public Task<ServiceResponse<long>> GetConversationDetailsByArticleId(int articleId)
 		{
-			try
-			{
-				return await _api.GetConversationMessagesForArticle(ShellAppId, CurrentApp.Id, _userId, articleId);
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Call(() => _api.GetConversationMessagesForArticle(ShellAppId, CurrentApp.Id, _userId, articleId));
 		}
 
 		/// <summary>
 		/// Adds the user's text to the conversation; the payload is the whole thread after it.
 		/// </summary>
-		public async Task<ServiceResponse<List<ChatMessage>>> AddMessageToConversation(int conversationId, string text)
+		public Task<ServiceResponse<List<ChatMessage>>> AddMessageToConversation(int conversationId, string text)
 		{
-			try
-			{
-				return await _api.AddMessageToConversation(ShellAppId, CurrentApp.Id, _userId, conversationId, new ChatMessage { Text = text });
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Call(() => _api.AddMessageToConversation(ShellAppId, CurrentApp.Id, _userId, conversationId, new ChatMessage { Text = text }));
 		}
 
 		/// <summary>
 		/// Puts the item in the cart and prices the checkout; null on failure.
 		/// </summary>
-		public async Task<TransactionDetails> AddToCartAndCheckout(CartItemDto dto)
+		public Task<TransactionDetails> AddToCartAndCheckout(CartItemDto dto)
 		{
-			try
-			{
-				var response = await _api.AddToCartAndCheckout(ShellAppId, CurrentApp.Id, _userId, dto, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.AddToCartAndCheckout(ShellAppId, CurrentApp.Id, _userId, dto, Lang));
 		}
 
 		/// <summary>
@@ -805,25 +564,16 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<TransactionDetails> ChargeCartContents(TransactionDetails td)
 		{
-			try
-			{
-				var response = await _api.ChargeCartContents(ShellAppId, CurrentApp.Id, _userId, td, Lang);
-				return response?.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return (await Call(() => _api.ChargeCartContents(ShellAppId, CurrentApp.Id, _userId, td, Lang)))?.Payload;
 		}
 
 		/// <summary>
 		/// Turns the card into a token at the billing service (Settings.ApiBaseUrl); the token id,
 		/// or null when the card was refused or the call failed.
 		/// </summary>
-		public async Task<string> GenerateStripeToken(string cardNumber, string expYear, string expMonth, string cvc, string nameOnCard)
+		public Task<string> GenerateStripeToken(string cardNumber, string expYear, string expMonth, string cvc, string nameOnCard)
 		{
-			try
+			return Call(async () =>
 			{
 				var client = new Stripe.StripeClient(StripePublishableKey, apiBase: Settings.ApiBaseUrl);
 				var token = await new Stripe.TokenService(client).CreateAsync(new Stripe.TokenCreateOptions
@@ -831,12 +581,7 @@ namespace CyvaLix.Services
 					Card = new Stripe.TokenCardOptions { Number = cardNumber, ExpMonth = expMonth, ExpYear = expYear, Cvc = cvc, Name = nameOnCard }
 				});
 				return token.Id;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			});
 		}
 
 		/// <summary>
@@ -844,53 +589,35 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetAuctions()
 		{
-			try
-			{
-				var auctions = await _auctionsApi.GetAuctions(_userId);
-				if (auctions == null)
-					return false;
-				Auctions = auctions;
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var auctions = await Call(() => _auctionsApi.GetAuctions(_userId));
+			if (auctions == null)
 				return false;
-			}
+			Auctions = auctions;
+			return true;
 		}
 
 		/// <summary>
 		/// Places the user's bid on the auction.
 		/// </summary>
-		public async Task<bool> Bid(Guid auctionId, double amount)
+		public Task<bool> Bid(Guid auctionId, double amount)
 		{
-			try
+			return Call(async () =>
 			{
 				await _auctionsApi.Bid(new NewBid { AuctionId = auctionId, Amount = amount, UserId = _userId });
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
 		/// Gives the user's donation to the auction.
 		/// </summary>
-		public async Task<bool> Donate(Guid auctionId, double amount)
+		public Task<bool> Donate(Guid auctionId, double amount)
 		{
-			try
+			return Call(async () =>
 			{
 				await _auctionsApi.Donate(new NewBid { AuctionId = auctionId, Amount = amount, UserId = _userId });
 				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
 
 		/// <summary>
@@ -898,19 +625,11 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetGDPRUserApps()
 		{
-			try
-			{
-				var response = await _api.GetGDPRUsersApps(_userId, CurrentApp.Id, ShellAppId, Lang);
-				if (!Ok(response) || response.Payload == null || response.Payload.Count == 0)
-					return false;
-				GDPRUserApps = response.Payload;
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var apps = await Payload(() => _api.GetGDPRUsersApps(_userId, CurrentApp.Id, ShellAppId, Lang));
+			if (apps == null || apps.Count == 0)
 				return false;
-			}
+			GDPRUserApps = apps;
+			return true;
 		}
 
 		/// <summary>
@@ -919,20 +638,12 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetGDPRUserPurposes(GDPRUser app)
 		{
-			try
-			{
-				var response = await _api.GetGDPRUsersPurposes(_userId, (int)app.ID_APPS, CurrentApp.Id, ShellAppId, Lang);
-				if (!Ok(response) || response.Payload == null)
-					return false;
-				GDPRUserPurposes = response.Payload;
-				GDPRUserAppHeader = new List<GDPRUser> { app };
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var purposes = await Payload(() => _api.GetGDPRUsersPurposes(_userId, (int)app.ID_APPS, CurrentApp.Id, ShellAppId, Lang));
+			if (purposes == null)
 				return false;
-			}
+			GDPRUserPurposes = purposes;
+			GDPRUserAppHeader = new List<GDPRUser> { app };
+			return true;
 		}
 
 		/// <summary>
@@ -940,19 +651,11 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetGDPRUserPersonalData(GDPRUser purpose)
 		{
-			try
-			{
-				var response = await _api.GetGDPRUsersPersonalDataForPurpose(_userId, purpose.Id, CurrentApp.Id, ShellAppId, Lang);
-				if (!Ok(response) || response.Payload == null)
-					return false;
-				GDPRUserPersonalData = response.Payload;
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var data = await Payload(() => _api.GetGDPRUsersPersonalDataForPurpose(_userId, purpose.Id, CurrentApp.Id, ShellAppId, Lang));
+			if (data == null)
 				return false;
-			}
+			GDPRUserPersonalData = data;
+			return true;
 		}
 
 		/// <summary>
@@ -961,19 +664,11 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetGDPRComplaintsData(GDPRUser consent)
 		{
-			try
-			{
-				var response = await _api.GetComplaintsAll(_userId, (int)consent.ID_CONSENTS_PER_PURPOSE, ShellAppId, Lang);
-				if (!Ok(response) || response.Payload == null)
-					return false;
-				GDPRComplaintsData = response.Payload;
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var complaints = await Payload(() => _api.GetComplaintsAll(_userId, (int)consent.ID_CONSENTS_PER_PURPOSE, ShellAppId, Lang));
+			if (complaints == null)
 				return false;
-			}
+			GDPRComplaintsData = complaints;
+			return true;
 		}
 
 		/// <summary>
@@ -981,19 +676,11 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetGDPRUserStatistic()
 		{
-			try
-			{
-				var response = await _api.GetPersonalDataListForStatisticByID(_userId, CurrentApp.Id, ShellAppId, Lang);
-				if (!Ok(response) || response.Payload == null)
-					return false;
-				GDPRUserStatisticData = response.Payload;
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var statistic = await Payload(() => _api.GetPersonalDataListForStatisticByID(_userId, CurrentApp.Id, ShellAppId, Lang));
+			if (statistic == null)
 				return false;
-			}
+			GDPRUserStatisticData = statistic;
+			return true;
 		}
 
 		/// <summary>
@@ -1001,121 +688,59 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetGDPRAppInfo(int appId)
 		{
-			try
-			{
-				var response = await _api.GetAppInfoByAppID(_userId, appId, ShellAppId, Lang);
-				if (!Ok(response) || response.Payload == null)
-					return false;
-				gdprAppInfoData = new List<GDPRUser> { response.Payload };
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var info = await Payload(() => _api.GetAppInfoByAppID(_userId, appId, ShellAppId, Lang));
+			if (info == null)
 				return false;
-			}
+			gdprAppInfoData = new List<GDPRUser> { info };
+			return true;
 		}
 
 		/// <summary>
 		/// Replaces the text of an existing complaint.
 		/// </summary>
-		public async Task<bool> EditGDPRComplaintData(int complaintId, string complaint)
+		public Task<bool> EditGDPRComplaintData(int complaintId, string complaint)
 		{
-			try
-			{
-				var response = await _api.UpdateComplaint(_userId, complaintId, complaint, ShellAppId, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.UpdateComplaint(_userId, complaintId, complaint, ShellAppId, Lang));
 		}
 
 		/// <summary>
 		/// Files a new complaint about the consent.
 		/// </summary>
-		public async Task<bool> SetGDPRCComplaintData(int consentsId, string complaint)
+		public Task<bool> SetGDPRCComplaintData(int consentsId, string complaint)
 		{
-			try
-			{
-				var response = await _api.SetComplaint(_userId, consentsId, complaint, ShellAppId, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.SetComplaint(_userId, consentsId, complaint, ShellAppId, Lang));
 		}
 
 		/// <summary>
 		/// Asks for a new value of a piece of the user's personal data.
 		/// </summary>
-		public async Task<bool> EditGDPRUserData(int userDataId, string newValue)
+		public Task<bool> EditGDPRUserData(int userDataId, string newValue)
 		{
-			try
-			{
-				var response = await _api.SetUserDataByUserDataID(_userId, userDataId, newValue, ShellAppId, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.SetUserDataByUserDataID(_userId, userDataId, newValue, ShellAppId, Lang));
 		}
 
 		/// <summary>
 		/// Gives or withdraws the consent.
 		/// </summary>
-		public async Task<bool> SetGDPRConsentData(int consentsId, bool? consent)
+		public Task<bool> SetGDPRConsentData(int consentsId, bool? consent)
 		{
-			try
-			{
-				var response = await _api.SetGDPRConsentData(_userId, consentsId, consent, ShellAppId, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.SetGDPRConsentData(_userId, consentsId, consent, ShellAppId, Lang));
 		}
 
 		/// <summary>
 		/// Asks for, or takes back, the erasure of the data under the consent.
 		/// </summary>
-		public async Task<bool> SetGDPREraseData(int consentsId, bool? erase)
+		public Task<bool> SetGDPREraseData(int consentsId, bool? erase)
 		{
-			try
-			{
-				var response = await _api.SetGDPREraseData(_userId, consentsId, erase, ShellAppId, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.SetGDPREraseData(_userId, consentsId, erase, ShellAppId, Lang));
 		}
 
 		/// <summary>
 		/// Asks for, or takes back, a limit on processing the data under the consent.
 		/// </summary>
-		public async Task<bool> SetGDPRLimitationData(int consentsId, bool? limitation)
+		public Task<bool> SetGDPRLimitationData(int consentsId, bool? limitation)
 		{
-			try
-			{
-				var response = await _api.SetGDPRLimitationData(_userId, consentsId, limitation, ShellAppId, Lang);
-				return Ok(response) && response.Payload;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			return Payload(() => _api.SetGDPRLimitationData(_userId, consentsId, limitation, ShellAppId, Lang));
 		}
 
 		/// <summary>
@@ -1124,57 +749,36 @@ namespace CyvaLix.Services
 		/// </summary>
 		public async Task<bool> GetAllePeroAppsForSign()
 		{
-			try
-			{
-				var response = await _api.GetAllePeroAppsForSign(_userId, CurrentApp.Id, ShellAppId, Lang);
-				if (!Ok(response) || response.Payload == null || response.Payload.Count == 0)
-					return false;
-				ePeroFilesForSgn = response.Payload;
-				return true;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
+			var documents = await Payload(() => _api.GetAllePeroAppsForSign(_userId, CurrentApp.Id, ShellAppId, Lang));
+			if (documents == null || documents.Count == 0)
 				return false;
-			}
+			ePeroFilesForSgn = documents;
+			return true;
 		}
 
 		/// <summary>
 		/// Creates an app of the user; the new app's id, or null on failure or when the server
 		/// gave none.
 		/// </summary>
-		public async Task<int?> CreateM1AppForUser(string newAppName, string appOwner)
+		public Task<int?> CreateM1AppForUser(string newAppName, string appOwner)
 		{
-			try
-			{
-				var response = await _api.CreateM1AppForUser(ShellAppId, CurrentApp.Id, _userId, newAppName, appOwner, Lang);
-				return Ok(response) ? response.Payload : null;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return null;
-			}
+			return Payload(() => _api.CreateM1AppForUser(ShellAppId, CurrentApp.Id, _userId, newAppName, appOwner, Lang));
 		}
 
 		/// <summary>
 		/// Registers the push handle in Settings.PnsHandle with the notification hub, then
 		/// updates that registration with the handle. Run on "PnsHandleChanged".
 		/// </summary>
-		public async Task<bool> RegisterDeviceForPushNotifications()
+		public Task<bool> RegisterDeviceForPushNotifications()
 		{
-			try
+			return Call(async () =>
 			{
 				var handle = Settings.PnsHandle;
 				var registrationId = await _api.RegisterDeviceWithNotificationHub(ShellAppId, CurrentApp?.Id, _userId, handle, Lang);
 				var response = await _api.UpdateDeviceRegistrationWithNotificationHub(ShellAppId, CurrentApp?.Id, _userId, registrationId, new DeviceNotificationsRegistration { Handle = handle }, Lang);
 				return response.IsSuccessStatusCode;
-			}
-			catch (Exception ex)
-			{
-				Insights.Report(ex);
-				return false;
-			}
+			});
 		}
+
 	}
 }

@@ -74,6 +74,5 @@ namespace CyvaLix.DataObjects.Annotations
   [AttributeUsage(AttributeTargets.Method)]
   public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
   {
-    public NotifyPropertyChangedInvocatorAttribute() { }
   }
 }

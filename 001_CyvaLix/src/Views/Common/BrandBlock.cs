@@ -8,12 +8,9 @@ namespace CyvaLix.Views.Common
 	/// </summary>
 	public class BrandBlock : ContentView
 	{
-		readonly Image _icon;
-		readonly Label _title;
-
 		public BrandBlock()
 		{
-			_icon = new Image
+			var icon = new Image
 			{
 				WidthRequest = 40,
 				HeightRequest = 40,
@@ -21,7 +18,7 @@ namespace CyvaLix.Views.Common
 				VerticalOptions = LayoutOptions.Center
 			};
 
-			_title = new Label
+			var title = new Label
 			{
 				FontSize = 16,
 				VerticalOptions = LayoutOptions.Center,
@@ -33,26 +30,11 @@ namespace CyvaLix.Views.Common
 				Orientation = StackOrientation.Horizontal,
 				Padding = new Thickness(10, 5),
 				Spacing = 10,
-				Children = { _icon, _title }
+				Children = { icon, title }
 			};
 
-			Bind();
-		}
-
-		protected override void OnPropertyChanged(string propertyName = null)
-		{
-			base.OnPropertyChanged(propertyName);
-
-			// The data service does not announce a new CurrentApp, so the block reads it again
-			// each time it is shown.
-			if (propertyName == IsVisibleProperty.PropertyName && IsVisible && _title != null)
-				Bind();
-		}
-
-		void Bind()
-		{
-			_icon.SetBinding(Image.SourceProperty, "CurrentApp.IconUrl");
-			_title.SetBinding(Label.TextProperty, "CurrentApp.Title");
+			icon.SetBinding(Image.SourceProperty, "CurrentApp.IconUrl");
+			title.SetBinding(Label.TextProperty, "CurrentApp.Title");
 		}
 	}
 }
