@@ -2,6 +2,7 @@
 // that are up, for the text host and the tests to draw and answer.
 using System;
 using System.Collections.Generic;
+using Xamarin.Forms.Platform.Android;
 
 namespace Acr.UserDialogs
 {
@@ -65,53 +66,23 @@ namespace Acr.UserDialogs
 		}
 	}
 
-	/// <summary>A dialog on the screen, waiting for the user.</summary>
-	public sealed class OpenDialog
+	/// <summary>A dialog of the service on the screen, waiting for the user.</summary>
+	public sealed class OpenDialog : PlatformDialog
 	{
-		readonly Action<string> _answer;
-		readonly Action _cancel;
-
 		internal OpenDialog(string kind, string title, string message, IReadOnlyList<string> options, Action<string> answer, Action cancel)
+			: base(kind, title, message, options, answer, cancel)
 		{
-			Kind = kind;
-			Title = title;
-			Message = message;
-			Options = options;
-			_answer = answer;
-			_cancel = cancel;
 		}
 
-		/// <summary>"alert" or "prompt".</summary>
-		public string Kind { get; }
-
-		public string Title { get; }
-
-		public string Message { get; }
-
-		/// <summary>Button texts (a prompt: OK first, then cancel).</summary>
-		public IReadOnlyList<string> Options { get; }
-
-		/// <summary>
-		/// Closes the dialog as the user would: an alert with its button, a prompt with the text
-		/// typed and then OK.
-		/// </summary>
-		public void Answer(string optionOrText)
+		/// <summary>The text itself: a prompt's entry; an alert closes with its one button whatever the text.</summary>
+		protected override string Pick(string optionOrText)
 		{
-			if (!DialogStandIn.Close(this))
-			{
-				throw new InvalidOperationException("The dialog is no longer open.");
-			}
-			_answer(optionOrText);
+			return optionOrText;
 		}
 
-		/// <summary>Closes the dialog with its cancel button (an alert: its only button).</summary>
-		public void Cancel()
+		protected override bool Remove()
 		{
-			if (!DialogStandIn.Close(this))
-			{
-				throw new InvalidOperationException("The dialog is no longer open.");
-			}
-			_cancel();
+			return DialogStandIn.Close(this);
 		}
 	}
 }

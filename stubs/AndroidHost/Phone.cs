@@ -38,16 +38,14 @@ namespace AndroidHost
         const string InstallReferrerAction = "com.android.vending.INSTALL_REFERRER";
 
         /// <summary>The dialogs seen open, in the order they appeared; the last is on top.</summary>
-        readonly List<object> _dialogs = new List<object>();
-        readonly int _shownAtStart;
+        readonly List<PlatformDialog> _dialogs = new List<PlatformDialog>();
         readonly int _messagingAtStart;
         int _shownSinceCommand;
         int _pushes;
 
         Phone()
         {
-            _shownAtStart = DialogStandIn.Shown.Count;
-            _shownSinceCommand = _shownAtStart;
+            _shownSinceCommand = DialogStandIn.Shown.Count;
             _messagingAtStart = MessagingStandIn.Log.Count;
         }
 
@@ -134,7 +132,7 @@ namespace AndroidHost
                     Toggle(rest);
                     break;
                 case "row":
-                    Row(rest);
+                    TapNumbered("row", rest);
                     break;
                 case "back":
                     RunningActivity().OnBackPressed();
@@ -143,10 +141,10 @@ namespace AndroidHost
                     Menu();
                     break;
                 case "answer":
-                    TopDialog(d => d.Answer(rest), d => d.Answer(rest));
+                    TopDialog().Answer(rest);
                     break;
                 case "cancel":
-                    TopDialog(d => d.Cancel(), d => d.Cancel());
+                    TopDialog().Cancel();
                     break;
                 case "push":
                     Push(rest);
@@ -167,7 +165,7 @@ namespace AndroidHost
                     Position(rest);
                     break;
                 case "pin":
-                    Pin(rest);
+                    TapNumbered("pin", rest);
                     break;
                 case "refresh":
                     Refresh();
@@ -234,7 +232,7 @@ namespace AndroidHost
         {
             var (name, text) = Assignment(rest);
             var picker = (Picker)Find(Look().Items.Where(i => i.Kind == "picker"), i => i.Name, name, "no picker named").Element;
-            var index = IndexOf(picker.Items, text);
+            var index = IndexOf(picker.Items, i => i, text);
             if (index < 0)
                 throw new ArgumentException("The picker has no item \"" + text + "\"; it has: " + string.Join(", ", picker.Items));
             picker.SelectedIndex = index;
@@ -249,13 +247,14 @@ namespace AndroidHost
                 cell.On = !cell.On;
         }
 
-        void Row(string rest)
+        /// <summary>Taps the row or pin of that number.</summary>
+        void TapNumbered(string kind, string rest)
         {
             var number = Number(rest);
-            var row = Look().Items.FirstOrDefault(i => i.Kind == "row" && i.Row == number);
-            if (row == null)
-                throw new ArgumentException("No row " + number + " on the screen.");
-            row.Tap();
+            var item = Look().Items.FirstOrDefault(i => i.Kind == kind && i.Row == number);
+            if (item == null)
+                throw new ArgumentException("No " + kind + " " + number + " on the screen.");
+            item.Tap();
         }
 
         void Menu()
@@ -268,16 +267,10 @@ namespace AndroidHost
             flyout.IsPresented = true;
         }
 
-        void TopDialog(Action<OpenDialog> acr, Action<PlatformDialog> forms)
+        PlatformDialog TopDialog()
         {
             Look();
-            var top = _dialogs.LastOrDefault();
-            if (top == null)
-                throw new InvalidOperationException("No dialog is open.");
-            if (top is OpenDialog openDialog)
-                acr(openDialog);
-            else
-                forms((PlatformDialog)top);
+            return _dialogs.LastOrDefault() ?? throw new InvalidOperationException("No dialog is open.");
         }
 
         void Push(string rest)
@@ -311,28 +304,14 @@ namespace AndroidHost
             GeolocatorStandIn.Longitude = double.Parse(parts[1], CultureInfo.InvariantCulture);
         }
 
-        void Pin(string rest)
-        {
-            var number = Number(rest);
-            var pin = Look().Items.FirstOrDefault(i => i.Kind == "pin" && i.Row == number);
-            if (pin == null)
-                throw new ArgumentException("No pin " + number + " on the screen.");
-            pin.Tap();
-        }
-
         void Refresh()
         {
-            var list = (ListView)Look().Items.FirstOrDefault(i => i.Kind == "list" && ((ListView)i.Element).IsPullToRefreshEnabled)?.Element;
-            if (list == null)
-                throw new InvalidOperationException("No list on the screen can be pulled to refresh.");
-            list.BeginRefresh();
+            OnScreen<ListView>("No list on the screen can be pulled to refresh.", l => l.IsPullToRefreshEnabled).BeginRefresh();
         }
 
         void Swipe(string direction)
         {
-            var carousel = (CarouselViewControl)Look().Items.FirstOrDefault(i => i.Kind == "carousel")?.Element;
-            if (carousel == null)
-                throw new InvalidOperationException("No carousel on the screen.");
+            var carousel = OnScreen<CarouselViewControl>("No carousel on the screen.");
             var count = carousel.ItemsSource?.Cast<object>().Count() ?? 0;
             var step = direction.Trim().ToLowerInvariant() == "left" ? 1 : direction.Trim().ToLowerInvariant() == "right" ? -1 : 0;
             if (step == 0)
@@ -344,18 +323,12 @@ namespace AndroidHost
 
         void Rate(string rest)
         {
-            var rating = (SfRating)Look().Items.FirstOrDefault(i => i.Kind == "rating")?.Element;
-            if (rating == null)
-                throw new InvalidOperationException("No rating on the screen.");
-            rating.Value = double.Parse(rest.Trim(), CultureInfo.InvariantCulture);
+            OnScreen<SfRating>("No rating on the screen.").Value = double.Parse(rest.Trim(), CultureInfo.InvariantCulture);
         }
 
         void Day(string rest)
         {
-            var calendar = (SfCalendar)Look().Items.FirstOrDefault(i => i.Kind == "calendar")?.Element;
-            if (calendar == null)
-                throw new InvalidOperationException("No calendar on the screen.");
-            calendar.SelectDate(DateTime.ParseExact(rest.Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture));
+            OnScreen<SfCalendar>("No calendar on the screen.").SelectDate(DateTime.ParseExact(rest.Trim(), "yyyy-MM-dd", CultureInfo.InvariantCulture));
         }
 
         // ----- looking at the screen -----
@@ -437,9 +410,7 @@ namespace AndroidHost
                 WalkChildren(look.Leaf, walk);
                 look.Items.AddRange(walk.Items);
             }
-            var open = new List<object>();
-            open.AddRange(PlatformStandIn.Dialogs);
-            open.AddRange(DialogStandIn.Open);
+            var open = PlatformStandIn.Dialogs.Concat(DialogStandIn.Open).ToList();
             _dialogs.RemoveAll(d => !open.Contains(d));
             _dialogs.AddRange(open.Where(d => !_dialogs.Contains(d)));
             return look;
@@ -492,19 +463,13 @@ namespace AndroidHost
                     walk.LastLabelRow = labelRow;
                     return;
                 case Entry entry:
-                    var entryName = FieldName(entry.Placeholder, walk);
-                    Add(walk, "entry", "entry " + entryName + " = \"" + (entry.IsPassword ? Mask(entry.Text) : entry.Text) + "\"" + Hint(entryName, entry.Placeholder),
-                        "[" + entryName + ": " + entry.Text + "]", entryName, entry, null);
+                    AddField(walk, "entry", entry, entry.Placeholder, entry.IsPassword ? Mask(entry.Text) : entry.Text, entry.Text);
                     return;
                 case Editor editor:
-                    var editorName = FieldName(editor.Placeholder, walk);
-                    Add(walk, "editor", "editor " + editorName + " = \"" + Clean(editor.Text) + "\"" + Hint(editorName, editor.Placeholder),
-                        "[" + editorName + ": " + Clean(editor.Text) + "]", editorName, editor, null);
+                    AddField(walk, "editor", editor, editor.Placeholder, Clean(editor.Text), Clean(editor.Text));
                     return;
                 case SearchBar search:
-                    var searchName = FieldName(search.Placeholder, walk);
-                    Add(walk, "search", "search " + searchName + " = \"" + search.Text + "\"" + Hint(searchName, search.Placeholder),
-                        "[" + searchName + ": " + search.Text + "]", searchName, search, null);
+                    AddField(walk, "search", search, search.Placeholder, search.Text, search.Text);
                     return;
                 case Button button:
                     var buttonName = !string.IsNullOrEmpty(button.Text) ? Clean(button.Text) : SourceName(button.ImageSource);
@@ -591,6 +556,13 @@ namespace AndroidHost
                 return;
             }
             WalkChildren(element, walk);
+        }
+
+        /// <summary>A text field, named by its placeholder or else the label before it.</summary>
+        void AddField(Walk walk, string kind, View field, string placeholder, string shown, string inline)
+        {
+            var name = FieldName(placeholder, walk);
+            Add(walk, kind, kind + " " + name + " = \"" + shown + "\"" + Hint(name, placeholder), "[" + name + ": " + inline + "]", name, field, null);
         }
 
         void AddImage(Walk walk, string source, View view, List<TapGestureRecognizer> taps, Action tap)
@@ -722,7 +694,7 @@ namespace AndroidHost
                 if (modals.Count > 0)
                     text.AppendLine("Modal: " + string.Join(" > ", modals.Select(Describe)));
                 if (look.Tabs != null)
-                    text.AppendLine("Tabs: " + string.Join(" | ", look.Tabs.Children.Select(c => c == look.Tabs.CurrentPage ? "[" + TabName(c) + "]" : TabName(c))));
+                    text.AppendLine("Tabs: " + TabList(look.Tabs));
                 text.AppendLine("Title: " + look.TitlePage?.Title);
                 if (look.Toolbar.Count > 0)
                     text.AppendLine("Toolbar: " + string.Join(" ", look.Toolbar.Select(t => "[" + ToolbarName(t) + "]")));
@@ -732,12 +704,7 @@ namespace AndroidHost
                 text.AppendLine("--");
             }
             foreach (var dialog in _dialogs)
-            {
-                if (dialog is OpenDialog acr)
-                    text.AppendLine(DrawDialog(acr.Kind, acr.Title, acr.Message, acr.Options));
-                else if (dialog is PlatformDialog forms)
-                    text.AppendLine(DrawDialog(forms.Kind, forms.Title, forms.Message, forms.Options));
-            }
+                text.AppendLine(DrawDialog(dialog));
             var loading = DialogStandIn.LoadingText;
             if (loading != null)
                 text.AppendLine("loading: " + loading);
@@ -755,11 +722,11 @@ namespace AndroidHost
             return text.ToString();
         }
 
-        static string DrawDialog(string kind, string title, string message, IReadOnlyList<string> options)
+        static string DrawDialog(PlatformDialog dialog)
         {
-            return "dialog (" + kind + ")" + (string.IsNullOrEmpty(title) ? "" : " \"" + Clean(title) + "\"") + ":"
-                + (string.IsNullOrEmpty(message) ? "" : " " + Clean(message))
-                + string.Concat((options ?? new string[0]).Where(o => o != null).Select(o => " [" + o + "]"));
+            return "dialog (" + dialog.Kind + ")" + (string.IsNullOrEmpty(dialog.Title) ? "" : " \"" + Clean(dialog.Title) + "\"") + ":"
+                + (string.IsNullOrEmpty(dialog.Message) ? "" : " " + Clean(dialog.Message))
+                + string.Concat(dialog.Options.Select(o => " [" + o + "]"));
         }
 
         static string Describe(Page page)
@@ -773,7 +740,7 @@ namespace AndroidHost
                 case FlyoutPage flyout:
                     return Name(flyout) + (flyout.IsPresented ? " {menu: " + Describe(flyout.Flyout) + "}" : "") + " > " + Describe(flyout.Detail);
                 case TabbedPage tabbed:
-                    return Name(tabbed) + " {tabs: " + string.Join(" | ", tabbed.Children.Select(c => c == tabbed.CurrentPage ? "[" + TabName(c) + "]" : TabName(c))) + "}"
+                    return Name(tabbed) + " {tabs: " + TabList(tabbed) + "}"
                         + (tabbed.CurrentPage is NavigationPage ? " > " + Describe(tabbed.CurrentPage) : "");
                 default:
                     return Name(page);
@@ -783,6 +750,12 @@ namespace AndroidHost
         static string Name(Page page)
         {
             return page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : " \"" + page.Title + "\"");
+        }
+
+        /// <summary>The tabs' names, the current one in brackets.</summary>
+        static string TabList(TabbedPage tabbed)
+        {
+            return string.Join(" | ", tabbed.Children.Select(c => c == tabbed.CurrentPage ? "[" + TabName(c) + "]" : TabName(c)));
         }
 
         static string TabName(Page page)
@@ -849,6 +822,13 @@ namespace AndroidHost
 
         // ----- helpers of the commands -----
 
+        /// <summary>The first view of that type on the screen (that fits); throws with the message when there is none.</summary>
+        T OnScreen<T>(string error, Func<T, bool> fits = null) where T : Element
+        {
+            return Look().Items.Select(i => i.Element).OfType<T>().FirstOrDefault(e => fits == null || fits(e))
+                ?? throw new InvalidOperationException(error);
+        }
+
         FormsAppCompatActivity RunningActivity()
         {
             return PlatformStandIn.Activity ?? throw new InvalidOperationException("The app is not running.");
@@ -858,23 +838,21 @@ namespace AndroidHost
         static T Find<T>(IEnumerable<T> candidates, Func<T, string> name, string text, string error)
         {
             var list = candidates.ToList();
-            var wanted = text.Trim();
-            foreach (var candidate in list)
-                if (string.Equals(name(candidate)?.Trim(), wanted, StringComparison.OrdinalIgnoreCase))
-                    return candidate;
-            foreach (var candidate in list)
-                if (name(candidate)?.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0)
-                    return candidate;
-            throw new ArgumentException(error + " \"" + text + "\" on the screen.");
+            var index = IndexOf(list, name, text);
+            if (index < 0)
+                throw new ArgumentException(error + " \"" + text + "\" on the screen.");
+            return list[index];
         }
 
-        static int IndexOf(IList<string> items, string text)
+        /// <summary>Index of the one <see cref="Find"/> picks; -1 when there is none.</summary>
+        static int IndexOf<T>(IList<T> candidates, Func<T, string> name, string text)
         {
-            for (var i = 0; i < items.Count; i++)
-                if (string.Equals(items[i]?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase))
+            var wanted = text.Trim();
+            for (var i = 0; i < candidates.Count; i++)
+                if (string.Equals(name(candidates[i])?.Trim(), wanted, StringComparison.OrdinalIgnoreCase))
                     return i;
-            for (var i = 0; i < items.Count; i++)
-                if (items[i]?.IndexOf(text.Trim(), StringComparison.OrdinalIgnoreCase) >= 0)
+            for (var i = 0; i < candidates.Count; i++)
+                if (name(candidates[i])?.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0)
                     return i;
             return -1;
         }

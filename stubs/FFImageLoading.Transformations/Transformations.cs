@@ -1,5 +1,5 @@
 // Stands in for FFImageLoading.Transformations (picture transformations of CachedImage). The
-// stand-in CachedImage loads no pixels, so a transformation only records its settings.
+// stand-in CachedImage loads no pixels, so a transformation changes nothing.
 using FFImageLoading.Work;
 
 namespace FFImageLoading.Transformations
@@ -14,19 +14,7 @@ namespace FFImageLoading.Transformations
 	{
 		public TintTransformation(int r, int g, int b, int a)
 		{
-			R = r;
-			G = g;
-			B = b;
-			A = a;
 		}
-
-		public int R { get; }
-
-		public int G { get; }
-
-		public int B { get; }
-
-		public int A { get; }
 
 		/// <summary>True: every opaque pixel takes the tint color itself.</summary>
 		public bool EnableSolidColor { get; set; }

@@ -1,5 +1,5 @@
-// Stands in for Splat.Drawing's IBitmap and BitmapLoader: a bitmap here is the name of the
-// resource it was loaded from; no pixels are decoded.
+// Stands in for Splat.Drawing's IBitmap and BitmapLoader: loading a resource decodes no pixels,
+// so a bitmap here holds nothing.
 using System;
 using System.Threading.Tasks;
 
@@ -24,17 +24,9 @@ namespace Splat
 		public static IBitmapLoader Current { get; set; } = new ResourceBitmapLoader();
 	}
 
-	/// <summary>A bitmap known by its resource name.</summary>
+	/// <summary>A bitmap loaded from a resource; it holds no pixels.</summary>
 	internal sealed class ResourceBitmap : IBitmap
 	{
-		public ResourceBitmap(string source)
-		{
-			Source = source;
-		}
-
-		public string Source { get; }
-
-		public override string ToString() => Source;
 	}
 
 	/// <summary>Hands out bitmaps by resource name.</summary>
@@ -46,7 +38,7 @@ namespace Splat
 			{
 				throw new ArgumentException("A resource name is required.", nameof(source));
 			}
-			return Task.FromResult<IBitmap>(new ResourceBitmap(source));
+			return Task.FromResult<IBitmap>(new ResourceBitmap());
 		}
 	}
 }

@@ -50,7 +50,6 @@ namespace Xamarin.Forms.GoogleMaps
 	/// <summary>How the map is drawn.</summary>
 	public enum MapType
 	{
-		Street,
 		Hybrid
 	}
 
@@ -83,16 +82,12 @@ namespace Xamarin.Forms.GoogleMaps
 		}
 	}
 
-	/// <summary>Image of a marker.</summary>
+	/// <summary>Image of a marker (nothing is drawn, so it holds no image).</summary>
 	public sealed class BitmapDescriptor
 	{
-		internal BitmapDescriptor(Color color)
+		internal BitmapDescriptor()
 		{
-			Color = color;
 		}
-
-		/// <summary>Color of the default marker shape.</summary>
-		public Color Color { get; }
 	}
 
 	/// <summary>Makes marker images.</summary>
@@ -101,7 +96,7 @@ namespace Xamarin.Forms.GoogleMaps
 		/// <summary>The default marker shape in the given color.</summary>
 		public static BitmapDescriptor DefaultMarker(Color color)
 		{
-			return new BitmapDescriptor(color);
+			return new BitmapDescriptor();
 		}
 	}
 

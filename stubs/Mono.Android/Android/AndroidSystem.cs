@@ -36,6 +36,8 @@ namespace Android.App
         static readonly List<string> CrashLog = new List<string>();
         static readonly Dictionary<Type, Service> Services = new Dictionary<Type, Service>();
         static int _busy;
+        /// <summary>The app's assembly, whose declared receivers get broadcasts.</summary>
+        static Assembly _package;
 
         static AndroidSystem()
         {
@@ -48,9 +50,6 @@ namespace Android.App
 
         /// <summary>The activity in front, or null when none runs.</summary>
         public static Activity CurrentActivity { get; private set; }
-
-        /// <summary>The app's assembly, whose declared receivers get broadcasts.</summary>
-        public static Assembly Package { get; private set; }
 
         /// <summary>The context receivers and services get.</summary>
         public static Context ApplicationContext { get; } = new AppContext();
@@ -130,7 +129,7 @@ namespace Android.App
             Post(() =>
             {
                 var type = intent.Component;
-                Package = type.Assembly;
+                _package = type.Assembly;
                 var attribute = type.GetCustomAttribute<ActivityAttribute>();
                 var singleTop = (intent.Flags & ActivityFlags.SingleTop) != 0
                     || (attribute != null && attribute.LaunchMode == LaunchMode.SingleTop);
@@ -166,9 +165,9 @@ namespace Android.App
         /// <summary>The app's receiver classes whose intent filter names the action.</summary>
         public static IEnumerable<Type> ReceiversOf(string action)
         {
-            if (Package == null)
+            if (_package == null)
                 return Enumerable.Empty<Type>();
-            return Package.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
+            return _package.GetTypes().Where(t => typeof(BroadcastReceiver).IsAssignableFrom(t) && !t.IsAbstract
                 && t.GetCustomAttribute<BroadcastReceiverAttribute>() != null
                 && t.GetCustomAttributes<IntentFilterAttribute>().Any(f => f.Actions.Contains(action)));
         }

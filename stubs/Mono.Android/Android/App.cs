@@ -69,10 +69,6 @@ namespace Android.App
     /// <summary>A service that handles each start intent in turn on a worker thread, as Android's IntentService.</summary>
     public abstract class IntentService : Service
     {
-        protected IntentService()
-        {
-        }
-
         protected abstract void OnHandleIntent(Intent intent);
 
         internal void PerformHandleIntent(Intent intent)
@@ -117,10 +113,7 @@ namespace Android.App
     {
         public UsesPermissionAttribute(string name)
         {
-            Name = name;
         }
-
-        public string Name { get; }
     }
 
     /// <summary>Notification behaviour flags.</summary>
@@ -137,7 +130,6 @@ namespace Android.App
         public PendingIntent ContentIntent { get; private set; }
         public string ContentTitle { get; private set; }
         public string ContentText { get; private set; }
-        public int SmallIcon { get; private set; }
 
         /// <summary>Builds a notification, as Android's Notification.Builder.</summary>
         public class Builder
@@ -168,7 +160,6 @@ namespace Android.App
 
             public Builder SetSmallIcon(int icon)
             {
-                _notification.SmallIcon = icon;
                 return this;
             }
 
@@ -201,13 +192,13 @@ namespace Android.App
     {
         static readonly Dictionary<(Type, int), PendingIntent> Existing = new Dictionary<(Type, int), PendingIntent>();
 
+        /// <summary>The intent that Send starts (a copy of the one given).</summary>
+        Intent _intent;
+
         PendingIntent(Intent intent)
         {
-            Intent = intent;
+            _intent = intent;
         }
-
-        /// <summary>The intent that Send starts (a copy of the one given).</summary>
-        public Intent Intent { get; private set; }
 
         /// <summary>Returns the pending intent that starts an activity; with UpdateCurrent an
         /// existing one of the same target and request code gets the new extras.</summary>
@@ -219,7 +210,7 @@ namespace Android.App
                 if (Existing.TryGetValue(key, out var pending))
                 {
                     if ((flags & PendingIntentFlags.UpdateCurrent) != 0)
-                        pending.Intent = new Intent(intent);
+                        pending._intent = new Intent(intent);
                     return pending;
                 }
                 pending = new PendingIntent(new Intent(intent));
@@ -231,7 +222,7 @@ namespace Android.App
         /// <summary>Starts the activity, as the system does when the user opens the notification.</summary>
         public void Send()
         {
-            AndroidSystem.StartActivity(Intent);
+            AndroidSystem.StartActivity(_intent);
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stands in for Xamarin.Android's Android.Content types that the app uses: Context, Intent,
-// ActivityFlags, BroadcastReceiver and the BroadcastReceiver attribute.
+// ActivityFlags, BroadcastReceiver and the BroadcastReceiver attribute, and Android.Content.PM's
+// LaunchMode, ConfigChanges and Permission.
 using System;
 using Android.OS;
 
@@ -29,10 +30,6 @@ namespace Android.Content
     public class Intent
     {
         Bundle _extras;
-
-        public Intent()
-        {
-        }
 
         public Intent(string action)
         {
@@ -105,7 +102,6 @@ namespace Android.Content.PM
     /// <summary>How an activity is launched.</summary>
     public enum LaunchMode
     {
-        Multiple = 0,
         SingleTop = 1,
     }
 
@@ -120,7 +116,5 @@ namespace Android.Content.PM
     /// <summary>The result of a permission request.</summary>
     public enum Permission
     {
-        Denied = -1,
-        Granted = 0,
     }
 }

@@ -2,7 +2,6 @@
 // a Xamarin.Forms Application (LoadApplication, the back button, the app's start).
 using System;
 using Android.App;
-using Android.OS;
 
 namespace Xamarin.Forms.Platform.Android
 {
@@ -20,11 +19,6 @@ namespace Xamarin.Forms.Platform.Android
 
         /// <summary>True once the Application got OnStart; its pages are shown from then on.</summary>
         internal bool Started { get; private set; }
-
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-        }
 
         /// <summary>Shows the app: it becomes Application.Current and gets OnStart once OnCreate returns.</summary>
         protected void LoadApplication(Application application)

@@ -9,13 +9,14 @@ using Xamarin.Forms.Internals;
 
 namespace Xamarin.Forms.Platform.Android
 {
-    /// <summary>A dialog Xamarin.Forms shows (DisplayAlert, DisplayActionSheet).</summary>
-    public sealed class PlatformDialog
+    /// <summary>A dialog on the screen, waiting for the user: one Xamarin.Forms shows
+    /// (DisplayAlert, DisplayActionSheet) or, derived from it, a dialog library's.</summary>
+    public class PlatformDialog
     {
         readonly Action<string> _answer;
         readonly Action _cancel;
 
-        internal PlatformDialog(string kind, string title, string message, IReadOnlyList<string> options, Action<string> answer, Action cancel)
+        protected internal PlatformDialog(string kind, string title, string message, IReadOnlyList<string> options, Action<string> answer, Action cancel)
         {
             Kind = kind;
             Title = title;
@@ -25,31 +26,51 @@ namespace Xamarin.Forms.Platform.Android
             _cancel = cancel;
         }
 
-        /// <summary>"alert" or "sheet".</summary>
+        /// <summary>"alert", "sheet" or "prompt".</summary>
         public string Kind { get; }
         public string Title { get; }
         public string Message { get; }
 
-        /// <summary>The button texts (a sheet's cancel last).</summary>
+        /// <summary>The button texts (a sheet's cancel last; a prompt's OK first, then cancel).</summary>
         public IReadOnlyList<string> Options { get; }
 
-        /// <summary>Presses the button of that text (case ignored; else the first that contains it).</summary>
+        /// <summary>Closes the dialog as the user would: with the button of that text, or for a
+        /// prompt with the text typed and then OK.</summary>
         public void Answer(string optionOrText)
+        {
+            var value = Pick(optionOrText);
+            Close();
+            _answer(value);
+        }
+
+        /// <summary>Dismisses the dialog (back button or its cancel button).</summary>
+        public void Cancel()
+        {
+            Close();
+            _cancel();
+        }
+
+        /// <summary>The button of that text (case ignored; else the first that contains it).</summary>
+        protected virtual string Pick(string optionOrText)
         {
             var wanted = (optionOrText ?? "").Trim();
             var option = Options.FirstOrDefault(o => string.Equals(o, wanted, StringComparison.OrdinalIgnoreCase))
                 ?? Options.FirstOrDefault(o => o.IndexOf(wanted, StringComparison.OrdinalIgnoreCase) >= 0);
             if (option == null)
                 throw new ArgumentException("The dialog has no button \"" + optionOrText + "\"; it has: " + string.Join(", ", Options));
-            PlatformStandIn.Close(this);
-            _answer(option);
+            return option;
         }
 
-        /// <summary>Dismisses the dialog (back button or its cancel button).</summary>
-        public void Cancel()
+        /// <summary>Takes the dialog off the screen; false when it was no longer open.</summary>
+        protected virtual bool Remove()
         {
-            PlatformStandIn.Close(this);
-            _cancel();
+            return PlatformStandIn.Close(this);
+        }
+
+        void Close()
+        {
+            if (!Remove())
+                throw new InvalidOperationException("The dialog is no longer open.");
         }
     }
 
@@ -118,9 +139,9 @@ namespace Xamarin.Forms.Platform.Android
             lock (Gate) Uris.Add(uri);
         }
 
-        internal static void Close(PlatformDialog dialog)
+        internal static bool Close(PlatformDialog dialog)
         {
-            lock (Gate) OpenDialogs.Remove(dialog);
+            lock (Gate) return OpenDialogs.Remove(dialog);
         }
 
         internal static void Attach(FormsAppCompatActivity activity, Application application)

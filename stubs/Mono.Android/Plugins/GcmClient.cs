@@ -3,6 +3,7 @@
 // the service base that dispatches them to OnRegistered / OnMessage / OnError.
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -27,9 +28,7 @@ namespace Gcm.Client
         {
             foreach (var action in new[] { RegistrationAction, MessageAction })
             {
-                var declared = AndroidSystem.ReceiversOf(action).Any(t =>
-                    t.GetCustomAttributes(typeof(BroadcastReceiverAttribute), false)
-                        .Cast<BroadcastReceiverAttribute>().Any(a => a.Permission == SendPermission));
+                var declared = AndroidSystem.ReceiversOf(action).Any(t => t.GetCustomAttribute<BroadcastReceiverAttribute>().Permission == SendPermission);
                 if (!declared)
                     throw new InvalidOperationException("No receiver with permission " + SendPermission + " handles " + action + ".");
             }
@@ -65,10 +64,7 @@ namespace Gcm.Client
     {
         protected GcmServiceBase(params string[] senderIds)
         {
-            SenderIds = senderIds;
         }
-
-        public string[] SenderIds { get; }
 
         protected override void OnHandleIntent(Intent intent)
         {
