@@ -13,7 +13,7 @@ public class AccountTests
         s.Do("Sign out", "menu");
         s.Phone.Do("tap Sign out");
         s.WaitReloaded(home);
-        Assert.Contains(Session.Home, s.Phone.Screen());
+        s.Phone.WaitFor(Session.Home);
     }
 
     static string OpenProfile(Session s, string waitFor)
