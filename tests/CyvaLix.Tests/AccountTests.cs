@@ -19,7 +19,8 @@ public class AccountTests
     static string OpenProfile(Session s, string waitFor)
     {
         s.Do("My profile", "menu");
-        return s.Do(waitFor, "tap My profile");
+        s.Do("UserProfilePage", "tap My profile");
+        return s.Phone.WaitFor(waitFor);
     }
 
     static void OpenRegister(Session s)
