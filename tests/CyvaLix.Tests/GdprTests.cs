@@ -162,7 +162,9 @@ public class GdprTests
         screen = s.Do("GDPRComplaintsAddNewPage \"Edit complaint\"", EditIcon);
         Assert.Contains("editor Complaint text = \"Too many e-mails.\"", screen);
         s.Do("Saved.", "type Complaint text = One a month is enough.", "tap icon_save.gif");
-        screen = s.Do("One a month is enough.", "answer OK");
+        // The edit page's editor shows the new text too: wait for the complaints page pushed on top.
+        s.Do("GDPRComplaintsPage \"Complaints\"]", "answer OK");
+        screen = s.Phone.WaitFor("One a month is enough.");
         Assert.DoesNotContain("Too many e-mails.", screen);
 
         var stored = JObject.Parse(s.Http.GetStringAsync("/GDPR/getcomplaintsall?userId=1&GDPRConsentsId=201&shellAppId=1").Result)["Payload"];
