@@ -129,6 +129,7 @@ public class AccountTests
         using var s = Session.Start(waitFor: "News & events");
         var alert = OpenProfile(s, "Your profile could not be loaded");
         Assert.Contains("[Retry] [Go back]", alert);
+        Assert.DoesNotContain("loading:", s.Do("Your profile could not be loaded", "answer Retry"));
         Assert.DoesNotContain("UserProfilePage", s.Do(Session.Home, "answer Go back"));
     }
 

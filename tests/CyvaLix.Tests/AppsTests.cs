@@ -81,6 +81,9 @@ public class AppsTests
         s.Do("search Search connections", "tap Search");
         var found = s.Do("1. Old Town Tours", "type Search connections = tour");
         Assert.DoesNotContain("Harbour Market", found);
+        // The star cleared here is cleared on the Connections tab too.
+        s.Do("1. Old Town Tours | <f006>", "tap <f005>");
+        s.Do("2. Old Town Tours | <f006>", "tap Connections");
         s.Do("DashboardPage \"Old Town Tours\"", "tap Old Town Tours");
     }
 

@@ -38,7 +38,8 @@ public class ArticleTests
         using var s = Start("ben@example.com", "secret2");
         s.Do("(tap) [image markempty.png]", "tap Summer festival");
         s.Do("(tap) [image markinuse.png]", "tap markempty.png");
-        Assert.Contains("(tap) [image markinuse.png]", s.Do(Festival, "back", "tap Summer festival"));
+        s.Do("waterfront | [image markinuse.png]", "back");
+        Assert.Contains("(tap) [image markinuse.png]", s.Do(Festival, "tap Summer festival"));
 
         s.Do("(tap) [image markempty.png]", "tap markinuse.png");
         Assert.Contains("(tap) [image markempty.png]", s.Do(Festival, "back", "tap Summer festival"));

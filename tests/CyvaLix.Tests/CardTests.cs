@@ -131,7 +131,7 @@ public class CardTests
         s.Do("ZXingScannerPage", "back", "menu", "tap Scan a code");
         s.Do("M1CardDetailTabbedPage \"Marko Kovač\"", "scan https://portal.example/card?id=" + Marko);
         s.Do("ZXingScannerPage", "back", "menu", "tap Scan a code");
-        s.Do("opened: https://www.example.org/page", "scan https://www.example.org/page");
+        Assert.DoesNotContain("loading:", s.Do("opened: https://www.example.org/page", "scan https://www.example.org/page"));
     }
 
     [Fact]

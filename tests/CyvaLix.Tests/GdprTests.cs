@@ -159,7 +159,11 @@ public class GdprTests
         Assert.Contains("Newsletter by e-mail | ", screen);
         Assert.Contains("Too many e-mails.", screen);
 
+        var (stderr, reports) = (Console.Error, new StringWriter());
+        Console.SetError(reports);
         screen = s.Do("GDPRComplaintsAddNewPage \"Edit complaint\"", EditIcon);
+        Console.SetError(stderr);
+        Assert.DoesNotContain("[Insights", reports.ToString());
         Assert.Contains("editor Complaint text = \"Too many e-mails.\"", screen);
         s.Do("Saved.", "type Complaint text = One a month is enough.", "tap icon_save.gif");
         // The edit page's editor shows the new text too: wait for the complaints page pushed on top.

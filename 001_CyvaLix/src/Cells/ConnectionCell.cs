@@ -182,8 +182,8 @@ namespace CyvaLix.Cells
                     }
 
                     Acr.UserDialogs.UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, Acr.UserDialogs.MaskType.Black);
-                    // This always sends true, so the tap can set the favourite but never clear it
-                    // here. The row updates only through its bound data.
+                    // Sends the toggled state; true lets the service switch the AppLink itself, and
+                    // the row updates through its bound data.
                     var success = await App.DataService.SetFavoriteAppStatusForUser(connection, true);
                     Acr.UserDialogs.UserDialogs.Instance.HideLoading();
 

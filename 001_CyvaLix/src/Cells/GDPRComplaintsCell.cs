@@ -195,7 +195,10 @@ namespace CyvaLix.Cells
                     // exactly.
                     MessagingCenter.Send(new Item { ItemType = ItemType.GDPRComplaintEditSelected, gdprUserItem = appLink }, "ItemSelected");
 
-                    ((ListView)sender).SelectedItem = null;
+                    // Cleared only when the cell sits directly in a ListView.
+                    ListView listView = ((BoxView)sender).Parent.Parent.Parent.Parent as ListView;
+                    if (listView != null)
+                        listView.SelectedItem = null;
 
                 }
             }

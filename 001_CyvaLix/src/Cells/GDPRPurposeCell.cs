@@ -142,8 +142,8 @@ namespace CyvaLix.Cells
                         return;
                     }
                     UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, MaskType.Black);
-                    // Passes true as the new favourite status; the bound object is not updated
-                    // afterwards.
+                    // Sends the toggled state; true lets the service switch the bound AppLink
+                    // itself.
                     var result = await App.DataService.SetFavoriteAppStatusForUser(gdprAapp, true);
                     UserDialogs.Instance.HideLoading();
 

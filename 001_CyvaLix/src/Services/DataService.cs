@@ -186,11 +186,15 @@ namespace CyvaLix.Services
 		}
 
 		/// <summary>
-		/// The whole article behind a preview; null on failure.
+		/// The whole article behind a preview, holding that preview as its ArticlePartial; null on
+		/// failure.
 		/// </summary>
-		public Task<ArticleFull> FetchFullArticle(ArticlePartial preview)
+		public async Task<ArticleFull> FetchFullArticle(ArticlePartial preview)
 		{
-			return Payload(() => _api.GetFullArticle(ShellAppId, CurrentApp.Id, _userId, preview.Id, Lang));
+			var article = await Payload(() => _api.GetFullArticle(ShellAppId, CurrentApp.Id, _userId, preview.Id, Lang));
+			if (article != null)
+				article.ArticlePartial = preview;
+			return article;
 		}
 
 		/// <summary>
@@ -300,7 +304,8 @@ namespace CyvaLix.Services
 		}
 
 		/// <summary>
-		/// Switches the app's favourite mark for the user and keeps MyFavoriteConnections in step.
+		/// Switches the app's favourite mark for the user and keeps MyFavoriteConnections and the
+		/// app's rows in CurrentAppConnections and ConnectionsFilteredBySearchString in step.
 		/// updateAppLink also sets app.IsFavorite (cells bound to the AppLink pass true; cells
 		/// bound to an ItemViewModel pass false and switch it themselves).
 		/// </summary>
@@ -318,6 +323,8 @@ namespace CyvaLix.Services
 					MyFavoriteConnections.Remove(row);
 				if (favorite)
 					MyFavoriteConnections.Add(app);
+				foreach (var row in CurrentAppConnections.Concat(ConnectionsFilteredBySearchString).OfType<AppLink>().Where(x => x.Id == app.Id && x != app))
+					row.IsFavorite = favorite;
 				return true;
 			});
 		}

@@ -1283,6 +1283,10 @@ namespace CyvaLix.Services
 				}
 
 				//not a typical url, so open it in browser and forget it
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					UserDialogs.Instance.HideLoading();
+				});
 				Device.OpenUri(uri);
 				return;
 			}
@@ -1365,6 +1369,10 @@ namespace CyvaLix.Services
 			//url is not representation of a mCard, so open it if it is a valid url
 			if (url.StartsWith("http"))
 			{
+				Device.BeginInvokeOnMainThread(() =>
+				{
+					UserDialogs.Instance.HideLoading();
+				});
 				Device.OpenUri(new Uri(url));
 				return;
 			}

@@ -58,6 +58,9 @@ namespace CyvaLix.Pages.UserPages
 				UserProfile userProfile = await App.DataService.GetUserProfile();
 				if (userProfile == null)
 				{
+					// The loading dialog must be closed before the alert, or it would cover the
+					// prompt.
+					UserDialogs.Instance.HideLoading();
 					//Display alert that fetching information failed and ask if the user wants to retry
 					var retry = await DisplayAlert(AppResources.ErrorFetchingUserProfile, AppResources.DoYouWantToRetry, AppResources.Retry, AppResources.GoBack);
 					//If the user chooses Retry..
