@@ -544,7 +544,7 @@ namespace AndroidHost
                 WalkChildren(view, inner);
                 var text = string.Join(" | ", inner.Items.Select(i => i.Inline).Where(i => !string.IsNullOrEmpty(i)));
                 if (text.Length == 0)
-                    text = string.Join(" | ", ImageNames(view).Select(n => "[image " + n + "]"));
+                    text = ImageText(view);
                 // An empty tap layer laid over images in its grid cell is named by those images.
                 if (text.Length == 0 && view.Parent is Grid cellGrid)
                     text = string.Join(" | ", cellGrid.Children.Where(c => c != view && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view))
@@ -589,6 +589,8 @@ namespace AndroidHost
                 foreach (var name in ImageNames(child))
                     yield return name;
         }
+
+        static string ImageText(Element element) => string.Join(" | ", ImageNames(element).Select(n => "[image " + n + "]"));
 
         void WalkList(ListView list, Walk walk)
         {
@@ -669,7 +671,9 @@ namespace AndroidHost
                     return Clean(textCell.Text) + (string.IsNullOrEmpty(textCell.Detail) ? "" : " | " + Clean(textCell.Detail));
                 case ViewCell viewCell when viewCell.View != null:
                     WalkElement(viewCell.View, row);
-                    return string.Join(" | ", row.Items.Select(i => i.Inline).Where(i => !string.IsNullOrEmpty(i)));
+                    var text = string.Join(" | ", row.Items.Select(i => i.Inline).Where(i => !string.IsNullOrEmpty(i)));
+                    // A row of images only is named by its images.
+                    return text.Length > 0 ? text : ImageText(viewCell.View);
                 default:
                     return "";
             }

@@ -43,12 +43,13 @@ public partial class Api
             return Ok(Details(t));
         });
 
-        // Charges the user's latest checkout with the card token; declined unless the billing
-        // stand-in was switched to pay.
+        // Charges the user's latest open checkout of the total and currency sent with the card
+        // token; declined unless the billing stand-in was switched to pay.
         Map("POST", "/Cart/ChargeCartContents", (r, body) =>
         {
             var sent = Body<TransactionDetails>(body);
-            var t = S.Transactions.LastOrDefault(x => x.UserId == Int(r, "userId") && !x.Paid);
+            var t = S.Transactions.LastOrDefault(x => x.UserId == Int(r, "userId") && !x.Paid
+                && x.Total == sent?.TotalPriceInSmallestCurrencyUnit && x.Currency == sent?.Currency);
             if (t == null)
                 return Fail("There is nothing to pay.");
             var result = Details(t);

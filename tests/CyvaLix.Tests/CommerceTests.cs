@@ -45,6 +45,8 @@ public class CommerceTests
         OpenTShirt(s);
         Assert.Contains("In stock: 20 kom", s.Phone.Screen());
         s.Do("Amount eur 30.00", "type Quantity = 2", "tap Buy");
+        // A later open checkout of another total is not the one charged.
+        s.Http.PostAsync("/Cart/AddToCartAndCheckout?userId=0", new StringContent("{\"ItemId\":103,\"Amount\":5,\"CartItemType\":\"Donation\"}")).Result.EnsureSuccessStatusCode();
 
         s.Http.PostAsync("/standin/billing?pay=true", null).Result.EnsureSuccessStatusCode();
         var status = PayByCard(s, "The payment was successful.");

@@ -10,6 +10,7 @@ public class StartTests
         var home = s.Phone.Screen();
         Assert.Contains("RootPage \"CyvaLix\"", home);
         Assert.Contains("Charity auctions", home);
+        Assert.Contains("2. [image https://media.example/cyvalix/banners/festival.jpg]", home);
 
         s.Phone.Do("menu");
         var menu = s.Phone.WaitFor("Sign in");
