@@ -544,11 +544,11 @@ namespace AndroidHost
                 WalkChildren(view, inner);
                 var text = string.Join(" | ", inner.Items.Select(i => i.Inline).Where(i => !string.IsNullOrEmpty(i)));
                 if (text.Length == 0)
-                    text = ImageText(view);
+                    text = ImageText(ImageNames(view));
                 // An empty tap layer laid over images in its grid cell is named by those images.
                 if (text.Length == 0 && view.Parent is Grid cellGrid)
-                    text = string.Join(" | ", cellGrid.Children.Where(c => c != view && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view))
-                        .SelectMany(ImageNames).Select(n => "[image " + n + "]"));
+                    text = ImageText(cellGrid.Children.Where(c => c != view && Grid.GetRow(c) == Grid.GetRow(view) && Grid.GetColumn(c) == Grid.GetColumn(view))
+                        .SelectMany(ImageNames));
                 var inline = text;
                 if (text.Length == 0 && !string.IsNullOrEmpty(walk.Beneath))
                     (text, inline, walk.Beneath) = (walk.Beneath, null, null);
@@ -590,7 +590,7 @@ namespace AndroidHost
                     yield return name;
         }
 
-        static string ImageText(Element element) => string.Join(" | ", ImageNames(element).Select(n => "[image " + n + "]"));
+        static string ImageText(IEnumerable<string> names) => string.Join(" | ", names.Select(n => "[image " + n + "]"));
 
         void WalkList(ListView list, Walk walk)
         {
@@ -673,7 +673,7 @@ namespace AndroidHost
                     WalkElement(viewCell.View, row);
                     var text = string.Join(" | ", row.Items.Select(i => i.Inline).Where(i => !string.IsNullOrEmpty(i)));
                     // A row of images only is named by its images.
-                    return text.Length > 0 ? text : ImageText(viewCell.View);
+                    return text.Length > 0 ? text : ImageText(ImageNames(viewCell.View));
                 default:
                     return "";
             }
