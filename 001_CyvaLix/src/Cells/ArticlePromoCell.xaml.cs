@@ -131,6 +131,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 var data = new System.Collections.Generic.Dictionary<string, string>() {
                     { "Class", "ArticlePromoCell" },
                     { "Method", "IsFavoriteTapGestureRecognizer_Tapped" }

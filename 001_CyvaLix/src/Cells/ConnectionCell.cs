@@ -174,9 +174,6 @@ namespace CyvaLix.Cells
                     // Guests only get an alert. No request is sent.
                     if (!App.DataService.SignedInAsRegisteredUser)
                     {
-                        // The loading mask must be hidden again after the awaited call. An
-                        // exception thrown by the call skips HideLoading and leaves the mask
-                        // shown.
                         await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(AppResources.ChangeFavoriteAppStatusGuestUserErrorMessage, null, AppResources.OkMessage);
                         return;
                     }
@@ -197,6 +194,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 Xamarin.Insights.Report(ex, new Dictionary<string, string>
                 {
                     {"Class", "ConnectionCell"},

@@ -169,8 +169,6 @@ namespace CyvaLix.Cells
                         return;
                     }
 
-                    // If SetFavoriteAppStatusForUser throws, HideLoading is skipped and the mask
-                    // stays up.
                     Acr.UserDialogs.UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, Acr.UserDialogs.MaskType.Black);
                     // The call always passes false and then switches IsFavorite locally.
                     var success = await App.DataService.SetFavoriteAppStatusForUser(itemViewModel.AppLink, false);
@@ -192,6 +190,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 Xamarin.Insights.Report(ex, new Dictionary<string, string>
                 {
                     {"Class", "ConnectionCell"},

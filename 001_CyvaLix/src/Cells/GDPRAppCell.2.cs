@@ -209,8 +209,7 @@ namespace CyvaLix.Cells
                     var result = await App.DataService.SetFavoriteAppStatusForUser(viewCell.AppLink, false);
 
                     // The loading mask is hidden before the result is checked, so it closes on
-                    // both success and failure. If the call throws instead, this line is skipped
-                    // and the catch below only reports the exception.
+                    // both success and failure; the catch below hides it too.
                     UserDialogs.Instance.HideLoading();
 
                     if (!result)
@@ -230,7 +229,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
-                
+                UserDialogs.Instance.HideLoading();
                 Dictionary<string, string> data = new Dictionary<string, string>();
                 data.Add("Class", "GDPRAppVMCell");
                 data.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");
@@ -503,7 +502,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
-                
+                UserDialogs.Instance.HideLoading();
                 Dictionary<string, string> data = new Dictionary<string, string>();
                 data.Add("Class", "GDPRAppCell");
                 data.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");

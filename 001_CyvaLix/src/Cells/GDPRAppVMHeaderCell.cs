@@ -192,6 +192,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 var attributes = new System.Collections.Generic.Dictionary<string, string>
                 {
                     {"Class","GDPRAppVMHeaderCell"},

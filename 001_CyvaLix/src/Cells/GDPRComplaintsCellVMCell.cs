@@ -193,6 +193,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 var attributes = new Dictionary<string, string>
                     {
                         { "Class", "GDPRComplaintsCellVMCell" },

@@ -190,8 +190,8 @@ namespace CyvaLix.Cells
                     bool correctlyExecuted = await App.DataService.SetFavoriteAppStatusForUser(itemViewModel.AppLink, false);
 
                     // The loading overlay is hidden before the result is checked so the error
-                    // image does not appear on top of it; if the request throws, the catch reports
-                    // the error and the overlay is not hidden here.
+                    // image does not appear on top of it; if the request throws, the catch hides
+                    // it and reports the error.
                     UserDialogs.Instance.HideLoading();
 
                     if (!correctlyExecuted)
@@ -207,6 +207,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 Dictionary<string, string> data = new Dictionary<string, string>();
                 data.Add("Class", "GDPRPesrsonalDataVMCell");
                 data.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");

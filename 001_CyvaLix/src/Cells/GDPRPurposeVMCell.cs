@@ -149,6 +149,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 var attributes = new Dictionary<string, string>();
                 attributes.Add("Class", "GDPRPurposeVMCell");
                 attributes.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");
