@@ -95,9 +95,9 @@ namespace CyvaLix.Droid
         }
         protected override void OnUnRegistered(Context context, string registrationId)
         {
-            // Registers again straight away using the static activity; this needs MainActivity to
-            // have been created in this process.
-            MainActivity.Instance.RegisterWithGCM();
+            // Registers again straight away using the static activity; when MainActivity has not
+            // been created in this process, its OnCreate registers instead.
+            MainActivity.Instance?.RegisterWithGCM();
         }
 
 
@@ -105,13 +105,13 @@ namespace CyvaLix.Droid
         protected override bool OnRecoverableError(Context context, string errorId)
         {
             //Try again i.e register for GCM again
-            MainActivity.Instance.RegisterWithGCM();
+            MainActivity.Instance?.RegisterWithGCM();
             return base.OnRecoverableError(context, errorId);
         }
 
         protected override void OnError(Context context, string errorId)
         {
-            MainActivity.Instance.RegisterWithGCM();
+            MainActivity.Instance?.RegisterWithGCM();
         }
     }
 }
