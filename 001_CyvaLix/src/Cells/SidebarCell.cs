@@ -26,6 +26,8 @@ namespace CyvaLix.Cells
 			// Anything other than an Item leaves the previous View in place.
 			if (item == null)
 				return;
+			// Only a banner row sets a fixed height; the others size to their view.
+			Height = -1;
 			
 			// Sections get a grey header with black text unless the item supplies its own colours.
 			if (item.ItemType.Equals(ItemType.MenuSection))
