@@ -119,6 +119,7 @@ namespace CyvaLix.Cells
 				catch (Exception)
 				{
 					_processingTag = false;
+					throw;
 				}
 			}
             catch (Exception ex)
