@@ -700,13 +700,15 @@ namespace CyvaLix.Pages.GDPRPages
                 {
                     _newConsent = true;
                 }
-                // The toggle is written to the local object before the server call. If the awaited
-                // call throws, the catch only reports the error, so the in-memory CONSENT keeps
-                // the flipped value. The footer message is then never sent.
+                // The toggle is written to the local object only after the server has taken it;
+                // a failed call shows the error and leaves CONSENT as it was. The cast to int
+                // throws if ID_CONSENTS_PER_PURPOSE is null, which the catch reports.
+                if (!await App.DataService.SetGDPRConsentData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent))
+                {
+                    await DisplayAlert(AppResources.EncounteredErrorMessage, AppResources.PleaseTryAgainMessage, AppResources.OkMessage);
+                    return;
+                }
                 _GDPRUserItem.CONSENT = !_newConsent;
-                // The cast to int throws if ID_CONSENTS_PER_PURPOSE is null. The catch swallows
-                // it, but only after CONSENT has already been flipped locally.
-                await App.DataService.SetGDPRConsentData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent);
 
                 // Sending GDPRPurposeSelected with the changed object lets whatever listens on
                 // "ItemSelected" rebuild the screen. The icons on this page are chosen only in the
@@ -743,11 +745,14 @@ namespace CyvaLix.Pages.GDPRPages
                 {
                     _newConsent = true;
                 }
-                // This uses the same pattern as consent: the local flag flips first, then the
-                // server is told. A failed call leaves the local flag flipped and sends no footer
-                // message.
+                // This uses the same pattern as consent: the server is told first, and the local
+                // flag flips only when it has taken the change.
+                if (!await App.DataService.SetGDPREraseData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent))
+                {
+                    await DisplayAlert(AppResources.EncounteredErrorMessage, AppResources.PleaseTryAgainMessage, AppResources.OkMessage);
+                    return;
+                }
                 _GDPRUserItem.REQUEST_FOR_ERASE = !_newConsent;
-                await App.DataService.SetGDPREraseData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent);
 
                 var sendItem = new Item { ItemType = ItemType.GDPRPurposeSelected, gdprUserItem = _GDPRUserItem };
                 MessagingCenter.Send(sendItem, "ItemSelected");
@@ -781,10 +786,14 @@ namespace CyvaLix.Pages.GDPRPages
                 {
                     _limitationConsent = true;
                 }
-                // LIMIT_PROCESING is flipped locally before SetGDPRLimitationData runs. A null
-                // flag is treated as false, so the first tap sets it to true.
+                // LIMIT_PROCESING is flipped locally once SetGDPRLimitationData has succeeded. A
+                // null flag is treated as false, so the first tap sets it to true.
+                if (!await App.DataService.SetGDPRLimitationData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_limitationConsent))
+                {
+                    await DisplayAlert(AppResources.EncounteredErrorMessage, AppResources.PleaseTryAgainMessage, AppResources.OkMessage);
+                    return;
+                }
                 _GDPRUserItem.LIMIT_PROCESING = !_limitationConsent;
-                await App.DataService.SetGDPRLimitationData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_limitationConsent);
 
                 var sendItem = new Item { ItemType = ItemType.GDPRPurposeSelected, gdprUserItem = _GDPRUserItem };
                 MessagingCenter.Send(sendItem, "ItemSelected");
