@@ -206,9 +206,11 @@ public class AccountTests
         s.SignIn();
         OpenProfile(s, "Horvat");
         s.Do("ChangePasswordPage", "tap Password settings");
-        s.Do("The passwords do not match", "type Current password = wrong", "type New password = pw1", "type Confirm password = pw2");
+        s.Do("The passwords do not match", "type Current password = secret1", "type New password = pw1", "type Confirm password = pw2");
+        s.Do("The passwords must match.", "tap Change password");
+        Assert.True(ServerSignsIn(s, "ana@example.com", "secret1"));
 
-        s.Do("There was an error.", "tap Change password");
+        s.Do("There was an error.", "type Current password = wrong", "type Confirm password = pw1", "tap Change password");
         Assert.Contains("ChangePasswordPage", s.Phone.Screen());
         Assert.True(ServerSignsIn(s, "ana@example.com", "secret1"));
     }

@@ -134,13 +134,19 @@ namespace CyvaLix.Pages.UserPages
         }
 
         /// <summary>
-        /// The mismatch warning does not block saving: the new entry's text is sent whether or not
-        /// it matches the confirmation.
+        /// A new password that differs from its confirmation is not sent: the mismatch shows an
+        /// error image instead.
         /// </summary>
         private async void ChangePasswordsButton_Clicked(object sender, EventArgs e)
         {
             try
             {
+                if (!_newPasswordView.Detail.Text.Equals(_confirmPasswordView.Detail.Text))
+                {
+                    Acr.UserDialogs.UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.PasswordsMustMatchMessage, 2000);
+                    return;
+                }
+
                 Acr.UserDialogs.UserDialogs.Instance.ShowLoading(AppResources.SavingMessage);
 
                 if (await App.DataService.ChangePassword(_currentPasswordView.Detail.Text, _newPasswordView.Detail.Text))
