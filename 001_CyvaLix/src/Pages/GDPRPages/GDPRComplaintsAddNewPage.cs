@@ -277,9 +277,8 @@ namespace CyvaLix.Pages.GDPRPages
                     return;
                 }
 
-                // The loading dialog is hidden in both the success and the failure branch. An
-                // exception thrown after this point only reports the error and leaves the dialog
-                // shown.
+                // The loading dialog is hidden in the success and the failure branch, and in the
+                // catch.
                 UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage, MaskType.Black);
 
                 bool success;
@@ -328,6 +327,7 @@ namespace CyvaLix.Pages.GDPRPages
             }
             catch (Exception exc)
             {
+                UserDialogs.Instance.HideLoading();
                 var attributes = new Dictionary<string, string> {
                 { "Class", "GDPREditPersonalDataPage" },
                 {"Method","IsStatisticTapGestureRecognizer_Tapped"}};
