@@ -94,11 +94,10 @@ namespace CyvaLix.Pages.GDPRPages
                 var layout = new Grid();
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.77, GridUnitType.Star) });
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.08, GridUnitType.Star) });
-                // The banner decision is made once, at construction, from the first app. An empty
-                // list throws here, and the catch below reports it, leaving the page without
-                // content. Star heights are relative, so without the banner the two rows split the
-                // height 77 to 8.
-                if(App.DataService.GDPRUserApps[0].ADDS_SHOW == 1)
+                // The banner decision is made once, at construction, from the first app; an empty
+                // list shows no banner. Star heights are relative, so without the banner the two
+                // rows split the height 77 to 8.
+                if(App.DataService.GDPRUserApps.Count > 0 && App.DataService.GDPRUserApps[0].ADDS_SHOW == 1)
                 {
                     layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.15, GridUnitType.Star) });
                 }
@@ -185,7 +184,7 @@ namespace CyvaLix.Pages.GDPRPages
 
                 // This must use the same condition as the third RowDefinition, so the banner views
                 // only go into row 2 when that row was defined.
-                if (App.DataService.GDPRUserApps[0].ADDS_SHOW == 1)
+                if (App.DataService.GDPRUserApps.Count > 0 && App.DataService.GDPRUserApps[0].ADDS_SHOW == 1)
                 {
                     var settingsSubTapGestureRecognizer1 = new TapGestureRecognizer();
                     settingsSubTapGestureRecognizer1.Tapped += IsAddTapGestureRecognizer_Tapped;

@@ -71,8 +71,8 @@ namespace CyvaLix.Pages.ePeroPages
         ePero _item = new ePero();
 
         /// <summary>
-        /// Throws before the try if article is null. Inside the try, an empty ePeroFilesForSgn
-        /// makes index 0 throw, which is reported and leaves the page with no content.
+        /// Throws before the try if article is null. An empty ePeroFilesForSgn gives an empty
+        /// list and no banner.
         /// </summary>
         public ePeroAllDocumentsForSign(ePero article)
         {
@@ -102,7 +102,7 @@ namespace CyvaLix.Pages.ePeroPages
 
                 // The banner flag is read from the first document only, and the same check below
                 // must agree so the children added to row 2 have a row to go into.
-                if (App.DataService.ePeroFilesForSgn[0].ADDS_SHOW == 1)
+                if (App.DataService.ePeroFilesForSgn.Count > 0 && App.DataService.ePeroFilesForSgn[0].ADDS_SHOW == 1)
                 {
                     grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.15, GridUnitType.Star) });
                 }
@@ -204,7 +204,7 @@ namespace CyvaLix.Pages.ePeroPages
 
                 // Same condition as the row definition above; the banner controls are added only
                 // when the third row exists.
-                if (App.DataService.ePeroFilesForSgn[0].ADDS_SHOW == 1)
+                if (App.DataService.ePeroFilesForSgn.Count > 0 && App.DataService.ePeroFilesForSgn[0].ADDS_SHOW == 1)
                 {
 
                     var IsAddTapGestureRecognizer = new TapGestureRecognizer();
