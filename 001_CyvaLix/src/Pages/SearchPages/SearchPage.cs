@@ -398,6 +398,7 @@ namespace CyvaLix.Pages.SearchPages
 					// waiting for a position.
 					if (!CrossGeolocator.Current.IsGeolocationEnabled)
 					{
+						UserDialogs.Instance.HideLoading();
 						UserDialogs.Instance.ShowImage(App.ErrorImage,
 							AppResources.LocationServiceTurnedOffMessage,
 							2000);
