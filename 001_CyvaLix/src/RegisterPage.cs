@@ -39,9 +39,9 @@ namespace CyvaLix
 			Title = AppResources.RegisterPageTitle;
 			BackgroundColor = Color.White;
 
-			// Falls back to white when the app has no main color, which makes titles and button
-			// white on the white background.
-			_themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.White : Color.FromHex(App.DataService.CurrentApp.MainColor);
+			// Falls back to black when the app has no main color, so titles and button stay
+			// visible on the white background.
+			_themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 
 			// Rows alternate field and gap; the e-mail sits in row 1, the passwords in rows 3 and
 			// 5, the terms label in row 7 and the button in row 9. Columns split the width 30:290

@@ -123,7 +123,7 @@ namespace CyvaLix.Pages.SearchPages
 				BackgroundColor = Color.White;
 
 				_themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor)
-					? Color.White
+					? Color.Black
 					: Color.FromHex(App.DataService.CurrentApp.MainColor);
 
 				var grid = new Grid

@@ -18,9 +18,9 @@ namespace CyvaLix.Pages.UserPages
             Title = AppResources.ChangePasswordPageTitle;
             BackgroundColor = Color.White;
 
-            // Falls back to white when the app has no main colour, so the labels and button then
-            // render white on the white page.
-            var c = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.White : Color.FromHex(App.DataService.CurrentApp.MainColor);
+            // Falls back to black when the app has no main colour, so the labels and button stay
+            // visible on the white page.
+            var c = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 
             // Rows alternate 20-unit spacers and 38-unit entries (rows 1, 3, 5 hold fields), then
             // a 32 gap, the button row (40 on iOS, 60 elsewhere) and a filler taking the rest.

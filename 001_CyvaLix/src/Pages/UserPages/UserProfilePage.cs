@@ -148,9 +148,9 @@ namespace CyvaLix.Pages.UserPages
 				//Set the background color
 				BackgroundColor = Color.White;
 
-				// An empty MainColor falls back to white. This also tints the header, the field
-				// titles and the password button, and white text on white makes them unreadable.
-				Color secondaryWordColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.White : Color.FromHex(App.DataService.CurrentApp.MainColor);
+				// An empty MainColor falls back to black. This also tints the header, the field
+				// titles and the password button, so they stay readable on the white page.
+				Color secondaryWordColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 				#region Add toolbaritems
 
 				ToolbarItems.Add(new ToolbarItem(AppResources.UserProfilePageEditButtonTitle, "pencil_edit_button.png", EditToolbarItemClicked, ToolbarItemOrder.Primary, 0));
