@@ -123,7 +123,7 @@ namespace CyvaLix.Pages.SearchPages
 				BackgroundColor = Color.White;
 
 				_themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor)
-					? Color.White
+					? Color.Black
 					: Color.FromHex(App.DataService.CurrentApp.MainColor);
 
 				var grid = new Grid
@@ -398,6 +398,7 @@ namespace CyvaLix.Pages.SearchPages
 					// waiting for a position.
 					if (!CrossGeolocator.Current.IsGeolocationEnabled)
 					{
+						UserDialogs.Instance.HideLoading();
 						UserDialogs.Instance.ShowImage(App.ErrorImage,
 							AppResources.LocationServiceTurnedOffMessage,
 							2000);
