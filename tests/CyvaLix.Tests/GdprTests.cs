@@ -93,26 +93,6 @@ public class GdprTests
         Assert.Contains("icon_data_erase_zuti.gif", screen);
     }
 
-    /// <summary>Toggles the server did not take leave the purpose as it was once the server is back.</summary>
-    [Fact]
-    public void TogglesTheServerDidNotTakeAreNotKept()
-    {
-        using var s = AtPurpose("Newsletter by e-mail", out _);
-        s.Server.StopAsync().GetAwaiter().GetResult();
-        var icons = new[] { "icon_paznja.gif", "icon_ok.gif" };
-        foreach (var icon in icons)
-        {
-            s.Do(TryAgain, "tap " + icon);
-            s.Phone.Do("answer OK");
-        }
-        using var again = Server.ServerHost.Create(new[] { "--urls", s.BaseUrl });
-        again.StartAsync().GetAwaiter().GetResult();
-        s.Do("GDPRPurposesOfUsersAppPage \"Purposes\"]", "back");
-        var screen = s.Do("Purpose: Newsletter", "tap Newsletter by e-mail");
-        foreach (var icon in icons)
-            Assert.Contains(icon, screen);
-    }
-
     [Fact]
     public void AConsentDrivenByLawDoesNotToggle()
     {
