@@ -22,7 +22,7 @@ namespace CyvaLix.Pages
             Title = item.Title;
             BackgroundColor = Color.White;
 
-            var c = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.White : Color.FromHex(App.DataService.CurrentApp.MainColor);
+            var c = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 
             var grid = new Grid
             {

@@ -30,9 +30,9 @@ namespace CyvaLix.Pages.PaymentPages
 
             BackgroundColor = Color.White;
 
-            // An empty or whitespace MainColor falls back to white, so the titles would then be
-            // white on the white background.
-            _themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.White : Color.FromHex(App.DataService.CurrentApp.MainColor);
+            // An empty or whitespace MainColor falls back to black, so the titles stay readable on
+            // the white background.
+            _themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 
             // Five columns: two fixed 15-wide gutters, two star columns sharing the free width
             // equally (125:125) and a fixed 39 gap between them, so expiry and CVV sit side by
