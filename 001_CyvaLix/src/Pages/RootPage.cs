@@ -137,6 +137,8 @@ namespace CyvaLix.Pages
                     if (showLoading)
                         UserDialogs.Instance.HideLoading();
                 }
+                else if (showLoading)
+                    UserDialogs.Instance.HideLoading();
 
                
                 // This also runs when the homepage is neither Menu nor Dashboard, so the
@@ -153,6 +155,8 @@ namespace CyvaLix.Pages
                     { "Method", "SetHomepage" }
                 };
                 Xamarin.Insights.Report(e, attributes, Xamarin.Insights.Severity.Warning);
+                if (showLoading)
+                    UserDialogs.Instance.HideLoading();
             }
         }
     }
