@@ -82,12 +82,16 @@ public class CardTests
         Assert.DoesNotContain("Send by e-mail", s.Do("M1CardDetailTabbedPage \"Ana Horvat\"", "row 1"));
         s.Do("Toolbar: [Link card]", "back");
         s.Do("Toolbar: [Send by e-mail]", "row 2");
+        // Cancel on the language sheet sends nothing.
+        s.Do("dialog (prompt)", "tap Send by e-mail");
+        s.Do("dialog (sheet)", "answer ben@example.com");
+        s.Phone.Do("cancel");
         s.Do("dialog (prompt)", "tap Send by e-mail");
         s.Do("dialog (sheet)", "answer ben@example.com");
         s.Do("shown: Sent.", "answer German");
 
         s.Do("Toolbar: [Link card]", "back");
-        s.Do("2. Ana Horvat", "tap Sent", "refresh");
+        Assert.DoesNotContain("3. Ana Horvat", s.Do("2. Ana Horvat", "tap Sent", "refresh"));
     }
 
     [Fact]

@@ -159,6 +159,11 @@ namespace CyvaLix.Pages.M1CardPages
                 attributes.Add("Class", "M1CardDetailArticlesListPage");
                 attributes.Add("Method", "FetchItems");
                 Insights.Report(ex, attributes, Insights.Severity.Warning);
+
+                if (displayLoading)
+                {
+                    UserDialogs.Instance.HideLoading();
+                }
             }
         }
     }

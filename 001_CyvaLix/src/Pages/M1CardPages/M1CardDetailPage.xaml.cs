@@ -40,6 +40,9 @@ namespace CyvaLix.Pages.M1CardPages
         private void M1CardImage_Success(object sender, FFImageLoading.Forms.CachedImageEvents.SuccessEventArgs e)
         {
             _imageAspectRatio = (double)e.ImageInformation.OriginalWidth / e.ImageInformation.OriginalHeight;
+            // The image usually loads after the page has been laid out, so a layout pass is
+            // asked for to size it now.
+            Device.BeginInvokeOnMainThread(ForceLayout);
         }
 
         protected override void OnSizeAllocated(double width, double height)

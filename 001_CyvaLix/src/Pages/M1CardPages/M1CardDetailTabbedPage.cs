@@ -71,11 +71,11 @@ namespace CyvaLix.Pages.M1CardPages
 
             var result = await DisplayActionSheet(CyvaLix.Resources.AppResources.SendM1CardByEmailChooseM1CardLanguageMessage, CyvaLix.Resources.AppResources.SendM1CardByEMailCancelText, null, actions.Keys.ToArray());
 
-            // Croatian is the fallback. If the sheet returns text that is not one of the keys,
-            // such as the cancel text, this locale is still sent.
+            // Croatian is the fallback for a result that is not one of the keys.
             string locale = "hr-HR";
-            // Dismissing the sheet returns null, which stops the send.
-            if (String.IsNullOrWhiteSpace(result))
+            // Dismissing the sheet returns null and its cancel button the cancel text; both stop
+            // the send.
+            if (String.IsNullOrWhiteSpace(result) || result == CyvaLix.Resources.AppResources.SendM1CardByEMailCancelText)
                 return;
 
             ActionSheetActions actionSheetAction = ActionSheetActions.NoAction;
