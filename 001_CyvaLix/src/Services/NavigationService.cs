@@ -714,7 +714,7 @@ namespace CyvaLix.Services
 						case ItemType.QrCodeReader:
 						{
 							var scanPage = new ZXingScannerPage();
-							scanPage.OnScanResult += qrData =>
+							scanPage.OnScanResult += async qrData =>
 							{
 								// Scanning is stopped first, so one code is not reported several
 								// times while the page pops.
@@ -728,9 +728,29 @@ namespace CyvaLix.Services
 
 								// A null scan result becomes an empty string, which fails every
 								// check in ProcessUrl and ends in the "does not belong to this
-								// app" image. ProcessUrl is not awaited, so it runs while the
-								// scanner page is still being popped.
-								ProcessUrl(qrData?.Text ?? string.Empty, navigationPage, rootPage, item);
+								// app" image. ProcessUrl runs while the scanner page is still
+								// being popped; its errors are reported and hide the loading
+								// dialog.
+								try
+								{
+									await ProcessUrl(qrData?.Text ?? string.Empty, navigationPage, rootPage, item);
+								}
+								catch (Exception ex)
+								{
+									Device.BeginInvokeOnMainThread(() =>
+									{
+										UserDialogs.Instance.HideLoading();
+									});
+									Insights.Report(
+										ex,
+										new Dictionary<string, string>
+										{
+											{"Class", nameof(RootPage)},
+											{"Method", "case ItemType.QrCodeReader"},
+										},
+										Insights.Severity.Warning
+									);
+								}
 							};
 
 							Device.BeginInvokeOnMainThread(async () =>
@@ -1080,8 +1100,13 @@ namespace CyvaLix.Services
 				}
 				catch (Exception ex)
 				{
-					// Errors are reported as warnings and nothing is shown to the user. The report
-					// is labelled with RootPage as the class name.
+					// Errors are reported as warnings and the loading dialog is hidden; nothing
+					// else is shown to the user. The report is labelled with RootPage as the class
+					// name.
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						UserDialogs.Instance.HideLoading();
+					});
 					Insights.Report(
 						ex,
 						new Dictionary<string, string>
@@ -1182,7 +1207,13 @@ namespace CyvaLix.Services
 						var items = await App.DataService.GetItemsByQrCode(action);
 
 						if (items == null)
+						{
+							Device.BeginInvokeOnMainThread(() =>
+							{
+								UserDialogs.Instance.HideLoading();
+							});
 							return;
+						}
 
 						// All resolved items are handled in one main-thread callback, in server
 						// order. A full app replaces the homepage, while articles and menus stack
@@ -1426,7 +1457,8 @@ namespace CyvaLix.Services
 
 		/// <summary>
 		/// This resolves the current navigation page off the UI thread and then routes the URL. It
-		/// does nothing when the main page is not a RootPage with a NavigationPage detail.
+		/// does nothing when the main page is not a RootPage with a NavigationPage detail. Errors
+		/// are reported and hide the loading dialog, as callers do not await this.
 		/// </summary>
 		async Task MakeSenseOfUrlAndDoStuff(string url, Item item = null)
 		{
@@ -1442,7 +1474,26 @@ namespace CyvaLix.Services
 				if (navigationPage == null)
 					return;
 
-				await ProcessUrl(url, navigationPage, rootPage, item);
+				try
+				{
+					await ProcessUrl(url, navigationPage, rootPage, item);
+				}
+				catch (Exception ex)
+				{
+					Device.BeginInvokeOnMainThread(() =>
+					{
+						UserDialogs.Instance.HideLoading();
+					});
+					Insights.Report(
+						ex,
+						new Dictionary<string, string>
+						{
+							{"Class", nameof(RootPage)},
+							{"Method", nameof(MakeSenseOfUrlAndDoStuff)},
+						},
+						Insights.Severity.Warning
+					);
+				}
 			});
 		}
 
