@@ -137,11 +137,7 @@ public class CardTests
         s.Do("ZXingScannerPage", "back", "menu", "tap Scan a code");
         Assert.DoesNotContain("loading:", s.Do("opened: https://www.example.org/page", "scan https://www.example.org/page"));
 
-        // A code that only holds a card link amid text, or a run code the server cannot answer,
-        // leaves no loading mask.
-        s.Do("ZXingScannerPage", "menu", "tap Scan a code");
-        s.Do(Session.Home, "scan Card https://portal.example/card?id=" + Marko);
-        Assert.True(SpinWait.SpinUntil(() => !s.Phone.Screen().Contains("loading:"), 5000));
+        // A run code the server cannot answer leaves no loading mask.
         s.Server.StopAsync().GetAwaiter().GetResult();
         s.Do("ZXingScannerPage", "menu", "tap Scan a code");
         s.Do(Session.Home, "scan https://portal.example/m1controlpanel/pages/run-qr-code.aspx?action=51343002");

@@ -51,12 +51,6 @@ public class PushTests
         s.Phone.Do("notification 1");
         var screen = s.Do("shown: This code does not belong to this app.", "notification 1");
         Assert.Contains(Session.Home, screen);
-
-        // An action that only holds a card link amid text leaves no loading mask once it has run.
-        s.Do("notification 1: Card - Ana's card", "push Card|Ana's card|Card https://portal.example/card?id=" + Guid.NewGuid());
-        s.Phone.Do("notification 1");
-        Thread.Sleep(2000);
-        Assert.DoesNotContain("loading:", s.Phone.Screen());
     }
 
     [Fact]

@@ -737,19 +737,8 @@ namespace CyvaLix.Services
 								}
 								catch (Exception ex)
 								{
-									Device.BeginInvokeOnMainThread(() =>
-									{
-										UserDialogs.Instance.HideLoading();
-									});
-									Insights.Report(
-										ex,
-										new Dictionary<string, string>
-										{
-											{"Class", nameof(RootPage)},
-											{"Method", "case ItemType.QrCodeReader"},
-										},
-										Insights.Severity.Warning
-									);
+									Device.BeginInvokeOnMainThread(UserDialogs.Instance.HideLoading);
+									Insights.Report(ex);
 								}
 							};
 
@@ -1480,19 +1469,8 @@ namespace CyvaLix.Services
 				}
 				catch (Exception ex)
 				{
-					Device.BeginInvokeOnMainThread(() =>
-					{
-						UserDialogs.Instance.HideLoading();
-					});
-					Insights.Report(
-						ex,
-						new Dictionary<string, string>
-						{
-							{"Class", nameof(RootPage)},
-							{"Method", nameof(MakeSenseOfUrlAndDoStuff)},
-						},
-						Insights.Severity.Warning
-					);
+					Device.BeginInvokeOnMainThread(UserDialogs.Instance.HideLoading);
+					Insights.Report(ex);
 				}
 			});
 		}

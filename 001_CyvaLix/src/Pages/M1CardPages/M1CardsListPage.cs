@@ -70,7 +70,7 @@ namespace CyvaLix.Pages.M1CardPages
         }
 
         /// <summary>
-        /// The filter runs on every keystroke, so calls can overlap and finish out of order.
+        /// The filter runs on every keystroke; each call refills the list before it returns.
         /// </summary>
         async void _searchBar_TextChanged(object sender, TextChangedEventArgs e)
         {

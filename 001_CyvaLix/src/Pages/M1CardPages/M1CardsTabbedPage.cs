@@ -16,7 +16,8 @@ namespace CyvaLix.Pages.M1CardPages
             Title = item.Title;
 
             // Clears any earlier search so the received tab and the map start from the full list.
-            // The call is not awaited, so the map below may read the list before filtering ends.
+            // The call is not awaited; it refills the list before it returns, so the map below
+            // reads the full list.
             App.DataService.FilterReceivedM1Cards(string.Empty);
 
             var myM1CardsPage = new M1CardsListPage(item, App.DataService.MyM1Cards, false, new M1CardTemplateSelector())
