@@ -166,7 +166,10 @@ namespace CyvaLix.Pages.ArticleEditPages
                                         {
                                             // Copies into memory so the upload gets a seekable
                                             // stream independent of the media file.
-                                            await file.GetStream().CopyToAsync(photoStream);
+                                            using (var fileStream = file.GetStream())
+                                            {
+                                                await fileStream.CopyToAsync(photoStream);
+                                            }
 
                                             // CopyToAsync leaves the position at the end; without
                                             // rewinding, the upload would read zero bytes.
@@ -177,8 +180,8 @@ namespace CyvaLix.Pages.ArticleEditPages
                                                 await App.DataService.UploadImage(mediaOptions.Name, true, photoStream);
 
                                             // Hidden before the result check so the mask never
-                                            // stays up on either outcome; an exception here skips
-                                            // it and leaves the mask showing.
+                                            // stays up on either outcome; after an exception the
+                                            // catch below hides it.
                                             UserDialogs.Instance.HideLoading();
 
                                             if (imageResult != null)
@@ -213,7 +216,8 @@ namespace CyvaLix.Pages.ArticleEditPages
                             catch (Exception ex)
                             {
                                 // Errors here are only reported, not shown to the user, unlike
-                                // failures caught by the outer handler.
+                                // failures caught by the outer handler; the mask is hidden.
+                                UserDialogs.Instance.HideLoading();
                                 var parameters = new System.Collections.Generic.Dictionary<string, string>();
                                 parameters.Add("Class", "ArticleEditMainPropertiesPage");
                                 parameters.Add("Method", "MainImageTapped");
@@ -262,7 +266,10 @@ namespace CyvaLix.Pages.ArticleEditPages
                                         //make stream
                                         using (var photoStream = new System.IO.MemoryStream())
                                         {
-                                            await file.GetStream().CopyToAsync(photoStream);
+                                            using (var fileStream = file.GetStream())
+                                            {
+                                                await fileStream.CopyToAsync(photoStream);
+                                            }
 
                                             // Rewind after copying, as for the camera path, so the
                                             // upload reads from the start.
@@ -302,6 +309,7 @@ namespace CyvaLix.Pages.ArticleEditPages
                             }
                             catch (Exception ex)
                             {
+                                UserDialogs.Instance.HideLoading();
                                 var parameters = new System.Collections.Generic.Dictionary<string, string>();
                                 parameters.Add("Class", "ArticleEditMainPropertiesPage");
                                 parameters.Add("Method", "MainImageTapped");
