@@ -263,10 +263,11 @@ namespace CyvaLix.Pages.ArticleEditPages
 
                     var action = await DisplayActionSheet(AppResources.ActionSheetGenericTitle, AppResources.Cancel, null, actions.Keys.ToArray());
 
-                    // A dismissed or cancelled sheet returns early, which also skips the label
-                    // refresh; the switch is left on while HasLocation stays false.
+                    // A dismissed or cancelled sheet turns the switch back off and returns early,
+                    // which also skips the label refresh.
                     if (string.IsNullOrEmpty(action))
                     {
+                        ((SwitchCell)sender).On = false;
                         return;
                     }
 
@@ -283,8 +284,9 @@ namespace CyvaLix.Pages.ArticleEditPages
                                 if (!CrossGeolocator.Current.IsGeolocationEnabled)
                                 {
                                     UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.LocationServiceTurnedOffMessage, 2000);
-                                    // Returns before the label refresh, leaving the switch on and
-                                    // HasLocation false.
+                                    // Turns the switch back off and returns before the label
+                                    // refresh, as HasLocation stays false.
+                                    ((SwitchCell)sender).On = false;
                                     return;
                                 }
 
@@ -347,7 +349,9 @@ namespace CyvaLix.Pages.ArticleEditPages
                 }
 
                 // Rebuilt after every path that does not return early, including turning the
-                // switch off.
+                // switch off; the switch is set back to HasLocation, so a cancelled sheet or a
+                // failed lookup leaves it off.
+                ((SwitchCell)sender).On = _article.HasLocation;
                 _locationLabel.FormattedText = FormatStringForAddressLabel();
             }
             catch (Exception ex)
@@ -426,7 +430,10 @@ namespace CyvaLix.Pages.ArticleEditPages
                                             // from the start.
                                             using (var photoStream = new MemoryStream())
                                             {
-                                                await file.GetStream().CopyToAsync(photoStream);
+                                                using (var fileStream = file.GetStream())
+                                                {
+                                                    await fileStream.CopyToAsync(photoStream);
+                                                }
                                                 photoStream.Position = 0;
 
                                                 // A null result means the upload failed; the article
@@ -459,8 +466,10 @@ namespace CyvaLix.Pages.ArticleEditPages
                                 }
                                 catch (Exception ex)
                                 {
-                                    // This inner catch only reports; no error is shown and the
-                                    // loading dialog is not hidden here.
+                                    // This inner catch only reports and hides the loading
+                                    // dialog; no error is shown.
+                                    UserDialogs.Instance.HideLoading();
+
                                     var attributes = new Dictionary<string, string>
                                     {
                                         {"Class", "ArticleEditMainPropertiesPage"},
@@ -493,7 +502,10 @@ namespace CyvaLix.Pages.ArticleEditPages
 
                                             using (var photoStream = new MemoryStream())
                                             {
-                                                await file.GetStream().CopyToAsync(photoStream);
+                                                using (var fileStream = file.GetStream())
+                                                {
+                                                    await fileStream.CopyToAsync(photoStream);
+                                                }
                                                 photoStream.Position = 0;
 
                                                 var target = await App.DataService.UploadImage(filename, false, photoStream);
@@ -521,6 +533,8 @@ namespace CyvaLix.Pages.ArticleEditPages
                                 }
                                 catch (Exception ex)
                                 {
+                                    UserDialogs.Instance.HideLoading();
+
                                     var attributes = new Dictionary<string, string>
                                     {
                                         {"Class", "ArticleEditMainPropertiesPage"},
