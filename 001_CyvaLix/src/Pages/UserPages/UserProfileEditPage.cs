@@ -566,7 +566,10 @@ namespace CyvaLix.Pages.UserPages
                                         // The photo is buffered in memory before upload.
                                         using (var photoStream = new System.IO.MemoryStream())
                                         {
-                                            await photo.GetStream().CopyToAsync(photoStream);
+                                            using (var fileStream = photo.GetStream())
+                                            {
+                                                await fileStream.CopyToAsync(photoStream);
+                                            }
                                             // Rewind after copying, or the upload would start at
                                             // the end of the stream and read nothing.
                                             photoStream.Position = 0;
@@ -608,6 +611,7 @@ namespace CyvaLix.Pages.UserPages
                                 differentInfo.Add("Method", "ChangeProfileImageClicked");
                                 differentInfo.Add("Parameter", "NewPhoto");
                                 Xamarin.Insights.Report(ex, differentInfo, Xamarin.Insights.Severity.Warning);
+                                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                             }
 
                             break;
@@ -628,7 +632,10 @@ namespace CyvaLix.Pages.UserPages
                                         var fileName = System.IO.Path.GetFileName(photo.Path);
                                         using (var photoStream = new System.IO.MemoryStream())
                                         {
-                                            await photo.GetStream().CopyToAsync(photoStream);
+                                            using (var fileStream = photo.GetStream())
+                                            {
+                                                await fileStream.CopyToAsync(photoStream);
+                                            }
                                             // Rewind for the same reason as line 514.
                                             photoStream.Position = 0;
                                             var imageUrl = await App.DataService.UploadUserProfileImage(photoStream);
@@ -667,6 +674,7 @@ namespace CyvaLix.Pages.UserPages
                                 differentInfo.Add("Method", "ChangeProfileImageClicked");
                                 differentInfo.Add("Parameter", "ChooseFromGallery");
                                 Xamarin.Insights.Report(ex, differentInfo, Xamarin.Insights.Severity.Warning);
+                                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                             }
                             break;
                     }
@@ -676,7 +684,7 @@ namespace CyvaLix.Pages.UserPages
            catch (Exception ex)
             {
                 // Only errors raised outside the two photo branches reach here. Those branches
-                // catch their own exceptions without showing a message.
+                // catch their own exceptions and hide the loading mask without showing a message.
                 Acr.UserDialogs.UserDialogs.Instance.ShowImage(App.ErrorImage, CyvaLix.Resources.AppResources.ThereWasAnErrorMessage, 2000);
                 Dictionary<string, string> differentInfo = new Dictionary<string, string>();
                 differentInfo.Add("Class", "UserProfileEditPage");
@@ -744,7 +752,7 @@ namespace CyvaLix.Pages.UserPages
             }
             catch (Exception ex)
             {
-                // The loading mask shown earlier is not hidden in this path.
+                Acr.UserDialogs.UserDialogs.Instance.HideLoading();
                 Acr.UserDialogs.UserDialogs.Instance.ShowImage(App.ErrorImage, CyvaLix.Resources.AppResources.ThereWasAnErrorMessage, 2000);
                 Dictionary<string, string> differentInfo = new Dictionary<string, string>();
                 differentInfo.Add("Class", "UserProfileEditPage");
