@@ -366,7 +366,7 @@ namespace CyvaLix.Pages.GDPRPages
                  }
 
                  // The loading mask is shown before the awaited call, and the success and failure
-                 // branches each hide it.
+                 // branches and the catch each hide it.
                  UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage, MaskType.Black);
 
                  if (await App.DataService.EditGDPRUserData(_ID_USER_DATA_PER_PURPOSE, editNoviPodatak.Text))
@@ -414,6 +414,7 @@ namespace CyvaLix.Pages.GDPRPages
                 
             catch (Exception ex)
 			{
+				UserDialogs.Instance.HideLoading();
 				var attributes = new Dictionary<string, string> {
                     {"Class", "GDPREditPersonalDataPage"},
                     {"Method", "IsStatisticTapGestureRecognizer_Tapped"}
