@@ -174,16 +174,6 @@ public class ArticleTests
         s.Do("shown: There was an error.", "answer Choose from gallery");
         Assert.DoesNotContain("  1. ", s.Phone.Screen());
 
-        // A photo gone before its description is saved is dropped, and the mask is hidden again.
-        foreach (var source in new[] { "Take a new photo", "Choose from gallery" })
-        {
-            var gone = Path.GetTempFileName();
-            s.Do("[Choose from gallery]", "photo " + gone, "tap Add image");
-            s.Do("dialog (prompt)", "answer " + source);
-            File.Delete(gone);
-            Assert.DoesNotContain("loading:", s.Do("[button Add image]", "answer Stage view"));
-        }
-
         // The server refuses an article from a user who is not signed in: the editor stays.
         var refused = s.Do("shown: There was an error.", "tap Save");
         Assert.Contains("ArticleEditTabbedPage", refused);

@@ -30,10 +30,10 @@ namespace CyvaLix.Pages.UserPages
 
             Title = CyvaLix.Resources.AppResources.UserProfileEditPageTitle;
             BackgroundColor = Color.White;
-            // An empty or whitespace MainColor falls back to white. Otherwise it must be a hex
-            // string that Color.FromHex accepts. The same colour fills the header and the field
-            // titles.
-            _themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.White : Color.FromHex(App.DataService.CurrentApp.MainColor);            
+            // An empty or whitespace MainColor falls back to black, which stays readable on the
+            // white page. Otherwise it must be a hex string that Color.FromHex accepts. The same
+            // colour fills the header and the field titles.
+            _themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);            
             ToolbarItems.Add(new ToolbarItem(
                 CyvaLix.Resources.AppResources.UserProfileEditPageSaveButtonTitle, "checked.png",
                         SaveToolbarItemClicked,
