@@ -67,6 +67,7 @@ public class CommerceTests
         s.Do("Please enter the quantity.", "type Quantity = ", "tap Buy");
         s.Do("The quantity must be a number.", "answer OK", "type Quantity = abc", "tap Buy");
         s.Do("The quantity must be a whole number.", "answer OK", "type Quantity = 2.5", "tap Buy");
+        s.Do("The quantity must be a number.", "answer OK", "type Quantity = 2,5", "tap Buy");
         // More than the 20 in stock: the server refuses the checkout.
         s.Do("An error occurred", "answer OK", "type Quantity = 25", "tap Buy");
 
@@ -93,10 +94,19 @@ public class CommerceTests
     public void DonationMistakesGetTheirAlerts()
     {
         using var s = Session.Start(waitFor: "News & events");
+        var added = s.Http.PostAsync("/Articles/AddArticle?userId=1", new StringContent(
+            "{\"ParentMenuId\":11,\"Title\":\"Library books\",\"AllowDonations\":true,\"Currency\":\"eur\"}", System.Text.Encoding.UTF8, "application/json")).Result;
+        Assert.Contains("true", added.Content.ReadAsStringAsync().Result);
         s.Do("Support the animal shelter", "tap News & events");
         s.Do("[button Donate]", "tap Support the animal shelter");
         s.Do("Please enter the donation amount.", "type Donation amount = ", "tap Donate");
         s.Do("The donation amount must be a number.", "answer OK", "type Donation amount = ten", "tap Donate");
+        s.Do("The donation amount must be a number.", "answer OK", "type Donation amount = 12,5", "tap Donate");
+
+        // An article that takes donations in euros sends its own currency to the checkout.
+        s.Do("Library books", "answer OK", "back");
+        s.Do("[button Donate]", "tap Library books");
+        s.Do("Amount eur 12.50", "type Donation amount = 12.5", "tap Donate");
     }
 
     [Fact]

@@ -112,9 +112,10 @@ namespace CyvaLix.Views
 
             double desiredAmount;
 
-            // Invariant culture means "12.5" parses but "12,5" does not. NumberStyles.Any also
-            // accepts signs, so zero and negative amounts pass this check.
-            if (!double.TryParse(_desiredAmountEntry.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out desiredAmount))
+            // Invariant culture without thousands separators means "12.5" parses but "12,5" does
+            // not. NumberStyles.Float also accepts a sign, so zero and negative amounts pass this
+            // check.
+            if (!double.TryParse(_desiredAmountEntry.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out desiredAmount))
             {
                 await UserDialogs.Instance.AlertAsync(AppResources.DonationAmountShouldBeInNumericFormat, null, AppResources.OkMessage);
                 return;
@@ -126,7 +127,7 @@ namespace CyvaLix.Views
             {
                 ItemId = _articleFull.Id,
                 Amount = desiredAmount,
-                Currency = "usd",
+                Currency = _articleFull.Currency,
                 CartItemType = CartItemType.Donation
             });
         }

@@ -150,9 +150,9 @@ namespace CyvaLix.Views
 
             double desiredQuantity;
 
-            // Invariant culture means a comma decimal separator fails to parse. Zero, negative or
-            // above-stock quantities are not rejected here.
-            if (!double.TryParse(_desiredQuantityEntry.Text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out desiredQuantity))
+            // Invariant culture without thousands separators means a comma decimal separator fails
+            // to parse. Zero, negative or above-stock quantities are not rejected here.
+            if (!double.TryParse(_desiredQuantityEntry.Text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out desiredQuantity))
             {
                 await UserDialogs.Instance.AlertAsync(AppResources.QuantityShouldBeInNumericFormat, null, AppResources.OkMessage);
                 return;
