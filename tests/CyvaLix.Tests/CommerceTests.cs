@@ -158,5 +158,12 @@ public class CommerceTests
         s.Do("Enter the amount you want to donate.", "tap DONATE");
         s.Do("The amount cannot be zero.", "answer 0");
         Assert.Contains("Active Bids\n1", s.Phone.Screen());
+
+        // With the server gone, a bid and a donation end with the error and no loading mask.
+        s.Server.StopAsync().GetAwaiter().GetResult();
+        s.Do("The minimum bid is 65.00.", "tap BID");
+        Assert.DoesNotContain("loading:", s.Do("There was an error.", "answer 70"));
+        s.Do("Enter the amount you want to donate.", "tap DONATE");
+        Assert.DoesNotContain("loading:", s.Do("There was an error.", "answer 15"));
     }
 }

@@ -95,14 +95,17 @@ namespace CyvaLix.Pages.Auctions
                         }
                         else
                         {
-                            // HideLoading is only called on the success path or in the catch
-                            // block. If Donate returns false, the loading mask stays up.
                             UserDialogs.Instance.ShowLoading(AppResources.DonatingMessage, MaskType.Black);
 
                             if (await App.DataService.Donate(_auction.Id, donationValue))
                             {
                                 UserDialogs.Instance.HideLoading();
                                 UserDialogs.Instance.ShowImage(App.SuccessImage, AppResources.DonatedMessage, 2000);
+                            }
+                            else
+                            {
+                                UserDialogs.Instance.HideLoading();
+                                UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.ThereWasAnErrorMessage, 2000);
                             }
                         }
                     }
@@ -166,12 +169,15 @@ namespace CyvaLix.Pages.Auctions
                         {
                             UserDialogs.Instance.ShowLoading(AppResources.BiddingMessage, MaskType.Black);
 
-                            // If Bid returns false, the loading mask stays up and no message is
-                            // shown.
                             if (await App.DataService.Bid(_auction.Id, bidValue))
                             {
                                 UserDialogs.Instance.HideLoading();
                                 UserDialogs.Instance.ShowImage(App.SuccessImage, AppResources.BidMessage, 2000);
+                            }
+                            else
+                            {
+                                UserDialogs.Instance.HideLoading();
+                                UserDialogs.Instance.ShowImage(App.ErrorImage, AppResources.ThereWasAnErrorMessage, 2000);
                             }
                         }
                     }
