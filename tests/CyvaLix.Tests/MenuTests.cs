@@ -24,12 +24,18 @@ public class MenuTests
         s.Do("[Open article]", "pin 2");
         s.Do("ArticleTabbedPage \"Festival T-shirt\"", "answer Open article");
 
-        // Another user adds an article; pulling the list down shows it.
-        var added = s.Http.PostAsync("/Articles/AddArticle?userId=1",
-            new StringContent("{\"ParentMenuId\":11,\"Title\":\"Late news\"}", Encoding.UTF8, "application/json")).Result;
+        // Another user adds an article that has only an end date; pulling the list down shows
+        // it, and the menu opened again shows it on that day of the calendar.
+        var end = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(6), TimeSpan.Zero);
+        var added = s.Http.PostAsync("/Articles/AddArticle?userId=1", new StringContent("{\"ParentMenuId\":11,\"Title\":\"Late news\",\"HasCalendar\":true,\"EndsAt\":\""
+            + end.ToString("o", CultureInfo.InvariantCulture) + "\"}", Encoding.UTF8, "application/json")).Result;
         Assert.Contains("true", added.Content.ReadAsStringAsync().Result);
         s.Do("Tabs: [News & events]", "back", "tap News & events");
         s.Do("4. Late news", "refresh");
+        s.Do(Session.Home, "back");
+        s.Do("Tabs: [News & events]", "tap News & events");
+        var calendar = s.Do("calendar: events on " + day.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), "tap Calendar");
+        Assert.Contains(end.LocalDateTime.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), calendar);
     }
 
     [Fact]

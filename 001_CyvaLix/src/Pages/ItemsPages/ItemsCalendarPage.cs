@@ -48,9 +48,9 @@ namespace CyvaLix.Pages.ItemsPages
 
             foreach (var article in articles)
             {
-                // A missing start or end falls back to default(DateTimeOffset) before converting
-                // to local time.
-                var startDate = article.StartsAt.GetValueOrDefault().LocalDateTime;
+                // A missing start falls back to the end, and a missing end to
+                // default(DateTimeOffset), before converting to local time.
+                var startDate = (article.StartsAt ?? article.EndsAt).GetValueOrDefault().LocalDateTime;
                 var endDate = article.EndsAt.GetValueOrDefault().LocalDateTime;
                 // Multi-day articles are split into one event per calendar day, because the
                 // selection handler matches only on StartTime's date. For example, Mon 10:00 to
