@@ -73,8 +73,9 @@ public class MenuTests
         s.Do("Support the animal shelter", "tap News & events");
         s.Server.StopAsync().GetAwaiter().GetResult();
 
-        // The list stays refreshing; an article and a menu answer with the alert.
-        s.Do("(refreshing)", "refresh");
+        // The refresh ends; an article and a menu answer with the alert.
+        s.Phone.Do("refresh");
+        Assert.True(SpinWait.SpinUntil(() => !s.Phone.Screen().Contains("(refreshing)"), 15000));
         s.Do("dialog (alert) \"An error occurred\": Please try again. [OK]", "tap Summer festival");
         s.Phone.Do("answer OK");
         s.Do("dialog (alert) \"An error occurred\": Please try again. [OK]", "back", "tap News & events");

@@ -24,22 +24,23 @@ namespace CyvaLix.Pages.ItemsPages
             this.Title = item.Title;
             this.Icon = (FileImageSource)Device.OnPlatform(iOS: "ic_view_list.png", Android: "", WinPhone: "");
 
-            // The refresh handler later reads _menu.Id, so this page relies on item being a Menu.
+            // _menu is null when the item is not a Menu; the page then has no background and no
+            // content, and the refresh handler that reads _menu.Id is never attached.
             _menu = item as Menu;
 
-            if (!string.IsNullOrWhiteSpace(_menu.PageBackgroundColor))
+            if (!string.IsNullOrWhiteSpace(_menu?.PageBackgroundColor))
                 this.BackgroundColor = Color.FromHex(_menu.PageBackgroundColor);
-            if(!string.IsNullOrWhiteSpace(_menu.PageBackgroundImageUrl))
+            if(!string.IsNullOrWhiteSpace(_menu?.PageBackgroundImageUrl))
                 this.BackgroundImage = _menu.PageBackgroundImageUrl;
 
             // For any other display type, Content is never set.
-            if (_menu.MenuDisplayType.Equals(MenuDisplayType.List))
+            if (_menu?.MenuDisplayType == MenuDisplayType.List)
             {
                 _itemsListView = new ItemsListView(item, items);
                 _itemsListView.ListView.Refreshing += ListView_Refreshing;
                 this.Content = _itemsListView;
             }
-            else if (_menu.MenuDisplayType.Equals(MenuDisplayType.Grid))
+            else if (_menu?.MenuDisplayType == MenuDisplayType.Grid)
             {
                 // The grid is created empty. Its Menu is assigned before the items are handed
                 // over.
@@ -62,13 +63,14 @@ namespace CyvaLix.Pages.ItemsPages
                 if (items != null)
                 {
                     listView.ItemsSource = items;
-                    // The refresh indicator ends only after a non-null result is shown.
-                    listView.EndRefresh();
                 }
+                // The refresh indicator ends whether or not a list came back.
+                listView.EndRefresh();
             }
             catch (Exception exception)
             {
                 Insights.Report(exception, new Dictionary<string, string> { { "Class", "ItemsListPage" }, { "Method", "ListView_Refreshing" } });
+                (sender as ListView)?.EndRefresh();
             }
         }
     }
