@@ -28,9 +28,7 @@ namespace CyvaLix.Views
             get { return (int)GetValue(SelectedItemProperty); }
             set 
             {
-                // The stored value differs from the value assigned, while Title shows the value as
-                // assigned.
-                SetValue(SelectedItemProperty, value + 1);
+                SetValue(SelectedItemProperty, value);
                 Title = value.ToString();
             }
         }
@@ -41,10 +39,13 @@ namespace CyvaLix.Views
         }
 
         /// <summary>
-        /// Items are numeric strings, so the selected text parses directly to an int.
+        /// Items are numeric strings, so the selected text parses directly to an int. Clearing the
+        /// items leaves no selection (index -1), which keeps the value.
         /// </summary>
         private void CustomDatePicker_SelectedIndexChanged(object sender, EventArgs e)
         {
+            if (SelectedIndex < 0)
+                return;
             var item = Items.ElementAt(SelectedIndex);
             SelectedItem = Int32.Parse(item);
         }
