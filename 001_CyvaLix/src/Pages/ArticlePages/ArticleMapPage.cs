@@ -289,7 +289,7 @@ namespace CyvaLix.Pages.ArticlePages
 											uri = new Uri(string.Format("http://maps.apple.com/?ll={0},{1}&q={2}",
 												activePin.Position.Latitude.ToString(CultureInfo.InvariantCulture),
 												activePin.Position.Longitude.ToString(CultureInfo.InvariantCulture),
-												activePin.Label));
+												Uri.EscapeDataString(activePin.Label)));
 											break;
 										case Device.Android:
 											uri = new Uri(string.Format("https://www.google.com/maps/search/?api=1&query={0},{1}",
@@ -320,7 +320,7 @@ namespace CyvaLix.Pages.ArticlePages
 								uri = new Uri(string.Format("http://maps.apple.com/?ll={0},{1}&q={2}",
 									pin.Position.Latitude.ToString(CultureInfo.InvariantCulture),
 									pin.Position.Longitude.ToString(CultureInfo.InvariantCulture),
-									pin.Label));
+									Uri.EscapeDataString(pin.Label)));
 								break;
 							case Device.Android:
 								uri = new Uri(string.Format("https://www.google.com/maps/search/?api=1&query={0},{1}",

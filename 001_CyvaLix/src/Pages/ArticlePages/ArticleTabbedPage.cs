@@ -70,6 +70,7 @@ namespace CyvaLix.Pages.ArticlePages
         {
             Children.Clear();
             AddChildren(_article);
+            _refreshData = false;
         }
 
         /// <summary>
