@@ -150,6 +150,7 @@ namespace CyvaLix.Cells
 			}
 			catch (Exception ex)
 			{
+				Acr.UserDialogs.UserDialogs.Instance.HideLoading();
 				Insights.Report(ex, new System.Collections.Generic.Dictionary<string, string> { { "Class", "ArticleOrdinaryCell" }, { "Method", "IsFavoriteTapGestureRecognizer_Tapped" } }, Insights.Severity.Warning);
 			}
 		}

@@ -125,8 +125,8 @@ namespace CyvaLix.Cells
                         return;
                     }
                     UserDialogs.Instance.ShowLoading(AppResources.SendingMessage, MaskType.Black);
-                    // The loading overlay is hidden only after the await returns; if the call
-                    // throws, the catch reports the error and the overlay stays up.
+                    // The loading overlay is hidden after the await returns; if the call throws,
+                    // the catch hides it and reports the error.
                     var result = await App.DataService.SetFavoriteAppStatusForUser(gdprAapp, true);
                     UserDialogs.Instance.HideLoading();
 
@@ -141,6 +141,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 var attributes = new Dictionary<string, string>();
                 attributes.Add("Class", "GDPRAppCell");
                 attributes.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");

@@ -158,6 +158,7 @@ namespace CyvaLix.Cells
             }
             catch (Exception ex)
             {
+                UserDialogs.Instance.HideLoading();
                 var attributes = new Dictionary<string, string>();
                 attributes.Add("Class", "GDPRPurposeCell");
                 attributes.Add("Method", "IsFavoriteTapGestureRecognizer_Tapped");

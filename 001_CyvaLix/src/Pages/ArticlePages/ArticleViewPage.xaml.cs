@@ -176,8 +176,10 @@ namespace CyvaLix.Pages.ArticlePages
         private void _articleImage_Success(object sender, CachedImageEvents.SuccessEventArgs e)
         {
             // Width over height, so an 800x400 image gives 2.0. OnSizeAllocated divides the page
-            // width by this value to get the image height.
+            // width by this value to get the image height; the image usually loads after the page
+            // has been laid out, so a layout pass is asked for.
             _imageAspectRatio = (double)e.ImageInformation.OriginalWidth / (double)e.ImageInformation.OriginalHeight;
+            Device.BeginInvokeOnMainThread(ForceLayout);
         }
         
         protected override void OnSizeAllocated(double width, double height)

@@ -96,7 +96,7 @@ namespace CyvaLix.Pages.QuizPages
 			// Width over height, so 1.5 for a 300 by 200 image. Until this fires the ratio stays
 			// 0; once known, the layout is redone so the height and aspect follow it.
 			_imageAspectRatio = (double)e.ImageInformation.OriginalWidth / (double)e.ImageInformation.OriginalHeight;
-			ForceLayout ();
+			Device.BeginInvokeOnMainThread (ForceLayout);
 		}
 
 		protected override void OnSizeAllocated (double width, double height)

@@ -223,6 +223,9 @@ namespace CyvaLix.Pages.QuizPages
 		void _questionImage_Success (object sender, FFImageLoading.Forms.CachedImageEvents.SuccessEventArgs e)
 		{
 			_imageAspectRatio = (double)e.ImageInformation.OriginalWidth / (double)e.ImageInformation.OriginalHeight;
+			// The image usually loads after the page has been laid out, so the layout is redone
+			// for the height and aspect to follow the ratio.
+			Device.BeginInvokeOnMainThread (ForceLayout);
 		}
 
 		protected override void OnSizeAllocated (double width, double height)
