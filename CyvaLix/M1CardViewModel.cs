@@ -75,10 +75,10 @@ namespace CyvaLix
         Command _EmailCommand;
         public Command EmailCommand
         {
-            get { return _EmailCommand ?? (_EmailCommand = new Command(ExecuteEmailCommandCommand)); }
+            get { return _EmailCommand ?? (_EmailCommand = new Command(ExecuteEmailCommand)); }
         }
 
-        void ExecuteEmailCommandCommand()
+        void ExecuteEmailCommand()
         {
             if (string.IsNullOrWhiteSpace(M1Card.Email))
             {

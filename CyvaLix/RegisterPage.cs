@@ -260,9 +260,8 @@ namespace CyvaLix
                 int yob = 0;
 				Int32.TryParse(_yearOfBirthView.Detail.Text, out yob);
 
-				// Gender is sent as SelectedIndex - 1 with no selection mapped to 0, so the first
-				// and second entries both send 0 (index 0 gives -1? no: index 0 gives -1, index 1
-				// gives 0), and no selection also sends 0.
+				// Gender is sent as SelectedIndex - 1, and no selection as 0: index 0 sends -1,
+				// index 1 sends 0, index 2 sends 1.
 				bool isRegistered = await App.DataService.RegisterAndAuthenticate(_usernameView.Detail.Text, _newPasswordView.Detail.Text,
 					_firstNameView.Detail.Text, _lastNameView.Detail.Text, _emailView.Detail.Text,
 					_genderView.Detail.SelectedIndex == -1 ? 0 : _genderView.Detail.SelectedIndex - 1, yob);

@@ -22,7 +22,7 @@ namespace CyvaLix.Pages
             Title = item.Title;
             BackgroundColor = Color.White;
 
-            var c = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
+            var themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 
             var grid = new Grid
             {
@@ -47,14 +47,14 @@ namespace CyvaLix.Pages
 
             _nameView = new EntryWithTitleLabelAndBottomLine(false)
             {
-                Title = { Text = AppResources.CreateM1AppPageNameTitle, TextColor = c },
+                Title = { Text = AppResources.CreateM1AppPageNameTitle, TextColor = themingColor },
                 Detail = { Text = string.Empty }
             };
             grid.Children.Add(_nameView, 1, 1);
 
             _ownerView = new EntryWithTitleLabelAndBottomLine(false)
             {
-                Title = { Text = AppResources.CreateM1AppPageOwnerTitle, TextColor = c },
+                Title = { Text = AppResources.CreateM1AppPageOwnerTitle, TextColor = themingColor },
                 Detail = { Text = string.Empty }
             };
             grid.Children.Add(_ownerView, 1, 3);
@@ -64,8 +64,8 @@ namespace CyvaLix.Pages
                 Text = AppResources.SaveButtonText,
                 TextColor = Color.White,
                 FontSize = 14,
-                BackgroundColor = c,
-                BorderColor = c,
+                BackgroundColor = themingColor,
+                BorderColor = themingColor,
                 BorderRadius = 5,
                 WidthRequest = 250,
                 VerticalOptions = LayoutOptions.FillAndExpand,

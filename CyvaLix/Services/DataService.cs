@@ -25,7 +25,7 @@ namespace CyvaLix.Services
 	public class DataService : INotifyPropertyChanged
 	{
 		/// <summary>
-		/// Placeholder publishable key for the billing stand-in; no real key.
+		/// Placeholder publishable key; not a real key.
 		/// </summary>
 		const string StripePublishableKey = "pk_test_standin";
 

@@ -800,11 +800,11 @@ namespace CyvaLix.Services
 
 						case ItemType.M1Card:
 						{
-							var m1CardDynamic = item as M1Card;
-							if (m1CardDynamic == null)
+							var m1Card = item as M1Card;
+							if (m1Card == null)
 								break;
 
-							var pageToPush = new M1CardDetailTabbedPage(m1CardDynamic);
+							var pageToPush = new M1CardDetailTabbedPage(m1Card);
 
 							Device.BeginInvokeOnMainThread(async () =>
 							{
@@ -1191,7 +1191,7 @@ namespace CyvaLix.Services
 				if (HttpUtility.ParseQueryString(uri.Query).TryGetValue("action", out action))
 				{
 					//this qr code has a specific action
-					if (action.StartsWith(51343.ToString()))
+					if (action.StartsWith("51343"))
 					{
 						var items = await App.DataService.GetItemsByQrCode(action);
 

@@ -23,13 +23,13 @@ namespace CyvaLix.Views
                 },
 				BackgroundColor = Color.Pink,
             };
-            var whiteLabel = new Label
+            var subjectLabel = new Label
             {
 				HorizontalOptions = LayoutOptions.StartAndExpand,
             };
-			whiteLabel.SetBinding(Label.TextProperty, "Subject");
+			subjectLabel.SetBinding(Label.TextProperty, "Subject");
             // Spans rows 0 and 1 in the first column.
-            grid.Children.Add(whiteLabel,0,1,0,2);
+            grid.Children.Add(subjectLabel,0,1,0,2);
 
             var startTimeLabel = new Label()
             { 

@@ -35,14 +35,14 @@ namespace CyvaLix.Views
 
         public MonthYearPicker()
         {
-            SelectedIndexChanged += CustomDatePicker_SelectedIndexChanged;
+            SelectedIndexChanged += MonthYearPicker_SelectedIndexChanged;
         }
 
         /// <summary>
         /// Items are numeric strings, so the selected text parses directly to an int. Clearing the
         /// items leaves no selection (index -1), which keeps the value.
         /// </summary>
-        private void CustomDatePicker_SelectedIndexChanged(object sender, EventArgs e)
+        private void MonthYearPicker_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (SelectedIndex < 0)
                 return;

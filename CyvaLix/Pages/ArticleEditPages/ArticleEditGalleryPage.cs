@@ -38,7 +38,7 @@ namespace CyvaLix.Pages.ArticleEditPages
             }
             
             Title = AppResources.ArticleEditGalleryPageTitle;
-            Icon = (FileImageSource)"ic_photo_library.png";
+            Icon = "ic_photo_library.png";
 
             var grid = new Grid() {Padding = new Thickness(20)};
             grid.RowDefinitions = new RowDefinitionCollection()

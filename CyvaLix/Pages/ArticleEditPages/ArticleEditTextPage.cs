@@ -21,7 +21,7 @@ namespace CyvaLix.Pages.ArticleEditPages
 	    public ArticleEditTextPage (ArticleFull article)
 		{
             Title = AppResources.ArticleEditTextPageTitle;
-            Icon = (FileImageSource)"ic_add_text.png";
+            Icon = "ic_add_text.png";
 
             BindingContext = article;
 

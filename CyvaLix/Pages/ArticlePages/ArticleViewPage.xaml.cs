@@ -25,7 +25,7 @@ namespace CyvaLix.Pages.ArticlePages
             
             #region Initialize Controls
 
-            Icon = (FileImageSource)Device.OnPlatform<string>("ic_description.png", "", "");
+            Icon = Device.OnPlatform("ic_description.png", "", "");
             BindingContext = _item;
 
             // Named controls are only assigned after this call, so every access to them must

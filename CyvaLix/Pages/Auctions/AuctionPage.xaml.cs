@@ -79,7 +79,7 @@ namespace CyvaLix.Pages.Auctions
                     return;
                 }
 
-                var donationAmount = await Acr.UserDialogs.UserDialogs.Instance.PromptAsync(AppResources.DonationAmountPromptDetail, AppResources.DonationAmountPromptTitle, AppResources.DonationAmountPromptOkButtonText, AppResources.Cancel, string.Empty, InputType.DecimalNumber);
+                var donationAmount = await UserDialogs.Instance.PromptAsync(AppResources.DonationAmountPromptDetail, AppResources.DonationAmountPromptTitle, AppResources.DonationAmountPromptOkButtonText, AppResources.Cancel, string.Empty, InputType.DecimalNumber);
                 if (donationAmount.Ok)
                 {
                     if (string.IsNullOrWhiteSpace(donationAmount.Value))

@@ -24,7 +24,7 @@ namespace CyvaLix.Pages.ConnectionPages
 
             try
             {
-                _listView.ItemSelected += ListView_ItemSelected; ;
+                _listView.ItemSelected += ListView_ItemSelected;
                 // The source is re-read on each appearance, so the list reflects the data
                 // service's current collection.
                 _listView.ItemsSource = App.DataService.CurrentAppConnections;
@@ -45,7 +45,7 @@ namespace CyvaLix.Pages.ConnectionPages
 
             try
             {
-                _listView.ItemSelected -= ListView_ItemSelected; ;
+                _listView.ItemSelected -= ListView_ItemSelected;
                 // Clearing the source while hidden drops the bound collection until the page
                 // appears again.
                 _listView.ItemsSource = null;
@@ -69,7 +69,7 @@ namespace CyvaLix.Pages.ConnectionPages
             try
             {
                 Title = AppResources.CurrentAppConnectionsPageTitle;
-                Icon = (FileImageSource)Device.OnPlatform("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
                 BackgroundColor = Color.White;
 
                 _listView = new ListView { BindingContext = App.DataService };

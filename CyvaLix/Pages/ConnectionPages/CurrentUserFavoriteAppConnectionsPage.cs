@@ -24,7 +24,7 @@ namespace CyvaLix.Pages.ConnectionPages
 
             try
             {
-                _listView.ItemSelected += ListView_ItemSelected; ;
+                _listView.ItemSelected += ListView_ItemSelected;
                 // The source is re-read on each appearance, so changes to the favourites made
                 // elsewhere show up when the user returns.
                 _listView.ItemsSource = App.DataService.MyFavoriteConnections;
@@ -45,7 +45,7 @@ namespace CyvaLix.Pages.ConnectionPages
 
             try
             {
-                _listView.ItemSelected -= ListView_ItemSelected; ;
+                _listView.ItemSelected -= ListView_ItemSelected;
                 // The binding is released while the tab is hidden and restored in OnAppearing.
                 _listView.ItemsSource = null;
             }
@@ -68,7 +68,7 @@ namespace CyvaLix.Pages.ConnectionPages
             try
             {
                 Title = AppResources.CurrentUserFavoriteAppConnectionsPageTitle;
-                Icon = (FileImageSource)Device.OnPlatform("ic_grade.png", "", "");
+                Icon = Device.OnPlatform("ic_grade.png", "", "");
                 BackgroundColor = Color.White;
 
                 _listView = new ListView { BindingContext = App.DataService };

@@ -58,7 +58,7 @@ namespace CyvaLix.Pages.GDPRPages
             try
             {
                 Title = AppResources.GDPRAppsInfoTitle;
-                Icon = (FileImageSource)Device.OnPlatform<string>("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
                 BackgroundColor = Color.White;
 
                 _listViewHead = new ListView

@@ -79,7 +79,7 @@ namespace CyvaLix.Pages.GDPRPages
             try
             {
                 Title = AppResources.GDPRAppsTitle;
-                Icon = (FileImageSource)Device.OnPlatform("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
 
                 BackgroundColor = Color.White;
 

@@ -54,7 +54,7 @@ namespace CyvaLix.Pages.GDPRPages
             try
             {
                 Title = AppResources.GDPRAppsStatisticTitle;
-                Icon = (FileImageSource)Device.OnPlatform<string>("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
                 BackgroundColor = Color.White;
 
                 _listView = new ListView

@@ -100,7 +100,7 @@ namespace CyvaLix.Pages.GDPRPages
                 Title = AppResources.GDPREditDataTitle;
                 // Device.OnPlatform takes the iOS, Android and Windows values in that order. Only
                 // iOS gets an icon file.
-                Icon = (FileImageSource)Device.OnPlatform("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
 
                 BackgroundColor = Color.White;
 

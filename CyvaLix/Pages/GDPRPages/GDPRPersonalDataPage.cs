@@ -28,7 +28,7 @@ namespace CyvaLix.Pages.GDPRPages
             try
             {
                 Title = AppResources.GDPRPersonalDataTitle;
-                Icon = (FileImageSource)Device.OnPlatform("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
                 BackgroundColor = Color.White;
 
                 // Both lists bind to App.DataService, but their ItemsSource is only set in

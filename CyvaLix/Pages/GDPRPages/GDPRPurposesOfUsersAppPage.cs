@@ -70,7 +70,7 @@ namespace CyvaLix.Pages.GDPRPages
                 Title = AppResources.GDPRAppsPurposesTitle;
                 // The icon file is given only for the first platform argument; the other two get
                 // an empty name.
-                Icon = (FileImageSource)Device.OnPlatform<string>("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
                 BackgroundColor = Color.White;
 
                 _listViewHead = new ListView

@@ -22,7 +22,7 @@ namespace CyvaLix.Pages.ItemsPages
             : base()
         {
             this.Title = item.Title;
-            this.Icon = (FileImageSource)Device.OnPlatform(iOS: "ic_view_list.png", Android: "", WinPhone: "");
+            this.Icon = Device.OnPlatform(iOS: "ic_view_list.png", Android: "", WinPhone: "");
 
             // _menu is null when the item is not a Menu; the page then has no background and no
             // content, and the refresh handler that reads _menu.Id is never attached.

@@ -23,7 +23,7 @@ namespace CyvaLix.Pages.ItemsPages
         public ItemsMapPage(Item item, List<ArticlePartial> articles)
         {
             Title = AppResources.ItemsMapPageTitle;
-            Icon = (FileImageSource)Device.OnPlatform("ic_place.png", "", "");
+            Icon = Device.OnPlatform("ic_place.png", "", "");
 
             // The center is the plain mean of the coordinates. For example, pins at latitudes 10.0
             // and 10.2 give a center latitude of 10.1.

@@ -45,7 +45,7 @@ namespace CyvaLix.Pages.M1CardPages
             {
                 Title = AppResources.M1CardDetailArticlesListPageTitle;
                 _m1Card = m1Card;
-                Icon = (FileImageSource)Device.OnPlatform("ic_view_list.png", "", "");
+                Icon = Device.OnPlatform("ic_view_list.png", "", "");
 
                 _listView = new ListView
                 {

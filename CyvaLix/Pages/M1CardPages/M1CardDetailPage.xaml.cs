@@ -16,7 +16,7 @@ namespace CyvaLix.Pages.M1CardPages
                 Title = AppResources.M1CardDetailPageTitle;
                 BindingContext = new M1CardViewModel(m1Card);
 
-                Icon = (FileImageSource)Device.OnPlatform("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
 
                 InitializeComponent();
 

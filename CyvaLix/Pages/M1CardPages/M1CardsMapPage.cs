@@ -16,7 +16,7 @@ namespace CyvaLix.Pages.M1CardPages
         public M1CardsMapPage(Item item, List<M1Card> m1Cards)
         {
             Title = AppResources.M1CardsMapPageTitle;
-            Icon = (FileImageSource)Device.OnPlatform(iOS: "ic_place.png", Android: "ic_place.png", WinPhone: "");
+            Icon = Device.OnPlatform(iOS: "ic_place.png", Android: "ic_place.png", WinPhone: "");
 
             var centerLatitude = 45.813202;
             var centerLongitude = 15.977272;

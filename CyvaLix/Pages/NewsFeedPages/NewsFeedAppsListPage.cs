@@ -16,7 +16,7 @@ namespace CyvaLix.Pages.NewsFeedPages
 		{
             Title = AppResources.NewsFeedAppsListPageTitle;
             // Only iOS gets a tab icon; the empty strings on other platforms mean no icon.
-            Icon = (FileImageSource)Device.OnPlatform("ic_view_module.png", "", "");
+            Icon = Device.OnPlatform("ic_view_module.png", "", "");
 
             var dataListView = new ListView
             {

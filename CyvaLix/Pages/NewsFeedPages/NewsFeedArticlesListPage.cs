@@ -14,7 +14,7 @@ namespace CyvaLix.Pages.NewsFeedPages
         public NewsFeedArticlesListPage()
         {
             Title = AppResources.NewsFeedArticlesListPageTitle;
-            Icon = (FileImageSource)Device.OnPlatform("ic_view_list.png", "", "");
+            Icon = Device.OnPlatform("ic_view_list.png", "", "");
 
             var dataListView = new ListView
             {

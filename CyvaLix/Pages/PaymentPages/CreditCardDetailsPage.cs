@@ -82,18 +82,13 @@ namespace CyvaLix.Pages.PaymentPages
                 Detail = { TextColor = Color.FromHex("#9b9b9b"), Keyboard = Keyboard.Numeric }
             };
 
-            var name = _nameView;
-            var creditCardNumber = _creditCardNumberView;
-            var monthYear = _monthYearView;
-            var cvv = _cvvView;
-
             // Name and card number span columns 1 to 3 (right bound 4 is exclusive), the full
             // width inside the gutters.
-            mainGrid.Children.Add(name, 1, 4, 0, 1);
-            mainGrid.Children.Add(creditCardNumber, 1, 4, 1, 2);
-            mainGrid.Children.Add(monthYear, 1, 2, 2, 3);
+            mainGrid.Children.Add(_nameView, 1, 4, 0, 1);
+            mainGrid.Children.Add(_creditCardNumberView, 1, 4, 1, 2);
+            mainGrid.Children.Add(_monthYearView, 1, 2, 2, 3);
             // The CVV sits in the right star column of the same row as the expiry picker.
-            mainGrid.Children.Add(cvv, 3, 2);
+            mainGrid.Children.Add(_cvvView, 3, 2);
 
             //summary
             var greyBox = new BoxView

@@ -20,7 +20,7 @@ namespace CyvaLix.Pages.SearchPages
 
 			Title = AppResources.AppsListPageTitle;
 			// Only the first platform argument gets an icon file. The others pass an empty string.
-			Icon = (FileImageSource)Device.OnPlatform("ic_view_list.png", "", "");
+			Icon = Device.OnPlatform("ic_view_list.png", "", "");
 
 			// With no items the page keeps only its title and icon and has no content.
 			if (items == null || !items.Any())

@@ -20,7 +20,7 @@ namespace CyvaLix.Pages.SearchPages
             {
                 Title = AppResources.ItemsMapPageTitle;
                 // Only iOS gets a tab icon. The other platforms get an empty file name.
-                Icon = (FileImageSource) Device.OnPlatform("ic_place.png", "", "");
+                Icon = Device.OnPlatform("ic_place.png", "", "");
                 // Average throws on an empty sequence, so with no items the map is shown without
                 // moving to a region.
                 if (!items.Any())

@@ -12,7 +12,7 @@ namespace CyvaLix.Pages.SearchPages
         {
             Title = AppResources.NewsFeedListTitle;
             // Only iOS is given the icon file; the other platforms get an empty name.
-            Icon = (FileImageSource)Device.OnPlatform<string>("ic_feed_24.png", string.Empty, string.Empty);
+            Icon = Device.OnPlatform("ic_feed_24.png", string.Empty, string.Empty);
 
             // With null or no items, Content is never set and the page stays blank.
             if (items != null && items.Any())

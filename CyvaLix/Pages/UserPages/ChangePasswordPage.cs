@@ -20,7 +20,7 @@ namespace CyvaLix.Pages.UserPages
 
             // Falls back to black when the app has no main colour, so the labels and button stay
             // visible on the white page.
-            var c = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
+            var themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 
             // Rows alternate 20-unit spacers and 38-unit entries (rows 1, 3, 5 hold fields), then
             // a 32 gap, the button row (40 on iOS, 60 elsewhere) and a filler taking the rest.
@@ -54,14 +54,14 @@ namespace CyvaLix.Pages.UserPages
             // value until the user types.
             _currentPasswordView = new EntryWithTitleLabelAndBottomLine(false)
                                    {
-                                       Title = { Text = AppResources.OldPassword, TextColor = c },
+                                       Title = { Text = AppResources.OldPassword, TextColor = themingColor },
                                        Detail = { IsPassword = true, Text = string.Empty }
                                    };
             grid.Children.Add(_currentPasswordView, 1, 1);
 
             _newPasswordView = new EntryWithTitleLabelAndBottomLine(false)
                                {
-                                   Title = { Text = AppResources.NewPassword, TextColor = c },
+                                   Title = { Text = AppResources.NewPassword, TextColor = themingColor },
                                    Detail = { IsPassword = true, Text = string.Empty }
                                };
             // Both the new and the confirm entry recheck on losing focus, so the warning updates
@@ -71,7 +71,7 @@ namespace CyvaLix.Pages.UserPages
 
             _confirmPasswordView = new EntryWithTitleLabelAndBottomLine(false)
                                    {
-                                       Title = { Text = AppResources.ConfirmPassword, TextColor = c },
+                                       Title = { Text = AppResources.ConfirmPassword, TextColor = themingColor },
                                        Detail = { IsPassword = true, Text = string.Empty }
                                    };
             _confirmPasswordView.Detail.Unfocused += NewPassword_Completed;
@@ -83,8 +83,8 @@ namespace CyvaLix.Pages.UserPages
                 Text = AppResources.ChangePasswordButtonTitle,
                 TextColor = Color.White,
                 FontSize = 14,
-                BackgroundColor = c,
-                BorderColor = c,
+                BackgroundColor = themingColor,
+                BorderColor = themingColor,
                 BorderRadius = 5,
                 WidthRequest = 250,
                 VerticalOptions = LayoutOptions.FillAndExpand,

@@ -84,7 +84,7 @@ namespace CyvaLix.Pages.ePeroPages
 
 
                 Title = AppResources.ePeroChooseFileTitle;
-                Icon = (FileImageSource)Device.OnPlatform("ic_people.png", "", "");
+                Icon = Device.OnPlatform("ic_people.png", "", "");
                 BackgroundColor = Color.White;
 
                 _listView = new ListView { BindingContext = App.DataService };
