@@ -62,7 +62,7 @@ namespace CyvaLix.Pages.SearchPages
 			// The selection is cleared after sending, so tapping the same row again raises
 			// ItemSelected again. The clear itself raises the event with null, which the check
 			// above ignores.
-			MessagingCenter.Send<Item>((Item)itemVM.AppLink, "ItemSelected");
+			MessagingCenter.Send<Item>(itemVM.AppLink, "ItemSelected");
 
 			// Optional - Deselect the Item
 			((ListView)sender).SelectedItem = null; 

@@ -35,7 +35,7 @@ namespace CyvaLix.Pages.SearchPages
 
         private async void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var item = e.SelectedItem as DataObjects.Item;
+            var item = e.SelectedItem as Item;
             // Clearing SelectedItem below raises ItemSelected again with a null item, and this
             // check skips that second call. Clearing it also lets the same article be tapped
             // again.

@@ -68,12 +68,12 @@ namespace CyvaLix.Pages.SearchPages
 				{
 					Device.BeginInvokeOnMainThread(() => UserDialogs.Instance.ShowLoading(AppResources.FetchingDataMessage, MaskType.Black));
 
-					var index = 0;
+					var networkToSearchId = 0;
 					// The network key stays 0 when the picker text is not among the networks; the
-					// same value is sent to the data service as the app id.
-					_networksToSearch.TryGetValue(_networkToSearchView.Detail.Text, out index);
+					// same value is sent to the data service as the network id.
+					_networksToSearch.TryGetValue(_networkToSearchView.Detail.Text, out networkToSearchId);
 
-					var categories = await App.DataService.GetAppCategories(index);
+					var categories = await App.DataService.GetAppCategories(networkToSearchId);
 
 					// When the service returns null, the previous category list and picker entries
 					// are left as they are.
@@ -636,14 +636,14 @@ namespace CyvaLix.Pages.SearchPages
 
 				var searchString = _searchStringView.Detail.Text;
 
-				var appId = 0;
+				var networkToSearchId = 0;
 				double? latitudeCenter = null;
 				double? longitudeCenter = null;
 				double? radius = null;
 				int? categoryId = null;
 				int? subcategoryId = null;
 
-				_networksToSearch.TryGetValue(_networkToSearchView.Detail.Text, out appId);
+				_networksToSearch.TryGetValue(_networkToSearchView.Detail.Text, out networkToSearchId);
 
 				// Coordinates are sent only when they came from this click's geocoding or from the
 				// current location switch; otherwise latitude, longitude and radius all stay null.
@@ -670,7 +670,7 @@ namespace CyvaLix.Pages.SearchPages
 
 				_subcategoriesToSearch.TryGetValue(_subcategoryView.Detail.Text, out subcategoryId);
 				
-				var items = await App.DataService.GetFilteredContent(appId, searchString, latitudeCenter, longitudeCenter,
+				var items = await App.DataService.GetFilteredContent(networkToSearchId, searchString, latitudeCenter, longitudeCenter,
 					radius,
 					categoryId, subcategoryId);
 

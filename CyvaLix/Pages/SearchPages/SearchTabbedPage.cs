@@ -18,8 +18,8 @@ namespace CyvaLix.Pages.SearchPages
 
 				// An item with a location and a news or apps type lands in both the map tab and
 				// its type tab; the filters are independent.
-				var youAreHere = items.Where (x => x.HasLocation).ToList ();
-				Children.Add (new MapPage (youAreHere));
+				var itemsWithLocation = items.Where (x => x.HasLocation).ToList ();
+				Children.Add (new MapPage (itemsWithLocation));
 
 				var newsfeed = items.Where (x => x.ItemType.Equals (ItemType.NewsFeed)).ToList ();
 				Children.Add (new NewsFeedListPage (newsfeed));

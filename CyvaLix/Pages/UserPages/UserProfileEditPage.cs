@@ -24,7 +24,7 @@ namespace CyvaLix.Pages.UserPages
         Color _themingColor;
         CachedImage _profileImage;
         UserProfile _userProfile;
-        public UserProfileEditPage(CyvaLix.DataObjects.Item item)
+        public UserProfileEditPage(Item item)
 		{
             _userProfile = App.DataService.CurrentUserProfile;
 
@@ -636,7 +636,7 @@ namespace CyvaLix.Pages.UserPages
                                             {
                                                 await fileStream.CopyToAsync(photoStream);
                                             }
-                                            // Rewind for the same reason as line 514.
+                                            // Rewind for the same reason as in the NewPhoto case above.
                                             photoStream.Position = 0;
                                             var imageUrl = await App.DataService.UploadUserProfileImage(photoStream);
 

@@ -150,7 +150,7 @@ namespace CyvaLix.Pages.UserPages
 
 				// An empty MainColor falls back to black. This also tints the header, the field
 				// titles and the password button, so they stay readable on the white page.
-				Color secondaryWordColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
+				Color themingColor = string.IsNullOrWhiteSpace(App.DataService.CurrentApp.MainColor) ? Color.Black : Color.FromHex(App.DataService.CurrentApp.MainColor);
 				#region Add toolbaritems
 
 				ToolbarItems.Add(new ToolbarItem(AppResources.UserProfilePageEditButtonTitle, "pencil_edit_button.png", EditToolbarItemClicked, ToolbarItemOrder.Primary, 0));
@@ -178,7 +178,7 @@ namespace CyvaLix.Pages.UserPages
 				// split the leftover of the 176 header above, between and below them.
 				Grid topGrid = new Grid
 				{
-					BackgroundColor = secondaryWordColor,
+					BackgroundColor = themingColor,
 					RowSpacing = 0,
 					RowDefinitions =
 					{
@@ -306,35 +306,35 @@ namespace CyvaLix.Pages.UserPages
 
 				_firstNameView = new LabelWithTitleLabelAndBottomLine(isEditor: false)
 				{
-					Title = { Text = AppResources.UserProfilePagesFirstNameTitle, TextColor = secondaryWordColor },
+					Title = { Text = AppResources.UserProfilePagesFirstNameTitle, TextColor = themingColor },
 					Detail = { Text = _userProfile.FirstName }
 				};
 				bottomGrid.Children.Add(_firstNameView, 1, 1);
 
 				_lastNameView = new LabelWithTitleLabelAndBottomLine(isEditor: false)
 				{
-					Title = { Text = AppResources.UserProfilePagesLastNameTitle, TextColor = secondaryWordColor },
+					Title = { Text = AppResources.UserProfilePagesLastNameTitle, TextColor = themingColor },
 					Detail = { Text = _userProfile.LastName }
 				};
 				bottomGrid.Children.Add(_lastNameView, 1, 3);
 
 				_emailView = new LabelWithTitleLabelAndBottomLine(isEditor: false)
 				{
-					Title = { Text = AppResources.UserProfilePagesEMailAddressTitle, TextColor = secondaryWordColor },
+					Title = { Text = AppResources.UserProfilePagesEMailAddressTitle, TextColor = themingColor },
 					Detail = { Text = _userProfile.Email }
 				};
 				bottomGrid.Children.Add(_emailView, 1, 5);
 
 				_genderView = new LabelWithTitleLabelAndBottomLine(isEditor: false)
 				{
-					Title = { Text = AppResources.UserProfilePagesGenderTitle, TextColor = secondaryWordColor },
+					Title = { Text = AppResources.UserProfilePagesGenderTitle, TextColor = themingColor },
 					Detail = { Text = _userProfile.Gender.ToString() }
 				};
 				bottomGrid.Children.Add(_genderView, 1, 7);
 
 				_yearOfBirthView = new LabelWithTitleLabelAndBottomLine(isEditor: false)
 				{
-					Title = { Text = AppResources.UserProfilePagesYearOfBirthTitle, TextColor = secondaryWordColor },
+					Title = { Text = AppResources.UserProfilePagesYearOfBirthTitle, TextColor = themingColor },
 					Detail = { Text = _userProfile.YearOfBirth.ToString() }
 				};
 				bottomGrid.Children.Add(_yearOfBirthView, 1, 9);
@@ -344,8 +344,8 @@ namespace CyvaLix.Pages.UserPages
 					Text = AppResources.PasswordSettingsButton,
 					TextColor = Color.White,
 					FontSize = 14,
-					BackgroundColor = secondaryWordColor,
-					BorderColor = secondaryWordColor,
+					BackgroundColor = themingColor,
+					BorderColor = themingColor,
 					BorderRadius = 5,
 					WidthRequest = 250,
 					VerticalOptions = LayoutOptions.FillAndExpand,
