@@ -17,7 +17,7 @@ namespace CyvaLix.Cells
 		/// Guards against repeated taps while the fade is running; it is set before the first await
 		/// and cleared before the item is announced.
 		/// </summary>
-		public bool _processingTag = false;
+		public bool _processingTap = false;
 		/// <summary>
 		/// Total fade time in milliseconds, split evenly between fading out and fading back in.
 		/// </summary>
@@ -100,10 +100,10 @@ namespace CyvaLix.Cells
         {
             try
             {
-				if (_processingTag)
+				if (_processingTap)
 					return;
 				
-				_processingTag = true;
+				_processingTap = true;
 				try
 				{
 					await AnimateItem(this, animationDuration);
@@ -112,13 +112,13 @@ namespace CyvaLix.Cells
                     {
 						// Cleared before sending, so a subscriber that reacts to the message sees
 						// the tile ready for another tap.
-						_processingTag = false;
+						_processingTap = false;
 						MessagingCenter.Send(item, "ItemSelected");
 					}
 				}
 				catch (Exception)
 				{
-					_processingTag = false;
+					_processingTap = false;
 					throw;
 				}
 			}

@@ -39,7 +39,7 @@ namespace CyvaLix.Cells
                     }
                 };
 
-                BoxView rightBox = new BoxView
+                BoxView rowBackground = new BoxView
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
@@ -47,11 +47,11 @@ namespace CyvaLix.Cells
 
                 // The row colour comes from a string property through StringToRowBackgroundColor.
                 // The binding is OneWay, so the view never writes back.
-                rightBox.SetBinding(VisualElement.BackgroundColorProperty, new Binding("RowBackgroundColor", mode: BindingMode.OneWay, converter: new StringToRowBackgroundColor()));
+                rowBackground.SetBinding(VisualElement.BackgroundColorProperty, new Binding("RowBackgroundColor", mode: BindingMode.OneWay, converter: new StringToRowBackgroundColor()));
 
                 // The background box and the inner grid share cell (0,0). The box is added first
                 // so it lies behind the content and tints the whole row.
-                gridMain.Children.Add(rightBox,
+                gridMain.Children.Add(rowBackground,
                                         0,
                                         0);
 
@@ -124,7 +124,7 @@ namespace CyvaLix.Cells
                 // The transparent box fills the whole 30-wide column and carries the same
                 // recognizer as the label. A tap anywhere in the column then counts, not just on
                 // the glyph.
-                BoxView boxIsFar = new BoxView
+                BoxView boxIsFav = new BoxView
                 {
                     BackgroundColor = Color.Transparent,
                     Color = Color.Transparent,
@@ -136,9 +136,9 @@ namespace CyvaLix.Cells
                     }
                 };
 
-                gridInner.Children.Add(boxIsFar, 4, 0);
+                gridInner.Children.Add(boxIsFav, 4, 0);
 
-                Label faGamepad = new Label
+                Label isFavoriteLabel = new Label
                 {
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
@@ -150,14 +150,14 @@ namespace CyvaLix.Cells
                     }
                 };
 
-                faGamepad.SetBinding(Label.TextProperty,
+                isFavoriteLabel.SetBinding(Label.TextProperty,
                                     new Binding("IsFavorite",
                                                  mode: BindingMode.OneWay,
                                                  converter: new IsFavoriteToFontAwesomeConverter()));
 
                 // The label is added after the box in the same cell, so it is drawn on top. Both
                 // children handle the tap, so the order only affects drawing.
-                gridInner.Children.Add(faGamepad, 4, 0);
+                gridInner.Children.Add(isFavoriteLabel, 4, 0);
 
                 gridMain.Children.Add(gridInner, 0, 0);
 
@@ -187,11 +187,11 @@ namespace CyvaLix.Cells
                 // The same recognizer is attached to both the transparent box and the icon label,
                 // so the sender can be either one. Both inherit the cell's BindingContext. The
                 // "as" cast yields null when that context is not an ItemViewModel.
-                var viewCell = ((VisualElement)sender).BindingContext as ItemViewModel;
+                var itemViewModel = ((VisualElement)sender).BindingContext as ItemViewModel;
                 
                 // The null-conditional covers two cases at once: a context of another type and an
                 // item without an AppLink. Either way the tap is ignored silently.
-                if (viewCell?.AppLink != null)
+                if (itemViewModel?.AppLink != null)
                 {
 
                     // Guests get an alert and nothing is sent, so the server call below only ever
@@ -206,7 +206,7 @@ namespace CyvaLix.Cells
 
                     // The row cell always passes false here, while the header cell passes true for
                     // the same call.
-                    var result = await App.DataService.SetFavoriteAppStatusForUser(viewCell.AppLink, false);
+                    var result = await App.DataService.SetFavoriteAppStatusForUser(itemViewModel.AppLink, false);
 
                     // The loading mask is hidden before the result is checked, so it closes on
                     // both success and failure; the catch below hides it too.
@@ -222,7 +222,7 @@ namespace CyvaLix.Cells
                     }
 
                     //promena boje
-                    viewCell.IsFavorite = !viewCell.IsFavorite;
+                    itemViewModel.IsFavorite = !itemViewModel.IsFavorite;
                     
                 }
 
@@ -289,15 +289,15 @@ namespace CyvaLix.Cells
                     }
                 };
 
-                BoxView rightBox = new BoxView
+                BoxView rowBackground = new BoxView
                 {
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
                 };
 
-                rightBox.SetBinding(VisualElement.BackgroundColorProperty, new Binding("RowBackgroundColor", mode: BindingMode.OneWay, converter: new StringToRowBackgroundColor()));
+                rowBackground.SetBinding(VisualElement.BackgroundColorProperty, new Binding("RowBackgroundColor", mode: BindingMode.OneWay, converter: new StringToRowBackgroundColor()));
 
-                gridMain.Children.Add(rightBox,
+                gridMain.Children.Add(rowBackground,
                                         0,
                                         0);
 

@@ -182,18 +182,18 @@ namespace CyvaLix.Cells
                 // This walks up three parents, from the BoxView to TilteGrid to mainGrid to the
                 // cell, to reach the bound GDPRUser. If the nesting changes, the cast yields null,
                 // the following dereference throws, and the catch below reports it.
-                var appLink = ((BindableObject)((((BoxView)sender).Parent).Parent).Parent as GDPRComplaintsCell).BindingContext as GDPRUser;
-                if (appLink != null)
+                var gdprUser = (((BoxView)sender).Parent.Parent.Parent as GDPRComplaintsCell).BindingContext as GDPRUser;
+                if (gdprUser != null)
                 {
 
 
-                    appLink.ID_COMPLAINTS_PER_CONSENT = appLink.ID_COMPLAINTS_PER_CONSENT;
-                    appLink.COMPLAINT = appLink.COMPLAINT;
+                    gdprUser.ID_COMPLAINTS_PER_CONSENT = gdprUser.ID_COMPLAINTS_PER_CONSENT;
+                    gdprUser.COMPLAINT = gdprUser.COMPLAINT;
 
                     // Subscribers listen on the "ItemSelected" key and open the editor when
                     // ItemType is GDPRComplaintEditSelected. The key string must match the subscriber's
                     // exactly.
-                    MessagingCenter.Send(new Item { ItemType = ItemType.GDPRComplaintEditSelected, gdprUserItem = appLink }, "ItemSelected");
+                    MessagingCenter.Send(new Item { ItemType = ItemType.GDPRComplaintEditSelected, gdprUserItem = gdprUser }, "ItemSelected");
 
                     // Cleared only when the cell sits directly in a ListView.
                     ListView listView = ((BoxView)sender).Parent.Parent.Parent.Parent as ListView;

@@ -72,7 +72,7 @@ namespace CyvaLix.Cells
                 // The outer grid stacks the background box and the content grid in the same single
                 // auto-height cell, so the background always covers exactly the height the content
                 // needs.
-                Grid gdprPersonalDataCell = new Grid
+                Grid mainGrid = new Grid
                 {
                     Margin = new Thickness(0),
                     Padding = new Thickness(0),
@@ -152,7 +152,7 @@ namespace CyvaLix.Cells
                 };
                 // If building the layout throws, View is never set and the failure is only
                 // reported, leaving an empty row rather than crashing the list.
-                View = gdprPersonalDataCell;
+                View = mainGrid;
             }
             catch (Exception ex)
             {

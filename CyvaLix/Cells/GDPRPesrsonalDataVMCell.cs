@@ -71,7 +71,7 @@ namespace CyvaLix.Cells
                 // view model.
                 favoriteLabel.SetBinding(Label.TextProperty, new Binding("IsFavorite", BindingMode.OneWay, new IsFavoriteToFontAwesomeConverter()));
 
-                Grid gdprPersonalDataVMCell = new Grid
+                Grid mainGrid = new Grid
                 {
                     Margin = new Thickness(0),
                     Padding = new Thickness(0),
@@ -148,7 +148,7 @@ namespace CyvaLix.Cells
                 };
                 // If building the layout throws, View is left unset and the error is only
                 // reported.
-                View = gdprPersonalDataVMCell;
+                View = mainGrid;
             }
             catch (Exception ex)
             {

@@ -52,7 +52,7 @@ namespace CyvaLix.Cells
 				_outterGrid.Children.Add(boxview, 0, 0);
 
 				//the main grid
-				var outterGrid = new Grid()
+				var innerGrid = new Grid()
 				{
 					Padding = new Thickness(20, 15, 20, 15),
 					ColumnSpacing = 0,
@@ -82,7 +82,7 @@ namespace CyvaLix.Cells
 				// OnBindingContextChanged.
 				_image.SetBinding(CachedImage.SourceProperty, new Binding("IconUrl"));
 
-				outterGrid.Children.Add(_image, 0, 0);
+				innerGrid.Children.Add(_image, 0, 0);
 
 				var titleLabel = new Label()
 				{
@@ -93,7 +93,7 @@ namespace CyvaLix.Cells
 				};
 				titleLabel.SetBinding(Label.TextProperty, new Binding("Title"));
 				titleLabel.SetBinding(Label.TextColorProperty, new Binding("RowTextColor", BindingMode.OneWay, new StringToTextColorConverter()));
-				outterGrid.Children.Add(titleLabel, 2, 0);
+				innerGrid.Children.Add(titleLabel, 2, 0);
 
 				// The badge sits in the 30-wide last column; the 10-wide columns 1 and 3 are
 				// spacers.
@@ -112,10 +112,10 @@ namespace CyvaLix.Cells
 				// BadgeNumberText.
 				badge.SetBinding(Badge.IsVisibleProperty, new Binding("BadgeNumber", BindingMode.OneWay, new BadgeNumberToIsVisibleConverter()));
 
-				outterGrid.Children.Add(badge, 4, 0);
+				innerGrid.Children.Add(badge, 4, 0);
 
 				// Added after the box so it is drawn on top of the background.
-				_outterGrid.Children.Add(outterGrid, 0, 0);
+				_outterGrid.Children.Add(innerGrid, 0, 0);
 
 				View = _outterGrid;
 			}
