@@ -171,7 +171,7 @@ namespace CyvaLix.Pages.ArticlePages
             {
                 // Cells fill left to right, then down; with 3 columns, index 7 lands in row 2,
                 // column 1.
-                var row = (int)(i / _columnsCount);
+                var row = i / _columnsCount;
                 var column = i % _columnsCount;
 
                 _grid.Children.Add(MediaItemCells.ElementAt(i), column, row);

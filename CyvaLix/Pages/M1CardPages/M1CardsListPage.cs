@@ -81,9 +81,9 @@ namespace CyvaLix.Pages.M1CardPages
         {
             // Only Items are passed on. Clearing the selection afterwards lets the same card be
             // tapped again, because ItemSelected fires only when the selection changes.
-            if (e.SelectedItem is DataObjects.Item)
+            if (e.SelectedItem is Item)
             {
-                var item = e.SelectedItem as DataObjects.Item;
+                var item = e.SelectedItem as Item;
                 MessagingCenter.Send(item, "ItemSelected");
                 ((ListView)sender).SelectedItem = null;
             }

@@ -28,8 +28,8 @@ namespace CyvaLix.Pages.M1CardPages
             {
                 // The centre is the plain average of all card coordinates, and the spread below is
                 // measured from it, so it must be set first.
-                centerLatitude = (m1Cards.Average(x => x.Latitude));
-                centerLongitude = (m1Cards.Average(x => x.Longitude));
+                centerLatitude = m1Cards.Average(x => x.Latitude);
+                centerLongitude = m1Cards.Average(x => x.Longitude);
                 // A single card gets a radius of 10 × 150 = 1500 km.
                 zoomLevel = 10;
 
@@ -88,8 +88,7 @@ namespace CyvaLix.Pages.M1CardPages
 
                 ActionSheetActions action = ActionSheetActions.NoAction;
                 // The cancel text is not a key, so cancelling does nothing.
-                var success = actions.TryGetValue(result, out action);
-                if (success)
+                if (actions.TryGetValue(result, out action))
                 {
                     switch (action)
                     {
