@@ -96,7 +96,7 @@ namespace CyvaLix.Pages.GDPRPages
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     LineBreakMode = LineBreakMode.TailTruncation,
                     TextColor = Color.Black,
-                    Text = ((GDPRUser)App.DataService.gdprAppInfoData[0]).TITLE
+                    Text = App.DataService.gdprAppInfoData[0].TITLE
 
                 };
 

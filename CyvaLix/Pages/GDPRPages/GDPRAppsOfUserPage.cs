@@ -73,9 +73,9 @@ namespace CyvaLix.Pages.GDPRPages
         /// The passed object only supplies the banner image URL. The banner's visibility and link
         /// come from the first entry of GDPRUserApps.
         /// </summary>
-        public GDPRAppsOfUserPage(GDPRUser article)
+        public GDPRAppsOfUserPage(GDPRUser app)
         {
-            _item = article;
+            _item = app;
             try
             {
                 Title = AppResources.GDPRAppsTitle;

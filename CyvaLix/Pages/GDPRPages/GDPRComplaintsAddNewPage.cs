@@ -90,13 +90,13 @@ namespace CyvaLix.Pages.GDPRPages
                     // cast throws and the catch below reports it, leaving the page without
                     // content.
                     _ID_CONSENTS_PER_PURPOSE = (int)_ID_CONSENTS_PER_PURPOSE_l;
-                    Title = Title = AppResources.GDPRComplaintsNewDataTitle;
+                    Title = AppResources.GDPRComplaintsNewDataTitle;
                     complaint = "";
                 }else {
                     // A value that does not fit in int is truncated by this unchecked cast, so the
                     // ID sent on save would differ from the stored one.
                     _ID_COMPLAINTS_PER_CONSENT = (int)_ID_COMPLAINTS_PER_CONSENT_l;
-                    Title = Title = AppResources.GDPRComplaintsEditDataTitle;
+                    Title = AppResources.GDPRComplaintsEditDataTitle;
                     complaint = _item.gdprUserItem.COMPLAINT;
                 }
 
@@ -113,21 +113,21 @@ namespace CyvaLix.Pages.GDPRPages
                 };
 
 
-                var s = new Grid();
+                var layout = new Grid();
                 // The seven star rows add up to 1: header 20%, group 5%, purpose 5%, subtitle 7%,
                 // caption 5%, editor 48% and save button 10%.
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.2, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.07, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.48, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.1, GridUnitType.Star) });
-                s.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                s.Margin = new Thickness(0, 0, 0, 0);
-                s.Padding = new Thickness(0, 0, 0, 0);
-                s.RowSpacing = 0;
-                s.ColumnSpacing = 0;
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.2, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.07, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.48, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.1, GridUnitType.Star) });
+                layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                layout.Margin = new Thickness(0, 0, 0, 0);
+                layout.Padding = new Thickness(0, 0, 0, 0);
+                layout.RowSpacing = 0;
+                layout.ColumnSpacing = 0;
 
                 // The save icon is loaded over the network; with RetryCount 10 and RetryDelay 250
                 // ms, a failing load is retried for roughly 2.5 seconds before giving up.
@@ -218,13 +218,13 @@ namespace CyvaLix.Pages.GDPRPages
                 // i moves down one row per element, but not after the first grid line, so the line
                 // and the subtitle share row 3; after the editor, i is 6, the save row.
                 int i = 0;
-                s.Children.Add(_listViewHead, 0, i++);
-                s.Children.Add(tLabelGroupTitle, 0, i++);
-                s.Children.Add(tLabelPurpose, 0, i++);
-                s.Children.Add(vLine1, 0, i);
-                s.Children.Add(tLabelSubtitle, 0, i++);
-                s.Children.Add(tLabelCaption, 0, i++);
-                s.Children.Add(editNoviPodatak, 0, i++);
+                layout.Children.Add(_listViewHead, 0, i++);
+                layout.Children.Add(tLabelGroupTitle, 0, i++);
+                layout.Children.Add(tLabelPurpose, 0, i++);
+                layout.Children.Add(vLine1, 0, i);
+                layout.Children.Add(tLabelSubtitle, 0, i++);
+                layout.Children.Add(tLabelCaption, 0, i++);
+                layout.Children.Add(editNoviPodatak, 0, i++);
 
 
 
@@ -246,11 +246,11 @@ namespace CyvaLix.Pages.GDPRPages
                 
                 // Line, icon and tap box share the last row in this order, so the invisible box is
                 // on top and receives the taps.
-                s.Children.Add(vLine, 0, i);
-                s.Children.Add(cachedImageBtnSave, 0, i);
-                s.Children.Add(imgBtnSave, 0, i);
+                layout.Children.Add(vLine, 0, i);
+                layout.Children.Add(cachedImageBtnSave, 0, i);
+                layout.Children.Add(imgBtnSave, 0, i);
 
-                this.Content = s;
+                Content = layout;
             }
             catch (Exception exc)
             {
@@ -305,11 +305,11 @@ namespace CyvaLix.Pages.GDPRPages
                     // The saved text is written back into the shared GDPRUser so the page that
                     // the GDPRComplaintSelected message opens shows the new complaint without
                     // reloading it.
-                    var ea=(sender as BoxView).BindingContext as GDPRUser;
-                    ea.COMPLAINT = newComplaintData;
+                    var gdprUser=(sender as BoxView).BindingContext as GDPRUser;
+                    gdprUser.COMPLAINT = newComplaintData;
 
                     MessagingCenter.Send(new Item { ItemType = ItemType.GDPRComplaintSelected, 
-                        gdprUserItem = ea }, "ItemSelected");
+                        gdprUserItem = gdprUser }, "ItemSelected");
                 }
                 else
                 {

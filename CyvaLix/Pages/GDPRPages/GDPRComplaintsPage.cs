@@ -35,20 +35,20 @@ namespace CyvaLix.Pages.GDPRPages
                 _listViewHead.ItemsSource = App.DataService.GDPRUserAppHeader;
 
                 // remove other instances of these page types from the navigation stack
-                var v = Navigation.NavigationStack.FirstOrDefault(x => x.GetType().Equals(typeof(GDPRComplaintsAddNewPage)));
+                var existingAddNewPage = Navigation.NavigationStack.FirstOrDefault(x => x.GetType().Equals(typeof(GDPRComplaintsAddNewPage)));
                 // The stack is searched by exact type, so only the first match is taken; when that
                 // match is this page itself, nothing is removed.
-                if (v != null && v != this)
+                if (existingAddNewPage != null && existingAddNewPage != this)
                 {
-                    Navigation.RemovePage(v);
+                    Navigation.RemovePage(existingAddNewPage);
                 }
 
                 // Removing an older copy of this page type keeps a single complaints list on the
                 // stack after returning from the add/edit page.
-                var va = Navigation.NavigationStack.FirstOrDefault(x => x.GetType().Equals(typeof(GDPRComplaintsPage)));
-                if (va != null && va != this)
+                var existingComplaintsPage = Navigation.NavigationStack.FirstOrDefault(x => x.GetType().Equals(typeof(GDPRComplaintsPage)));
+                if (existingComplaintsPage != null && existingComplaintsPage != this)
                 {
-                    Navigation.RemovePage(va);
+                    Navigation.RemovePage(existingComplaintsPage);
                 }
             }
             catch (Exception exc)
@@ -114,19 +114,19 @@ namespace CyvaLix.Pages.GDPRPages
                     SeparatorVisibility = SeparatorVisibility.Default
                 };
 
-                var s = new Grid();
+                var layout = new Grid();
                 // Star heights 0.2, 0.05, 0.05, 0.07 and 0.63 add up to 1, so each row takes that
                 // share of the page height, e.g. 63% for the complaints list.
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.2, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.07, GridUnitType.Star) });
-                s.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.63, GridUnitType.Star) });
-                s.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
-                s.Margin = new Thickness(0, 0, 0, 0);
-                s.Padding = new Thickness(0, 0, 0, 0);
-                s.RowSpacing = 0;
-                s.ColumnSpacing = 0;
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.2, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.07, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.63, GridUnitType.Star) });
+                layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                layout.Margin = new Thickness(0, 0, 0, 0);
+                layout.Padding = new Thickness(0, 0, 0, 0);
+                layout.RowSpacing = 0;
+                layout.ColumnSpacing = 0;
 
                 Color textLabelHighlightedColor = Color.DarkGray;
 
@@ -176,16 +176,16 @@ namespace CyvaLix.Pages.GDPRPages
                     VerticalOptions = LayoutOptions.CenterAndExpand
                 };
 
-                s.Children.Add(_listViewHead, 0, 0);
-                s.Children.Add(tLabelGroupTitle, 0, 1);
-                s.Children.Add(tLabelPurpose, 0, 2);
+                layout.Children.Add(_listViewHead, 0, 0);
+                layout.Children.Add(tLabelGroupTitle, 0, 1);
+                layout.Children.Add(tLabelPurpose, 0, 2);
                 // The line and the subtitle share row 3; the subtitle is added after the line so
                 // it is drawn on top of the grey band.
-                s.Children.Add(vLine, 0, 3);
-                s.Children.Add(tLabelSubtitle, 0, 3);
-                s.Children.Add(_listView, 0, 4);
+                layout.Children.Add(vLine, 0, 3);
+                layout.Children.Add(tLabelSubtitle, 0, 3);
+                layout.Children.Add(_listView, 0, 4);
 
-                this.Content = s;
+                Content = layout;
             }
             catch (Exception exc)
             {

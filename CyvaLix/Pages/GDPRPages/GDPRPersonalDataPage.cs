@@ -39,20 +39,20 @@ namespace CyvaLix.Pages.GDPRPages
                 // There are seven star rows that add up to 1.0, so each value is the share of the
                 // page height. For example, the list in row 5 gets 0.48 of it and the icon row
                 // gets 0.10.
-                Grid brojPrikaza = new Grid();
-                brojPrikaza.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.20, GridUnitType.Star) });
-                brojPrikaza.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                brojPrikaza.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                brojPrikaza.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.07, GridUnitType.Star) });
-                brojPrikaza.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
-                brojPrikaza.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.48, GridUnitType.Star) });
-                brojPrikaza.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.10, GridUnitType.Star) });
-                brojPrikaza.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                Grid layout = new Grid();
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.20, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.07, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.05, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.48, GridUnitType.Star) });
+                layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(0.10, GridUnitType.Star) });
+                layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-                brojPrikaza.Margin = new Thickness(0, 0, 0, 0);
-                brojPrikaza.Padding = new Thickness(0, 0, 0, 0);
-                brojPrikaza.RowSpacing = 0;
-                brojPrikaza.ColumnSpacing = 0;
+                layout.Margin = new Thickness(0, 0, 0, 0);
+                layout.Padding = new Thickness(0, 0, 0, 0);
+                layout.RowSpacing = 0;
+                layout.ColumnSpacing = 0;
 
                 var infoSlika = @"https://assets.example/ControlPanel/images/icon_info.gif";
                 var zakonSlika = @"https://assets.example/ControlPanel/images/icon_law.gif";
@@ -73,7 +73,7 @@ namespace CyvaLix.Pages.GDPRPages
 
                 CachedImage isOgranicenje = new CachedImage(), isPrivola = new CachedImage(), isErase = new CachedImage(), isInfo = new CachedImage(), isLaw = new CachedImage(), isPrigovor = new CachedImage();
 
-                Color wUGDates = Color.Black;
+                Color useGDPRDatesColor = Color.Black;
                 String useGDPRDates = "";
                 Color groupTextColor = Color.DarkGray;
 
@@ -326,7 +326,7 @@ namespace CyvaLix.Pages.GDPRPages
                 BoxView isLawBox = new BoxView { Color = Color.LightGray, WidthRequest = 6000, HeightRequest = 6000, HorizontalOptions = LayoutOptions.Center, Margin = new Thickness(0, 0, 0, 0), VerticalOptions = LayoutOptions.CenterAndExpand };
                 BoxView isPrivolaBox = new BoxView { Color = Color.LightGray, WidthRequest = 6000, HeightRequest = 6000, HorizontalOptions = LayoutOptions.Center, Margin = new Thickness(0, 0, 0, 0), VerticalOptions = LayoutOptions.CenterAndExpand };
 
-                Label isStatisticLabel = new Label
+                Label groupLabel = new Label
                 {
                     FontSize = 14,
                     VerticalTextAlignment = TextAlignment.Start,
@@ -336,7 +336,7 @@ namespace CyvaLix.Pages.GDPRPages
                     TextColor = groupTextColor
                 };
 
-                isStatisticLabel.Text = AppResources.GDPRDataGroup + _item.gdprUserItem.NAME_OF_GROUP;
+                groupLabel.Text = AppResources.GDPRDataGroup + _item.gdprUserItem.NAME_OF_GROUP;
 
                 ThreeLinesLabel isResonForDataUseLabel = new ThreeLinesLabel
                 {
@@ -368,11 +368,11 @@ namespace CyvaLix.Pages.GDPRPages
                     useGDPRDates = _item.gdprUserItem.VALID_UNTIL_DATE.ToString();
                     // The expiry is compared with local now. A date already past turns the text
                     // red, and a null expiry never reaches this check.
-                    DateTimeOffset? max1 = _item.gdprUserItem.VALID_UNTIL_DATE;
-                    DateTimeOffset max2 = DateTime.Now;
-                    if (max1 < max2)
+                    DateTimeOffset? validUntil = _item.gdprUserItem.VALID_UNTIL_DATE;
+                    DateTimeOffset now = DateTime.Now;
+                    if (validUntil < now)
                     {
-                        wUGDates = Color.Red;
+                        useGDPRDatesColor = Color.Red;
                     }
                     // The date string is cut to its first three dot-separated parts, which drops
                     // everything after the third dot. This depends on the current culture
@@ -401,19 +401,19 @@ namespace CyvaLix.Pages.GDPRPages
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     LineBreakMode = LineBreakMode.TailTruncation,
                     Text = useGDPRDates,
-                    TextColor = wUGDates
+                    TextColor = useGDPRDatesColor
                 };
 
-                brojPrikaza.Children.Add(_listViewHead, 0, 0);
-                brojPrikaza.Children.Add(isStatisticLabel, 0, 1);
-                brojPrikaza.Children.Add(isResonForDataUseLabel, 0, 2);
+                layout.Children.Add(_listViewHead, 0, 0);
+                layout.Children.Add(groupLabel, 0, 1);
+                layout.Children.Add(isResonForDataUseLabel, 0, 2);
                 // The box and the label share row 3, and the box is added first so it draws
                 // underneath. The same ordering applies in row 4 and in row 6.
-                brojPrikaza.Children.Add(isLawBox, 0, 3);
-                brojPrikaza.Children.Add(myDataText, 0, 3);
-                brojPrikaza.Children.Add(isPrivolaBox, 0, 4);
-                brojPrikaza.Children.Add(useGDPRDaesText, 0, 4);
-                brojPrikaza.Children.Add(_listView, 0, 5);
+                layout.Children.Add(isLawBox, 0, 3);
+                layout.Children.Add(myDataText, 0, 3);
+                layout.Children.Add(isPrivolaBox, 0, 4);
+                layout.Children.Add(useGDPRDaesText, 0, 4);
+                layout.Children.Add(_listView, 0, 5);
 
                 // There are six columns, one per possible icon. The 0.16 and 0.17 star values add
                 // up to 1.0, so the icons share the width almost evenly.
@@ -603,9 +603,9 @@ namespace CyvaLix.Pages.GDPRPages
                     iconGrid.Children.Add(ogranicenjeTapBox, column++, 0);
                 }
 
-                brojPrikaza.Children.Add(isInfoBox, 0, 6);
-                brojPrikaza.Children.Add(iconGrid, 0, 6);
-                Content = brojPrikaza;
+                layout.Children.Add(isInfoBox, 0, 6);
+                layout.Children.Add(iconGrid, 0, 6);
+                Content = layout;
 
             }
             catch (Exception ex)
@@ -647,8 +647,7 @@ namespace CyvaLix.Pages.GDPRPages
                 // The item comes from the first gesture recognizer on the tapped box. CreateTapBox
                 // adds exactly one recognizer and sets the box's BindingContext to the Item, which
                 // the recognizer inherits as a child element.
-                var box = ((BoxView)sender).GestureRecognizers[0];
-                var recognizer = (TapGestureRecognizer)box;
+                var recognizer = (TapGestureRecognizer)((BoxView)sender).GestureRecognizers[0];
                 var item = recognizer.BindingContext as Item;
                 // A new Item is sent rather than the bound one, so the ItemType set here decides
                 // which screen the "ItemSelected" listener opens. The bound item's own type is
@@ -679,8 +678,7 @@ namespace CyvaLix.Pages.GDPRPages
         {
             try
             {
-                var box = ((BoxView)sender).GestureRecognizers[0];
-                var recognizer = (TapGestureRecognizer)box;
+                var recognizer = (TapGestureRecognizer)((BoxView)sender).GestureRecognizers[0];
                 var item = recognizer.BindingContext as Item;
 
 
@@ -692,23 +690,23 @@ namespace CyvaLix.Pages.GDPRPages
                 }
 
                 GDPRUser _GDPRUserItem = item.gdprUserItem;
-                // _newConsent ends up holding the current value as a plain true or false, with
+                // _currentConsent ends up holding the current value as a plain true or false, with
                 // null counted as false. Negating it gives the new value: true becomes false, and
                 // false or null becomes true.
-                Boolean? _newConsent = false;
+                Boolean? _currentConsent = false;
                 if (_GDPRUserItem.CONSENT == true)
                 {
-                    _newConsent = true;
+                    _currentConsent = true;
                 }
                 // The toggle is written to the local object only after the server has taken it;
                 // a failed call shows the error and leaves CONSENT as it was. The cast to int
                 // throws if ID_CONSENTS_PER_PURPOSE is null, which the catch reports.
-                if (!await App.DataService.SetGDPRConsentData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent))
+                if (!await App.DataService.SetGDPRConsentData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_currentConsent))
                 {
                     await DisplayAlert(AppResources.EncounteredErrorMessage, AppResources.PleaseTryAgainMessage, AppResources.OkMessage);
                     return;
                 }
-                _GDPRUserItem.CONSENT = !_newConsent;
+                _GDPRUserItem.CONSENT = !_currentConsent;
 
                 // Sending GDPRPurposeSelected with the changed object lets whatever listens on
                 // "ItemSelected" rebuild the screen. The icons on this page are chosen only in the
@@ -734,25 +732,24 @@ namespace CyvaLix.Pages.GDPRPages
         {
             try
             {
-                var box = ((BoxView)sender).GestureRecognizers[0];
-                var recognizer = (TapGestureRecognizer)box;
+                var recognizer = (TapGestureRecognizer)((BoxView)sender).GestureRecognizers[0];
                 var item = recognizer.BindingContext as Item;
 
 
                 GDPRUser _GDPRUserItem = item.gdprUserItem;
-                Boolean? _newConsent = false;
+                Boolean? _eraseRequest = false;
                 if (_GDPRUserItem.REQUEST_FOR_ERASE == true)
                 {
-                    _newConsent = true;
+                    _eraseRequest = true;
                 }
                 // This uses the same pattern as consent: the server is told first, and the local
                 // flag flips only when it has taken the change.
-                if (!await App.DataService.SetGDPREraseData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_newConsent))
+                if (!await App.DataService.SetGDPREraseData((int)_GDPRUserItem.ID_CONSENTS_PER_PURPOSE, !_eraseRequest))
                 {
                     await DisplayAlert(AppResources.EncounteredErrorMessage, AppResources.PleaseTryAgainMessage, AppResources.OkMessage);
                     return;
                 }
-                _GDPRUserItem.REQUEST_FOR_ERASE = !_newConsent;
+                _GDPRUserItem.REQUEST_FOR_ERASE = !_eraseRequest;
 
                 var sendItem = new Item { ItemType = ItemType.GDPRPurposeSelected, gdprUserItem = _GDPRUserItem };
                 MessagingCenter.Send(sendItem, "ItemSelected");
@@ -775,8 +772,7 @@ namespace CyvaLix.Pages.GDPRPages
         {
             try
             {
-                var box = ((BoxView)sender).GestureRecognizers[0];
-                var recognizer = (TapGestureRecognizer)box;
+                var recognizer = (TapGestureRecognizer)((BoxView)sender).GestureRecognizers[0];
                 var item = recognizer.BindingContext as Item;
 
 
@@ -813,8 +809,7 @@ namespace CyvaLix.Pages.GDPRPages
             try
             {
 
-                var box = ((BoxView)sender).GestureRecognizers[0];
-                var recognizer = (TapGestureRecognizer)box;
+                var recognizer = (TapGestureRecognizer)((BoxView)sender).GestureRecognizers[0];
                 var gdprItem = recognizer.BindingContext as Item;
                 GDPRUser _gdpr = gdprItem.gdprUserItem;
                 // The GDPRComplaintSelected type routes the listener to the complaints view for this

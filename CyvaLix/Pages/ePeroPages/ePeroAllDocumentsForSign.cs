@@ -4,8 +4,6 @@ using System.Net.Http;
 using CyvaLix.DataObjects;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
-using System.Collections.Generic;
-using CyvaLix.DataObjects;
 using CyvaLix.Resources;
 using Xamarin.Forms.Xaml;
 using FFImageLoading.Forms;
@@ -71,12 +69,12 @@ namespace CyvaLix.Pages.ePeroPages
         ePero _item = new ePero();
 
         /// <summary>
-        /// Throws before the try if article is null. An empty ePeroFilesForSgn gives an empty
+        /// Throws before the try if document is null. An empty ePeroFilesForSgn gives an empty
         /// list and no banner.
         /// </summary>
-        public ePeroAllDocumentsForSign(ePero article)
+        public ePeroAllDocumentsForSign(ePero document)
         {
-            _item.ADDS_URL = article.ImageUrl;
+            _item.ADDS_URL = document.ImageUrl;
 
             try
             {
