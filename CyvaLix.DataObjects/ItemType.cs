@@ -2,7 +2,7 @@ namespace CyvaLix.DataObjects
 {
     /// <summary>
     /// Each kind has an explicit number, so reordering names keeps their values. A new kind should
-    /// take the next unused number, 51, rather than reuse one.
+    /// take the next unused number, 60, rather than reuse one.
     /// </summary>
     public enum ItemType
     {

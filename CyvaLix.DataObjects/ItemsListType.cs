@@ -1,0 +1,11 @@
+namespace CyvaLix.DataObjects
+{
+    public enum ItemsListType
+    {
+        HomepageItems,
+        MenuItems,
+        M1CardItems,
+        ArticleItems,
+        Questions
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyvaLix.DataObjects
+{
+    public enum M1CardType
+    {
+        MyCard,
+        SentCard,
+        ReceivedCard,
+        Individual
+    }
+}

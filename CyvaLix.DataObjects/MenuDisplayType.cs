@@ -1,0 +1,8 @@
+namespace CyvaLix.DataObjects
+{
+    public enum MenuDisplayType
+    {
+        List,
+        Grid
+    }
+}
