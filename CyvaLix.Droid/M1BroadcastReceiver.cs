@@ -26,7 +26,7 @@ namespace CyvaLix.Droid
         /// Last id handed out by GCM; set only on successful registration.
         /// </summary>
         public static string RegistrationID { get; private set; }
-        public PushHandlerService() : base(CyvaLix.Droid.M1BroadcastReceiver.SenderIds)
+        public PushHandlerService() : base(M1BroadcastReceiver.SenderIds)
         {
         }
 
@@ -88,9 +88,7 @@ namespace CyvaLix.Droid
             notification.Flags = NotificationFlags.AutoCancel;
 
             NotificationManager notificationManager = GetSystemService(Context.NotificationService) as NotificationManager;
-            int id = 0;
-            int.TryParse(notificationIdParam, out id);
-            notificationManager.Notify(id, notification);
+            notificationManager.Notify(notificationId, notification);
 
         }
         protected override void OnUnRegistered(Context context, string registrationId)

@@ -41,7 +41,7 @@ namespace CyvaLix.Droid
         protected override void OnCreate(Bundle bundle)
         {
             Instance = this;
-            _timer.Elapsed += (_timer_Elapsed);
+            _timer.Elapsed += _timer_Elapsed;
 
             // The shared navigation code sends this once it has acted on the action; clearing the
             // action here also makes the next timer tick stop itself.
@@ -49,7 +49,7 @@ namespace CyvaLix.Droid
              {
                  _lastReceivedAction = string.Empty;
                  _timer.Stop();
-             }, null);
+             });
 
                 // A launch from a tapped notification carries the action as an extra; it is queued
                 // before the Forms setup below and sent once the timer fires.
@@ -74,8 +74,7 @@ namespace CyvaLix.Droid
             CarouselViewRenderer.Init();
             FormsGoogleMaps.Init(this, bundle);
 
-            var app = new App();
-            LoadApplication(app);
+            LoadApplication(new App());
 
             // Set after LoadApplication, so code that runs while App is being built sees the
             // earlier value.
